@@ -1,0 +1,34 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace CircuitTools.Layouts
+{
+    public partial class Track : UserControl, ILayout
+    {
+        public Track()
+        {
+            InitializeComponent();
+        }
+
+        //Called when loading the application
+        public void SetInitialSize(Size CanvasSize)
+        {
+        }
+
+        public void SaveGridSettings(Size CanvasSize)
+        {
+        }
+
+        public void PrepareForResize(Size CanvasSize)
+        {
+        }
+
+        public void UpdateAfterResize(Size CanvasSize)
+        {
+        }
+
+        public void RestoreDefaultLayout(Size CanvasSize)
+        {
+        }
+    }
+}

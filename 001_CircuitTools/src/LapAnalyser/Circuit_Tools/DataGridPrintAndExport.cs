@@ -1,0 +1,79 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace CircuitTools
+{
+    /// <summary>
+    /// A static class with methods to Print and Export the content of a DataGrid
+    /// </summary>
+    public static class DataGridPrintAndExport
+    {
+        #region Public Methods
+
+        /// <summary>
+        /// Copies a all data from a tab collection to the clipboard and prepares it for printing (Pasting in an appropriate application)
+        /// </summary>
+        /// <param name="tabs"></param>
+        public static void Print(ItemCollection tabs)
+        {
+            copyAllDataToClipboard(tabs);
+        }
+
+        /// <summary>
+        /// Copies a datagrid to the clipboard and prepares it for printing (Pasting in an appropriate application)
+        /// </summary>
+        /// <param name="grid"></param>
+        public static void Print(DataGrid grid)
+        {
+            copyDataToClipboard(grid);
+        }
+
+
+        /// <summary>
+        /// Copies all data from a commection of TabItems to the clipboard and prepares it for exporting (Pasting in an appropriate application)
+        /// </summary>
+        /// <param name="tabs"></param>
+        public static void Export(ItemCollection tabs)
+        {
+            copyAllDataToClipboard(tabs);
+        }
+
+        /// <summary>
+        /// Copies a datagrid to the clipboard and prepares it for exporting (Pasting in an appropriate application)
+        /// </summary>
+        /// <param name="grid"></param>
+        public static void Export(DataGrid grid)
+        {
+            copyDataToClipboard(grid);
+        }
+        #endregion
+        #region Private Methods
+        private static void copyDataToClipboard(DataGrid grid)
+        {
+            DataGridSelectionMode selMode = grid.SelectionMode;
+            grid.SelectionMode = DataGridSelectionMode.Extended;
+            grid.SelectAllCells();
+            grid.ClipboardCopyMode = DataGridClipboardCopyMode.IncludeHeader;
+            ApplicationCommands.Copy.Execute(null, grid);
+            grid.UnselectAllCells();
+            grid.SelectionMode = selMode;
+        }
+
+        private static void copyAllDataToClipboard(ItemCollection tabs)
+        {
+            foreach (SessionTab tab in tabs)
+            {
+                if (((ApplicationSettings)Application.Current.Resources["ApplicationSettings"]).ShowWholeSessions)
+                    copyDataToClipboard(((Session)tab.Content).summaryDataGrid);
+                else
+                {
+                    copyDataToClipboard(((Session)tab.Content).mainDataGrid);
+                    copyDataToClipboard(((Session)tab.Content).summaryDataGrid);
+                }
+
+            }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace CircuitTools
+{
+    public class RenameProgressEventArgs : EventArgs
+    {
+        public readonly double PercentComplete;
+        /// <summary>
+        /// Initializes a new instance of the <see cref="RenameProgressEventArgs"/> class.
+        /// </summary>
+        public RenameProgressEventArgs(double PercentComplete)
+        {
+            this.PercentComplete = PercentComplete;
+        }
+    }
+}
