@@ -1,3 +1,6 @@
+using System;
+using Melmevo.LapTiming;
+
 namespace Melmevo.DataSource
 {
     /// <summary>
@@ -26,6 +29,23 @@ namespace Melmevo.DataSource
             this.ReferenceEcef = referenceEcef;
         }
 
+        /// <summary>
+        /// A gate of its own width, located by its earth-centred position (taken at the base point's altitude).
+        /// </summary>
+        /// <param name="latitude">The latitude of the gate's point</param>
+        /// <param name="longitude">The longitude of the gate's point</param>
+        /// <param name="latitudeMinus10">The latitude ten samples before</param>
+        /// <param name="longitudeMinus10">The longitude ten samples before</param>
+        /// <param name="gateWidthMetres">The whole width of the gate in metres</param>
+        /// <param name="type">The kind of gate</param>
+        /// <param name="name">The gate's name</param>
+        public static SplitPoint GetEcefSplitPoint(LatitudeMinutes latitude, LongitudeMinutes longitude, LatitudeMinutes latitudeMinus10, LongitudeMinutes longitudeMinus10, double gateWidthMetres, SplitType type, string name)
+        {
+            SplitPoint split = new SplitPoint(type, name, longitude, latitude, longitudeMinus10, latitudeMinus10, EcefPoint.FromLatLong(latitude, longitude, BasePoint.Altitude));
+            split.GateWidthMetres = gateWidthMetres;
+            return split;
+        }
+
         public SplitType Type { get; }
 
         public string Name { get; }
@@ -42,6 +62,17 @@ namespace Melmevo.DataSource
         /// The earth-centred position of the gate's point; null for a gate made from its positions alone.
         /// </summary>
         public EcefPoint ReferenceEcef { get; }
+
+        /// <summary>
+        /// The left-hand end of the gate (looking in the direction of travel) in metres East and North of the base point,
+        /// set by LapTiming.CalculateVirtualGateInformation.
+        /// </summary>
+        public EastNorthPoint GateStartPoint { get; internal set; }
+
+        /// <summary>
+        /// The whole width of a gate that has its own, or null for a gate that takes Global.Instance.GateWidthMetres.
+        /// </summary>
+        internal double? GateWidthMetres { get; private set; }
 
         public override string ToString()
         {
@@ -66,5 +97,46 @@ namespace Melmevo.DataSource
         public double Y { get; }
 
         public double Z { get; }
+
+        /// <summary>
+        /// The square of the WGS84 ellipsoid's eccentricity.
+        /// </summary>
+        internal const double EccentricitySquared = Flattening * (2 - Flattening);
+
+        private const double SemiMajorAxis = 6378137.0;
+
+        private const double Flattening = 1 / 298.257223563;
+
+        /// <summary>
+        /// The earth-centred position of a latitude and longitude (in minutes) and altitude on the WGS84 ellipsoid.
+        /// </summary>
+        internal static EcefPoint FromLatLong(double latitudeMinutes, double longitudeMinutes, double altitudeMetres)
+        {
+            double latitude = latitudeMinutes * Math.PI / 10800;
+            double longitude = longitudeMinutes * Math.PI / 10800;
+            double primeVerticalRadius = SemiMajorAxis / Math.Sqrt(1 - EccentricitySquared * Math.Sin(latitude) * Math.Sin(latitude));
+            double radius = (primeVerticalRadius + altitudeMetres) * Math.Cos(latitude);
+
+            return new EcefPoint(
+                radius * Math.Cos(longitude),
+                radius * Math.Sin(longitude),
+                (primeVerticalRadius * (1 - EccentricitySquared) + altitudeMetres) * Math.Sin(latitude));
+        }
+    }
+
+    /// <summary>
+    /// A position on the local flat grid, in metres East and North.
+    /// </summary>
+    public struct EastNorthPoint
+    {
+        public EastNorthPoint(double east, double north)
+        {
+            this.East = east;
+            this.North = north;
+        }
+
+        public double East { get; }
+
+        public double North { get; }
     }
 }
