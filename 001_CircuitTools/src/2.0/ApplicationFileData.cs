@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Melmevo.DataSource;
-using Melmevo.FileRoutines.MelmevoDataFile.File;
+using static Melmevo.FileRoutines.MelmevoDataFile.File;
 using Melmevo.Utilities;
 
 namespace CircuitTools

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Melmevo.DataSource;
-using Melmevo.FileRoutines.MelmevoDataFile.File;
+using static Melmevo.FileRoutines.MelmevoDataFile.File;
 
 namespace CircuitTools
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Melmevo.FileRoutines.MelmevoDataFile;
+using static Melmevo.FileRoutines.MelmevoDataFile;
 using Melmevo.Utilities;
 
 namespace CircuitTools

@@ -1,7 +1,7 @@
 using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.DataTypes;
-using Melmevo.FileRoutines.MelmevoDataFile.File;
+using static Melmevo.FileRoutines.MelmevoDataFile.File;
 using Melmevo.Utilities;
 using Melmevo.Utilities.Win;
 using System;

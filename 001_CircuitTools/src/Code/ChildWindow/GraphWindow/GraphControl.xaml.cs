@@ -14,8 +14,8 @@ using Melmevo.Utilities;
 using Melmevo.LapTiming;
 using Melmevo.Core;
 using Melmevo.DataSource;
-using Melmevo.FileRoutines.MelmevoDataFile;
-using Melmevo.FileRoutines.MelmevoDataFile.File;
+using static Melmevo.FileRoutines.MelmevoDataFile;
+using static Melmevo.FileRoutines.MelmevoDataFile.File;
 using Melmevo.DataTypes;
 
 using Steema.TeeChart;

@@ -9,7 +9,7 @@ namespace CircuitTools
     using Melmevo.DataSource;
     using Melmevo.Maths;
     using Melmevo.Core;
-    using Melmevo.FileRoutines.MelmevoDataFile.File;
+    using static Melmevo.FileRoutines.MelmevoDataFile.File;
     using Melmevo.Utilities;
     using Point = Melmevo.Maths.Point;
     using Range = Melmevo.DataTypes.Range<int>;

@@ -16,7 +16,7 @@ using Fluent;
 using Melmevo.Core;
 using Melmevo.DataSource;
 using Melmevo.DataTypes;
-using Melmevo.FileRoutines.MelmevoDataFile.File;
+using static Melmevo.FileRoutines.MelmevoDataFile.File;
 using Melmevo.Utilities;
 using Melmevo.WPF.Controls;
 using Melmevo.WPF.Utilities;
