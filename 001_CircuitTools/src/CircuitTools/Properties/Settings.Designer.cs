@@ -55,5 +55,21 @@ namespace CircuitTools.Properties
             get => (bool)this[nameof(TestModeActive)];
             set => this[nameof(TestModeActive)]= value;
         }
+
+        [UserScopedSetting]
+        [DebuggerNonUserCode, DefaultSettingValue("False")]
+        public bool TestModeEnableRecordDropout
+        {
+            get => (bool)this[nameof(TestModeEnableRecordDropout)];
+            set => this[nameof(TestModeEnableRecordDropout)]= value;
+        }
+
+        [UserScopedSetting]
+        [DebuggerNonUserCode, DefaultSettingValue("False")]
+        public bool TestModeResetSettings
+        {
+            get => (bool)this[nameof(TestModeResetSettings)];
+            set => this[nameof(TestModeResetSettings)]= value;
+        }
     }
 }

@@ -22,6 +22,21 @@ namespace CircuitTools
 		/// <summary>
 		/// Release configuration
 		/// </summary>
-		Release
+		Release,
+
+		/// <summary>
+		/// Release configuration without file transfer and without video
+		/// </summary>
+		Release_No_Transfer_No_Video,
+
+		/// <summary>
+		/// Release configuration without file transfer, with video
+		/// </summary>
+		Release_NoTransfer_Video,
+
+		/// <summary>
+		/// Release configuration with file transfer, without video
+		/// </summary>
+		Release_Transfer_NoVideo
 	}
 }

@@ -16,6 +16,11 @@ namespace CircuitTools
 		NotLoading = 0,
 
 		/// <summary>
+		/// Not loading (another name of NotLoading)
+		/// </summary>
+		None = NotLoading,
+
+		/// <summary>
 		/// Loading
 		/// </summary>
 		Loading = 1,
@@ -34,6 +39,11 @@ namespace CircuitTools
 		/// Calculating channels
 		/// </summary>
 		CalculatingChannels = 8,
+
+		/// <summary>
+		/// Calculating channels (another name of CalculatingChannels)
+		/// </summary>
+		Calculating = CalculatingChannels,
 
 		/// <summary>
 		/// Start Finish Wizard showing

@@ -19,15 +19,6 @@ using MessageBox = Melmevo.WPF.Controls.MessageBox;
 
 namespace CircuitTools
 {
-    public enum ConfigurationTypes
-    {
-        Debug,
-        Release,
-        Release_No_Transfer_No_Video,
-        Release_NoTransfer_Video,
-        Release_Transfer_NoVideo
-    }
-
     /// <summary>
     /// Interaction logic for StartUpScreen.xaml
     /// </summary>
