@@ -11,6 +11,7 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
+using Application = System.Windows.Application;
 
 namespace Melmevo.WPF.Video
 {
