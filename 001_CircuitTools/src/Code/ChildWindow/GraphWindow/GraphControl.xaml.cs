@@ -16,6 +16,7 @@ using Melmevo.Core;
 using Melmevo.DataSource;
 using static Melmevo.FileRoutines.MelmevoDataFile;
 using static Melmevo.FileRoutines.MelmevoDataFile.File;
+using CanData = Melmevo.FileRoutines.MelmevoDataFile.File.CanData;
 using Melmevo.DataTypes;
 
 using Steema.TeeChart;
