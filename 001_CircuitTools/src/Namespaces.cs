@@ -3,7 +3,6 @@ namespace CircuitTools.Telemetry { }
 namespace CircuitTools.ViewModels { }
 namespace CircuitTools.Windows { }
 namespace CircuitTools.Dashboards { }
-namespace WPF.Video { }
 namespace Melmevo.DataTypes.Win { }
 namespace Melmevo.WPF.Controls.Graphing { }
 namespace Melmevo.Video { }

@@ -339,6 +339,15 @@ namespace Fluent
             base.OnChecked(e);
             ToggleButton.UncheckGroup(this, this.GroupName);
         }
+
+        /// <summary>
+        /// The items of a bound submenu are ribbon menu items too.
+        /// </summary>
+        /// <returns>A new ribbon menu item.</returns>
+        protected override DependencyObject GetContainerForItemOverride()
+        {
+            return new MenuItem();
+        }
     }
 
     /// <summary>

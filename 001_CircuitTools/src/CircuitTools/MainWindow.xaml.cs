@@ -278,7 +278,7 @@ namespace CircuitTools
                 {
                     this.stoppingPlayback = true;
                     this.stopRequestEvent.Set();
-                    this.videoWindow.Stop(shouldClearScreen: true);
+                    this.videoWindow.Stop(true);
                 }
             };
             this.VideoWindow = new VideoWindow(this.VideoTab);
@@ -562,6 +562,7 @@ namespace CircuitTools
             set
             {
                 this.systemFonts = value;
+                this.OnPropertyChanged("SystemFonts");
             }
         }
 
@@ -737,6 +738,232 @@ namespace CircuitTools
         {
             this.LoadingData |= loading;
             this.LoadFileWhenInitialized(fileName, useSplitInformation);
+        }
+
+        /// <summary>
+        /// Asks for data files, with a preview of the selected one beside the list, and loads them.
+        /// </summary>
+        private void Load()
+        {
+            WpfCustomFileDialog.OpenFileDialog<FileInfoPanel> dialog = new WpfCustomFileDialog.OpenFileDialog<FileInfoPanel>
+            {
+                Filter = (string)Application.Current.Resources["VBOFileFilter"],
+                InitialDirectory = this.defaultFiles.CustomOpenDialogDirectory,
+                Multiselect = true
+            };
+            if (dialog.ShowDialog(this) == true)
+            {
+                this.defaultFiles.CustomOpenDialogDirectory = Path.GetDirectoryName(dialog.FileNames[0]);
+                this.Load(dialog.FileNames.ToList());
+            }
+        }
+
+        /// <summary>
+        /// Loads the files one after the other.
+        /// </summary>
+        /// <param name="files">The data files to load.</param>
+        private void Load(List<string> files)
+        {
+            this.filesToLoad.AddRange(files);
+            this.LoadNextFile();
+        }
+
+        /// <summary>
+        /// Loads a data file with its splits when it holds timing gates, else with the start/finish wizard.
+        /// </summary>
+        /// <param name="e">The file's [laptiming] sections.</param>
+        private void ReadLapTimingFileSectionComplete(MelmevoDataFile.ReadFileSectionCompleteEventArgs e)
+        {
+            if (e.FileSections != null && e.FileSections.Any(s => s.Lines.Any(l => !string.IsNullOrWhiteSpace(l))))
+            {
+                this.OnLoad(e.TheFile.FullName, UseFileSplitInformation.Yes, LoadingInfo.LoadingSplits);
+            }
+            else
+            {
+                this.OnLoad(e.TheFile.FullName, UseFileSplitInformation.No, LoadingInfo.StartFinishWizardRequired);
+            }
+        }
+
+        /// <summary>
+        /// Once the video player is ready, reads the data file and its calculated channels and adds it to the sessions.
+        /// With no path, asks for a data file and takes its timing gates (Yes) or its track as the circuit outline (No).
+        /// </summary>
+        /// <param name="filePath">The data file, or empty to ask for one.</param>
+        /// <param name="useSplitInformation">Whether the file's timing gates are to be used.</param>
+        private void LoadFileWhenInitialized(string filePath, UseFileSplitInformation useSplitInformation)
+        {
+            if (string.IsNullOrEmpty(filePath))
+            {
+                OpenFileDialog dialog = new OpenFileDialog { Filter = (string)Application.Current.Resources["VBOFileFilter"] };
+                if (dialog.ShowDialog(this) != true)
+                {
+                    return;
+                }
+
+                if (useSplitInformation == UseFileSplitInformation.Yes)
+                {
+                    this.LoadingData |= LoadingInfo.LoadingSplits;
+                    Progress.PushStatus((string)Application.Current.Resources["LoadingSplitFile"]);
+                    SplitFile.Load(dialog.FileName, this.Splfile_SplitFileStatusComplete);
+                }
+                else
+                {
+                    this.LoadingData |= LoadingInfo.LoadingTrackOutline;
+                    MelmevoDataFile.Load(dialog.FileName, e => this.Dispatcher.Invoke(() =>
+                    {
+                        if (e.ParsedData != null)
+                        {
+                            this.trackWindow.TrackMapLoaded(new FileData { Data = e.ParsedData });
+                        }
+
+                        this.LoadingData &= ~LoadingInfo.LoadingTrackOutline;
+                    }));
+                }
+
+                return;
+            }
+
+            if (useSplitInformation == UseFileSplitInformation.Yes)
+            {
+                this.LoadingData |= LoadingInfo.LoadingSplits;
+            }
+
+            Progress.PushStatus(Path.GetFileName(filePath));
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                this.loadFileWhenInitializedEvent.WaitOne();
+                this.loadFileWhenInitializedEvent.Set();
+                MelmevoDataFile.Load(filePath, e =>
+                {
+                    this.Events_ProgressChanged(this, new ProgressChangedEventArgs(50, filePath));
+                    FileData fileData = null;
+                    if (e.ParsedData != null)
+                    {
+                        fileData = new FileData { Data = e.ParsedData };
+                        fileData.Calculated = new ExtraCalculatedData(e.ParsedData.CalculatedData);
+                    }
+
+                    this.Events_ProgressChanged(this, new ProgressChangedEventArgs(100, filePath));
+                    this.Dispatcher.Invoke(() => this.FileLoaded(filePath, fileData));
+                });
+            });
+        }
+
+        /// <summary>
+        /// Adds a read data file to the sessions, or reports that it can't be read and goes on with the next.
+        /// </summary>
+        private void FileLoaded(string filePath, FileData fileData)
+        {
+            Progress.PopStatus(Path.GetFileName(filePath));
+            if (fileData == null)
+            {
+                this.LoadingData = LoadingInfo.None;
+                MessageBox.Show((string)Application.Current.Resources["FileFormatNotAvailable"] + Environment.NewLine + filePath, (string)Application.Current.Resources["Error"], MessageBoxButton.OK, MessageBoxImage.Error);
+                this.loadNextFileEvent.Set();
+                return;
+            }
+
+            this.LoadingData |= LoadingInfo.Calculating;
+            this.appFileData.FileData.Add(fileData);
+            if (!Melmevo.LapTiming.BasePoint.Calculated)
+            {
+                CalculateBasePoint(fileData.Data);
+            }
+
+            this.Calc_CalculationsComplete(fileData);
+            this.LoadingData &= ~LoadingInfo.Loading;
+        }
+
+        /// <summary>
+        /// Takes the timing gates read from a data or split file, then brings the waiting session up to date.
+        /// </summary>
+        private void Splfile_SplitFileStatusComplete(SplitFile.LoadCompleteEventArgs e)
+        {
+            this.Dispatcher.Invoke(() =>
+            {
+                Progress.PopStatus((string)Application.Current.Resources["LoadingSplitFile"]);
+                this.LoadingData &= ~LoadingInfo.LoadingSplits;
+                if (e.SplitPoints != null)
+                {
+                    this.NewSplitsLoaded(e.SplitPoints.ToList(), false);
+                }
+
+                if (this.LoadingData.HasFlag(LoadingInfo.UpdateSessionRequired))
+                {
+                    this.LoadingData &= ~LoadingInfo.UpdateSessionRequired;
+                    if (this.sessionDataWindow.NewFileLoaded())
+                    {
+                        this.UpdateCANChannels();
+                    }
+                }
+            });
+        }
+
+        /// <summary>
+        /// Takes new timing gates and finds the laps of the loaded sessions again, with the new gates and gate width.
+        /// </summary>
+        /// <param name="splits">The timing gates.</param>
+        /// <param name="gateWidthChanged">Whether the width of the gates has changed too.</param>
+        private void NewSplitsLoaded(List<SplitPoint> splits, bool gateWidthChanged)
+        {
+            this.appFileData.Splits = new ObservableCollection<SplitPoint>(splits);
+            Global.Instance.Splits = this.appFileData.Splits;
+            this.trackWindow.ClearSplits();
+            if (this.sessionDataWindow.sessionDataControl.Sessions.Any())
+            {
+                this.sessionDataWindow.sessionDataControl.ClearSessionTabs(false);
+                this.sessionDataWindow.NewFileLoaded();
+            }
+        }
+
+        /// <summary>
+        /// Zooms the graph out fully once the pending updates are done; requests made meanwhile give one zoom.
+        /// </summary>
+        private void QueueGraphZoomOut()
+        {
+            this.queueGraphZoomOutCounter++;
+            this.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if (--this.queueGraphZoomOutCounter == 0)
+                {
+                    this.graphWindow.ChartZoom(ChartZoomDirections.Full);
+                }
+            }), DispatcherPriority.ContextIdle);
+        }
+
+        /// <summary>
+        /// Takes the circuit picked in the track database: its name, its timing gates and its outline.
+        /// </summary>
+        private void ChangeCircuitOnTheFly(CircuitSelectionEventArgs e)
+        {
+            this.appFileData.CountryName = e.Circuit.Country;
+            this.appFileData.CircuitName = e.Circuit.Name;
+            this.NewSplitsLoaded(e.Circuit.Splits.ToList(), false);
+            this.trackWindow.RemoveTrackOutline();
+            this.trackWindow.PopulateTrackControl(this.RibbonTrackDatabaseControl.Circuits, e.Circuit.Country, e.Circuit.Name);
+        }
+
+        /// <summary>
+        /// Shows the comments read from a data file.
+        /// </summary>
+        private void File_MelmevoDataFileSectionLoaded(object sender, MelmevoDataFile.ReadFileSectionCompleteEventArgs e)
+        {
+            MelmevoDataFile.ReadFileSectionComplete -= this.File_MelmevoDataFileSectionLoaded;
+            string comments = string.Join(Environment.NewLine, e.FileSections?.SelectMany(s => s.Lines).Where(l => !string.IsNullOrWhiteSpace(l)) ?? Enumerable.Empty<string>());
+            MessageBox.Show(string.IsNullOrEmpty(comments) ? (string)Application.Current.Resources["NoComments"] : comments, e.TheFile.Name, MessageBoxButton.OK, MessageBoxImage.Information);
+        }
+
+        /// <summary>
+        /// Sizes the window to three quarters of the screen's work area, centred.
+        /// </summary>
+        private void On75PercentScreenChecked(object sender, RoutedEventArgs e)
+        {
+            Rect workArea = SystemParameters.WorkArea;
+            this.WindowState = WindowState.Normal;
+            this.Width = workArea.Width * 0.75;
+            this.Height = workArea.Height * 0.75;
+            this.Left = workArea.Left + (workArea.Width - this.Width) / 2;
+            this.Top = workArea.Top + (workArea.Height - this.Height) / 2;
         }
         #endregion Functions/Method
     }
