@@ -470,7 +470,7 @@ namespace CircuitTools
             string softwareGuidePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Documentation", "Circuit Tools Software Guide - English.pdf");
             if (File.Exists(softwareGuidePath))
             {
-                Process.Start(softwareGuidePath);
+                Process.Start(new ProcessStartInfo(softwareGuidePath) { UseShellExecute = true });
             }
         }
 
@@ -592,7 +592,7 @@ namespace CircuitTools
                     {
                         ProcessStartInfo Info = new ProcessStartInfo()
                         {
-                            Arguments = "/C ping 127.0.0.1 -n 4 && \"" + Application.ResourceAssembly.Location + "\" " + restartArguments,
+                            Arguments = "/C ping 127.0.0.1 -n 4 && \"" + Environment.ProcessPath + "\" " + restartArguments,
                             WindowStyle = ProcessWindowStyle.Hidden,
                             CreateNoWindow = true,
                             FileName = "cmd.exe"

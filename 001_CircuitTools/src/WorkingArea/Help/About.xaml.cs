@@ -34,7 +34,7 @@ namespace CircuitTools.AboutBox
 		private void OnLicenseLinkRequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
 		{
 			string exeLocation = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-			Process.Start(Path.Combine(exeLocation, e.Uri.ToString()));
+			Process.Start(new ProcessStartInfo(Path.Combine(exeLocation, e.Uri.ToString())) { UseShellExecute = true });
 		}
 	}
 }
