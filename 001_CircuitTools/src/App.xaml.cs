@@ -37,6 +37,7 @@ namespace CircuitTools
             this.Resources["VidGraphSettings"] = new VidGraphSettings();
             this.Resources["GraphMapSessionVideoSettings"] = new GraphMapSessionVideoSettings();
             Global.Instance.GateWidthMetres = applicationSettings.DefaultGateWidthMetres;
+            Melmevo.Utilities.Win.Progress.StatusPopper = Progress.PopStatus;
 
             new MainWindow().Show();
         }

@@ -23,6 +23,7 @@ using Steema.TeeChart.Styles;
 using Steema.TeeChart.Tools;
 using WpfVirtualEarthControl;
 using Point = Melmevo.Maths.Point;
+using Progress = Melmevo.Utilities.Win.Progress;
 using WPFPoint = System.Windows.Point;
 using SplitType = Melmevo.DataSource.SplitType;
 using FColor = System.Drawing.Color;
@@ -2273,7 +2274,7 @@ namespace CircuitTools
         private void file_SplitFile_SaveComplete(object sender, Melmevo.FileRoutines.Events.SaveCompleteEventArgs e)
         {
             Melmevo.FileRoutines.SplitFile.SaveComplete -= this.file_SplitFile_SaveComplete;
-            Progress.PopStatus((string)Application.Current.Resources["SavingSplitFile"]);
+            Melmevo.Utilities.Win.Progress.PopStatus((string)Application.Current.Resources["SavingSplitFile"]);
         }
 
         private void file_SplitFileStatusComplete(object sender, Melmevo.FileRoutines.SplitFile.LoadCompleteEventArgs e)
