@@ -789,7 +789,8 @@ namespace CircuitTools
         /// With no path, asks for a data file and takes its timing gates (Yes) or its track as the circuit outline (No).
         /// </summary>
         /// <param name="filePath">The data file, or empty to ask for one.</param>
-        /// <param name="useSplitInformation">Whether the file's timing gates are to be used.</param>
+        /// <param name="useSplitInformation">With no path, whether the chosen file gives timing gates (Yes) or the outline (No);
+        /// for a data file the caller has already flagged how its splits are loaded.</param>
         private void LoadFileWhenInitialized(string filePath, UseFileSplitInformation useSplitInformation)
         {
             if (string.IsNullOrEmpty(filePath))
@@ -809,23 +810,11 @@ namespace CircuitTools
                 else
                 {
                     this.LoadingData |= LoadingInfo.LoadingTrackOutline;
-                    MelmevoDataFile.Load(dialog.FileName, e => this.Dispatcher.Invoke(() =>
-                    {
-                        if (e.ParsedData != null)
-                        {
-                            this.trackWindow.TrackMapLoaded(new FileData { Data = e.ParsedData });
-                        }
-
-                        this.LoadingData &= ~LoadingInfo.LoadingTrackOutline;
-                    }));
+                    this.trackWindow.LoadTrackOutline(dialog.FileName);
+                    this.LoadingData &= ~LoadingInfo.LoadingTrackOutline;
                 }
 
                 return;
-            }
-
-            if (useSplitInformation == UseFileSplitInformation.Yes)
-            {
-                this.LoadingData |= LoadingInfo.LoadingSplits;
             }
 
             Progress.PushStatus(Path.GetFileName(filePath));

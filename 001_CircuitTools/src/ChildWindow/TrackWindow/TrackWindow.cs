@@ -99,14 +99,23 @@ namespace CircuitTools
             string fileName = TrackUtilities.CircuitFile(country, circuit);
             if (File.Exists(fileName))
             {
-                MelmevoDataFile.Load(MelmevoDataFile.RequiredChannel.LatLon, MelmevoDataFile.RequiredCalculatedChannel.None, fileName, e =>
-                {
-                    if (e.ParsedData != null)
-                    {
-                        Dispatcher.Invoke(() => TrackMapLoaded(new FileData { Data = e.ParsedData }));
-                    }
-                });
+                LoadTrackOutline(fileName);
             }
+        }
+
+        /// <summary>
+        /// Draws the track of a data file as the circuit outline.
+        /// </summary>
+        /// <param name="fileName">The data file.</param>
+        public void LoadTrackOutline(string fileName)
+        {
+            MelmevoDataFile.Load(MelmevoDataFile.RequiredChannel.LatLon, MelmevoDataFile.RequiredCalculatedChannel.None, fileName, e =>
+            {
+                if (e.ParsedData != null)
+                {
+                    Dispatcher.Invoke(() => TrackMapLoaded(new FileData { Data = e.ParsedData }));
+                }
+            });
         }
 
         public void RemoveTrackOutline()
@@ -152,9 +161,14 @@ namespace CircuitTools
         /// </summary>
         private void UpdateScale()
         {
+            if (scalePanel.Visibility != Visibility.Visible)
+            {
+                return;
+            }
+
             Steema.TeeChart.Axis axis = chartControl.chart.Axes.Bottom;
             double unitsPerPixel = (axis.Maximum - axis.Minimum) / Math.Max(1, axis.IEndPos - axis.IStartPos);
-            if (scalePanel.Visibility != Visibility.Visible || !(unitsPerPixel > 0) || double.IsInfinity(unitsPerPixel))
+            if (!(unitsPerPixel > 0) || double.IsInfinity(unitsPerPixel))
             {
                 return;
             }
