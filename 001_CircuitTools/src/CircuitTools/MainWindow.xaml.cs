@@ -795,7 +795,7 @@ namespace CircuitTools
         {
             if (string.IsNullOrEmpty(filePath))
             {
-                OpenFileDialog dialog = new OpenFileDialog { Filter = (string)Application.Current.Resources["VBOFileFilter"] };
+                OpenFileDialog dialog = new OpenFileDialog { Filter = (string)Application.Current.Resources[useSplitInformation == UseFileSplitInformation.Yes ? "SplitFileFilter" : "VBOFileFilter"] };
                 if (dialog.ShowDialog(this) != true)
                 {
                     return;
@@ -817,12 +817,12 @@ namespace CircuitTools
                 return;
             }
 
-            Progress.PushStatus(Path.GetFileName(filePath));
             System.Threading.Tasks.Task.Run(() =>
             {
                 this.loadFileWhenInitializedEvent.WaitOne();
                 this.loadFileWhenInitializedEvent.Set();
-                MelmevoDataFile.Load(filePath, e =>
+                this.Dispatcher.Invoke(() => Progress.PushStatus(Path.GetFileName(filePath)));
+                MelmevoDataFile.Load(MelmevoDataFile.RequiredChannel.LatLon, MelmevoDataFile.RequiredCalculatedChannel.None, filePath, e =>
                 {
                     this.Events_ProgressChanged(this, new ProgressChangedEventArgs(50, filePath));
                     FileData fileData = null;
@@ -854,7 +854,7 @@ namespace CircuitTools
 
             this.LoadingData |= LoadingInfo.Calculating;
             this.appFileData.FileData.Add(fileData);
-            if (!Melmevo.LapTiming.BasePoint.Calculated)
+            if (!Melmevo.LapTiming.BasePoint.Calculated || this.appFileData.FileData.Count == 1)
             {
                 CalculateBasePoint(fileData.Data);
             }

@@ -95,7 +95,8 @@ namespace CircuitTools
 			aviFilePathTimer.Tick += OnAviFilePathTimerTick;
 			VideoPreviewBox.Volume = 0.25;
 
-			originalSplits = new ObservableCollection<SplitPoint>(Global.Instance.Splits);
+			originalSplits = Global.Instance.Splits;
+			Global.Instance.Splits = new ObservableCollection<SplitPoint>(originalSplits);
 			basePointLatitude = BasePoint.Latitude;
 			basePointLongitude = BasePoint.Longitude;
 			basePointAltitude = BasePoint.Altitude;
