@@ -90,6 +90,8 @@ namespace CircuitTools
                 return;
             }
 
+            System.Windows.Data.BindingOperations.GetBindingExpression((RadioButton)sender, RadioButton.IsCheckedProperty).UpdateSource();
+
             if (Countries.Any() && Countries[0].SplitFiles.Any())
             {
                 if (Countries[0].SplitFiles[0].Splits.Any(s => s.Type == SplitType.StartFinish))

@@ -30,20 +30,18 @@ namespace Melmevo.DataSource
         }
 
         /// <summary>
-        /// A gate of its own width, located by its earth-centred position (taken at the base point's altitude).
+        /// A gate located by its earth-centred position (taken at the base point's altitude).
         /// </summary>
         /// <param name="latitude">The latitude of the gate's point</param>
         /// <param name="longitude">The longitude of the gate's point</param>
         /// <param name="latitudeMinus10">The latitude ten samples before</param>
         /// <param name="longitudeMinus10">The longitude ten samples before</param>
-        /// <param name="gateWidthMetres">The whole width of the gate in metres</param>
+        /// <param name="gateWidthMetres">Not kept: lap timing makes every gate twice Global.Instance.GateWidthMetres wide as it is when the gates are built</param>
         /// <param name="type">The kind of gate</param>
         /// <param name="name">The gate's name</param>
         public static SplitPoint GetEcefSplitPoint(LatitudeMinutes latitude, LongitudeMinutes longitude, LatitudeMinutes latitudeMinus10, LongitudeMinutes longitudeMinus10, double gateWidthMetres, SplitType type, string name)
         {
-            SplitPoint split = new SplitPoint(type, name, longitude, latitude, longitudeMinus10, latitudeMinus10, EcefPoint.FromLatLong(latitude, longitude, BasePoint.Altitude));
-            split.GateWidthMetres = gateWidthMetres;
-            return split;
+            return new SplitPoint(type, name, longitude, latitude, longitudeMinus10, latitudeMinus10, EcefPoint.FromLatLong(latitude, longitude, BasePoint.Altitude));
         }
 
         public SplitType Type { get; }
@@ -68,11 +66,6 @@ namespace Melmevo.DataSource
         /// set by LapTiming.CalculateVirtualGateInformation.
         /// </summary>
         public EastNorthPoint GateStartPoint { get; internal set; }
-
-        /// <summary>
-        /// The whole width of a gate that has its own, or null for a gate that takes Global.Instance.GateWidthMetres.
-        /// </summary>
-        internal double? GateWidthMetres { get; private set; }
 
         public override string ToString()
         {

@@ -15,13 +15,13 @@ namespace Melmevo.LapTiming
         private static Gate[] gates = new Gate[0];
 
         /// <summary>
-        /// Builds the gates of Global.Instance.Splits about the base point. A gate made by SplitPoint.GetEcefSplitPoint
-        /// keeps its own width, any other takes twice Global.Instance.GateWidthMetres. No gate has been crossed yet.
+        /// Builds the gates of Global.Instance.Splits about the base point, each twice Global.Instance.GateWidthMetres wide.
+        /// No gate has been crossed yet.
         /// </summary>
         public static void CalculateVirtualGateInformation()
         {
             double width = Global.Instance.GateWidthMetres * 2;
-            gates = Global.Instance.Splits.Select(s => new Gate(s, s.GateWidthMetres ?? width)).ToArray();
+            gates = Global.Instance.Splits.Select(s => new Gate(s, width)).ToArray();
         }
 
         /// <summary>

@@ -58,7 +58,7 @@ namespace CircuitTools.Tests
         [Fact]
         public void CrossingsTooSoonTooSlowBackwardsOrWideAreNotCounted()
         {
-            // Two gates across a road heading North: the start at 0 m (plain, 2 x 20 m wide), the finish 3 m on (its own 10 m).
+            // Two gates across a road heading North, both 2 x 20 m wide: the start at 0 m (plain), the finish 3 m on (made 10 m wide).
             Global.Instance.GateWidthMetres = 20;
             SplitPoint start = new SplitPoint(SplitType.Start, "S", At(0, 0).Longitude, At(0, 0).Latitude, At(0, -10).Longitude, At(0, -10).Latitude, null);
             SplitPoint finish = SplitPoint.GetEcefSplitPoint(At(0, 3).Latitude, At(0, 3).Longitude, At(0, -7).Latitude, At(0, -7).Longitude, 10, SplitType.Finish, "F");
@@ -69,12 +69,15 @@ namespace CircuitTools.Tests
             Assert.Equal(new[] { 9.6, 9.9 }, both.Select(r => Math.Round(r.InterpolatedValues[0], 6)));
 
             Assert.Empty(Pass(13, 0));
-            Assert.Equal(new[] { start }, Pass(16, 8).Select(r => r.Split));
+            Assert.Equal(new[] { start, finish }, Pass(16, 8).Select(r => r.Split));
             BasePoint.ResetOldGateTimes();
             Assert.Equal(new[] { start, finish }, Pass(17, 0).Select(r => r.Split));
             Assert.Empty(Pass(30, 0, speed: 10));
             Assert.Empty(Pass(40, 0, backwards: true));
             Assert.Empty(Pass(50, 21));
+            Global.Instance.GateWidthMetres = 25;
+            Start(finish, start);
+            Assert.Equal(new[] { start, finish }, Pass(60, 21).Select(r => r.Split));
         }
 
         [Fact]

@@ -82,11 +82,11 @@ namespace CircuitTools
 
         #region Print export handler
         /// <summary>
-        /// Copies the laps tables to the clipboard for printing: every session's, or the selected one's.
+        /// Copies the laps tables to the clipboard for printing: the selected session's, or every session's.
         /// </summary>
-        public override void Print(bool all)
+        public override void Print(bool current)
         {
-            if (all)
+            if (!current)
             {
                 DataGridPrintAndExport.Print(sessionDataControl.tabControl.Items);
             }
@@ -97,11 +97,11 @@ namespace CircuitTools
         }
 
         /// <summary>
-        /// Copies the laps tables to the clipboard for exporting: every session's, or the selected one's.
+        /// Copies the laps tables to the clipboard for exporting: the selected session's, or every session's.
         /// </summary>
-        public override void Export(bool all)
+        public override void Export(bool current)
         {
-            if (all)
+            if (!current)
             {
                 DataGridPrintAndExport.Export(sessionDataControl.tabControl.Items);
             }
