@@ -88,7 +88,7 @@ namespace Steema.TeeChart
         public event PaintChartEventHandler BeforeDraw;
 
         /// <summary>
-        /// Raised after the user zoomed with the mouse.
+        /// Raised after the user zoomed with the mouse, and after ZoomPercent.
         /// </summary>
         public event EventHandler Zoomed;
 
@@ -202,6 +202,11 @@ namespace Steema.TeeChart
             {
                 this.Invalidate();
             }
+        }
+
+        internal void OnZoomed()
+        {
+            this.Zoomed?.Invoke(this, EventArgs.Empty);
         }
 
         internal void OnUndoneZoom()
@@ -525,7 +530,7 @@ namespace Steema.TeeChart
         }
 
         /// <summary>
-        /// Zooms around the centre of the axes: 100 keeps the range, above 100 zooms in, below zooms out.
+        /// Zooms around the centre of the axes (100 keeps the range, above 100 zooms in, below zooms out) and raises Zoomed.
         /// </summary>
         public void ZoomPercent(double percent)
         {
@@ -535,6 +540,8 @@ namespace Steema.TeeChart
                 double half = 0.5 * (axis.Maximum - axis.Minimum) * 100 / percent;
                 axis.SetMinMax(centre - half, centre + half);
             }
+
+            this.chart.OnZoomed();
         }
     }
 
