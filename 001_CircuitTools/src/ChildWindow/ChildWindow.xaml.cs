@@ -83,6 +83,10 @@ namespace CircuitTools
             InitializeComponent();
             this.Ribbon = Ribbon;
 
+            System.Windows.Controls.Button resizePane = CreateButton("resizePane", "ResizePane", "TrackWindow");
+            resizePane.Click += (a, b) => ((MainWindow)Application.Current.MainWindow).ResizePaneButtonOnClick(a, b);
+            ButtonPanel.Children.Add(resizePane);
+
             ApplicationSettings applicationSettings = (ApplicationSettings)Application.Current.Resources["ApplicationSettings"];
             applicationSettings.ChildWindows.Add(this);
         }
