@@ -49,6 +49,8 @@ namespace CircuitTools
             theContent.Children.Add(chartControl);
             ChildContent = chartControl;
             AddWindowButtons();
+            ShowScale(AppSettings.ShowCircuitTrackScale);
+            CentreOnVehicle(AppSettings.CentreOnVehicle);
 
             KeyDown += (sender, e) => chartControl.CheckKeyPressed(ref e);
         }
@@ -138,7 +140,7 @@ namespace CircuitTools
         }
 
         /// <summary>
-        /// Keeps the map centred on the datum lap's position at the cursor, or not.
+        /// Keeps the map centred on the datum lap's position at the cursor (the first run's when no lap is the datum), or not.
         /// </summary>
         public void CentreOnVehicle(bool centre)
         {
@@ -146,13 +148,14 @@ namespace CircuitTools
         }
 
         /// <summary>
-        /// Redraws the laps shown, e.g. after the units have changed.
+        /// Redraws the laps shown and the split markers, e.g. after the units have changed.
         /// </summary>
         public void RefreshChart()
         {
             if (hasSessionData)
             {
                 chartControl.RefreshSession();
+                chartControl.ShowSplits();
             }
         }
 
@@ -221,7 +224,8 @@ namespace CircuitTools
         }
 
         /// <summary>
-        /// Moves each lap's marker to its position at the cursor, and centres the map on the datum lap if asked.
+        /// Moves each lap's marker to its position at the cursor, and centres the map on the datum lap (or the first run when
+        /// no lap is the datum) if asked.
         /// </summary>
         public override void GraphCursorChanged(DataInUse data, bool scrubbing)
         {
@@ -231,7 +235,7 @@ namespace CircuitTools
             {
                 MelmevoDataFile.File.Data fileData = session.FileInfo.Data.Data;
                 positions[session.SessionNumber] = Helper.GetLatLongPoint(fileData.LatitudeMinutes[session.EndIndex], fileData.LongitudeMinutes[session.EndIndex], AppSettings.DistanceUnits);
-                if (session.Lap != null && session.Lap.Datum)
+                if ((session.Lap != null && session.Lap.Datum) || datumLapIndex < 0)
                 {
                     datumLapIndex = session.SessionNumber;
                 }
