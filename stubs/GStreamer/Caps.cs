@@ -1,8 +1,7 @@
-// Stand-in for gstreamer-sharp (Gst; not served by any package registry): media capabilities ("video/x-raw,
-// width=(int)1280, framerate=(fraction)30/1") held as named structures of fields, and fractions.
+// Stand-in for gstreamer-sharp (Gst; not served by any package registry): media capabilities (a media type such as
+// "video/x-raw", or "ANY") held as named structures of fields set through SetField, and fractions.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 
 namespace Gst
@@ -19,22 +18,14 @@ namespace Gst
             new List<KeyValuePair<string, Dictionary<string, object>>>();
 
         /// <summary>
-        /// Creates capabilities from their text: structures separated by ';', each "name, field=(type)value, ...";
-        /// "ANY" and "EMPTY" hold no structure.
+        /// Creates capabilities from their text: a media type, one structure with no fields; "ANY" holds no structure.
         /// </summary>
         /// <param name="description">The text.</param>
         public Caps(string description)
         {
-            foreach (string text in description.Split(';').Select(s => s.Trim()).Where(s => s.Length > 0 && s != "ANY" && s != "EMPTY"))
+            if (description != "ANY")
             {
-                string[] parts = text.Split(',');
-                var fields = new Dictionary<string, object>();
-                foreach (string[] field in parts.Skip(1).Select(p => p.Split(new[] { '=' }, 2)).Where(f => f.Length == 2))
-                {
-                    fields[field[0].Trim()] = ParseValue(field[1].Trim());
-                }
-
-                this.structures.Add(new KeyValuePair<string, Dictionary<string, object>>(parts[0].Trim(), fields));
+                this.structures.Add(new KeyValuePair<string, Dictionary<string, object>>(description, new Dictionary<string, object>()));
             }
         }
 
@@ -76,32 +67,6 @@ namespace Gst
             object value = null;
             this.structures.FirstOrDefault().Value?.TryGetValue(field, out value);
             return value;
-        }
-
-        /// <summary>
-        /// Reads a field value: "(int)5", "(fraction)30/1", a number, or text.
-        /// </summary>
-        /// <param name="text">The value text.</param>
-        /// <returns>An int, a <see cref="Fraction"/>, a double or a string.</returns>
-        private static object ParseValue(string text)
-        {
-            if (text.StartsWith("(", StringComparison.Ordinal) && text.Contains(")"))
-            {
-                text = text.Substring(text.IndexOf(')') + 1).Trim();
-            }
-
-            string[] ratio = text.Split('/');
-            if (ratio.Length == 2 && int.TryParse(ratio[0], out int numerator) && int.TryParse(ratio[1], out int denominator))
-            {
-                return new Fraction(numerator, denominator);
-            }
-
-            if (int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out int integer))
-            {
-                return integer;
-            }
-
-            return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double real) ? (object)real : text.Trim('"');
         }
     }
 
