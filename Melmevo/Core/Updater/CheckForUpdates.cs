@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -53,7 +52,7 @@ namespace Melmevo.Core.Updater
         }
 
         /// <summary>
-        /// The address of the update feed: a file path or a URL. By default the feed file next to the program.
+        /// The address of the update feed: a file path. By default the feed file next to the program.
         /// </summary>
         public static string FeedAddress { get; set; } = Path.Combine(AppContext.BaseDirectory, "UpdateFeed.xml");
 
@@ -97,18 +96,7 @@ namespace Melmevo.Core.Updater
             try
             {
                 Uri address = new Uri(FeedAddress);
-                XDocument feed;
-                if (address.IsFile)
-                {
-                    feed = XDocument.Load(address.LocalPath);
-                }
-                else
-                {
-                    using (HttpClient client = new HttpClient())
-                    {
-                        feed = XDocument.Parse(client.GetStringAsync(address).GetAwaiter().GetResult());
-                    }
-                }
+                XDocument feed = XDocument.Load(address.LocalPath);
 
                 foreach (XAttribute download in feed.Descendants().Attributes("address"))
                 {
