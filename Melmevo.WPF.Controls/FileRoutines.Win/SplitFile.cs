@@ -14,25 +14,20 @@ namespace Melmevo.FileRoutines.Win
         private const string Filter = "Split files (*.spl)|*.spl|Data files (*.vbo)|*.vbo|All files (*.*)|*.*";
 
         /// <summary>
-        /// Reads the gates of the given file, or of a file the user picks when the path is null, and raises LoadComplete;
-        /// its SplitPoints are null when the user cancels or the file holds no gates.
+        /// Reads the gates of a file the user picks and raises LoadComplete; its SplitPoints are null when the user
+        /// cancels or the file holds no gates.
         /// </summary>
-        /// <param name="path">The split or data file to read, or null to ask the user</param>
+        /// <param name="path">Not used (the caller passes null): the user picks the file</param>
         public static void Load(string path)
         {
-            if (path == null)
+            OpenFileDialog dialog = new OpenFileDialog { Filter = Filter };
+            if (dialog.ShowDialog() != true)
             {
-                OpenFileDialog dialog = new OpenFileDialog { Filter = Filter };
-                if (dialog.ShowDialog() != true)
-                {
-                    FileRoutines.SplitFile.OnLoadComplete(new FileRoutines.SplitFile.LoadCompleteEventArgs(null));
-                    return;
-                }
-
-                path = dialog.FileName;
+                FileRoutines.SplitFile.OnLoadComplete(new FileRoutines.SplitFile.LoadCompleteEventArgs(null));
+                return;
             }
 
-            FileRoutines.SplitFile.Load(path, FileRoutines.SplitFile.OnLoadComplete);
+            FileRoutines.SplitFile.Load(dialog.FileName, FileRoutines.SplitFile.OnLoadComplete);
         }
 
         /// <summary>

@@ -78,26 +78,6 @@ namespace Fluent
         /// </summary>
         public static readonly DependencyProperty KeysProperty = DependencyProperty.RegisterAttached(
             "Keys", typeof(string), typeof(KeyTip), new FrameworkPropertyMetadata(null));
-
-        /// <summary>
-        /// Gets the keys of a control's key tip.
-        /// </summary>
-        /// <param name="element">The control.</param>
-        /// <returns>The keys.</returns>
-        public static string GetKeys(DependencyObject element)
-        {
-            return (string)element.GetValue(KeysProperty);
-        }
-
-        /// <summary>
-        /// Sets the keys of a control's key tip.
-        /// </summary>
-        /// <param name="element">The control.</param>
-        /// <param name="value">The keys.</param>
-        public static void SetKeys(DependencyObject element, string value)
-        {
-            element.SetValue(KeysProperty, value);
-        }
     }
 
     /// <summary>

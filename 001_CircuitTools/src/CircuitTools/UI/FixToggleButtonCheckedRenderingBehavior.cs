@@ -12,16 +12,6 @@ namespace CircuitTools
         public static readonly DependencyProperty IsActiveProperty = DependencyProperty.RegisterAttached(
             "IsActive", typeof(bool), typeof(FixToggleButtonCheckedRenderingBehavior), new PropertyMetadata(false, OnIsActiveChanged));
 
-        public static bool GetIsActive(DependencyObject element)
-        {
-            return (bool)element.GetValue(IsActiveProperty);
-        }
-
-        public static void SetIsActive(DependencyObject element, bool value)
-        {
-            element.SetValue(IsActiveProperty, value);
-        }
-
         private static void OnIsActiveChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             if (!(d is ToggleButton button))
