@@ -2176,6 +2176,7 @@ namespace CircuitTools
             // Set all that good stuff
             this.chart.Axes.Left.SetMinMax(min.Y, max.Y);
             this.SetXAxisMinMax(ConvertXPositionToStandardUnits(min.X), ConvertXPositionToStandardUnits(max.X));
+            this.SyncXAxisLimitsWithChart();
         }
 
         /// <summary>
