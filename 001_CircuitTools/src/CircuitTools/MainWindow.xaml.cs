@@ -117,7 +117,7 @@ namespace CircuitTools
 
         Dictionary<string, Size> paneSizes = new Dictionary<string, Size>();
 
-        Dictionary<string, Tuple<RowDefinitionCollection, ColumnDefinitionCollection>> splitterSizes = new Dictionary<string, Tuple<RowDefinitionCollection, ColumnDefinitionCollection>>();
+        Dictionary<string, Tuple<List<GridLength>, List<GridLength>>> splitterSizes = new Dictionary<string, Tuple<List<GridLength>, List<GridLength>>>();
 
         private WindowLayouts? previousLayout = null;
 

@@ -665,13 +665,7 @@ namespace CircuitTools
             }
 
             BindingFlags flags = BindingFlags.DeclaredOnly | BindingFlags.NonPublic | BindingFlags.Instance;
-            var panelField = this.GetType().GetFields(flags).FirstOrDefault(x => x.FieldType.FullName != null && x.FieldType.FullName.StartsWith($"CircuitTools.Layouts.{appSettings.CurrentLayout}"));
-            if (panelField == null)
-            {
-                return;
-            }
-
-            if (!(panelField.GetValue(this) is Control panel))
+            if (!(this.mainGrid.Children[0] is Control panel))
             {
                 return;
             }
@@ -679,8 +673,8 @@ namespace CircuitTools
             bool isExpanded = paneSizes.Any();
             var panelChildren = panel.GetType().GetFields(flags).Where(f => f.FieldType == typeof(Grid)).ToList();
 
-            double pWidth = parents.Max(x => x.ActualWidth);
-            double pHeight = parents.Max(x => x.ActualHeight);
+            double pWidth = panel.ActualWidth;
+            double pHeight = panel.ActualHeight;
 
             foreach (var pChild in panelChildren)
             {
@@ -702,10 +696,10 @@ namespace CircuitTools
                         pGrid.Visibility = Visibility.Collapsed;
                     }
 
-                    var rows = pGrid.RowDefinitions;
-                    var columns = pGrid.ColumnDefinitions;
+                    var rows = pGrid.RowDefinitions.Select(x => x.Height).ToList();
+                    var columns = pGrid.ColumnDefinitions.Select(x => x.Width).ToList();
 
-                    splitterSizes.Add(pGrid.Name, new Tuple<RowDefinitionCollection, ColumnDefinitionCollection>(rows, columns));
+                    splitterSizes.Add(pGrid.Name, new Tuple<List<GridLength>, List<GridLength>>(rows, columns));
                     foreach (var row in pGrid.RowDefinitions)
                     {
                         row.Height = new GridLength();
@@ -719,16 +713,16 @@ namespace CircuitTools
 
                 for (int c = 0; c < splitterSizes[pGrid.Name].Item1.Count; c++)
                 {
-                    pGrid.RowDefinitions[c].Height = splitterSizes[pGrid.Name].Item1[c].Height;
+                    pGrid.RowDefinitions[c].Height = splitterSizes[pGrid.Name].Item1[c];
                 }
 
                 for (int r = 0; r < splitterSizes[pGrid.Name].Item2.Count; r++)
                 {
-                    pGrid.ColumnDefinitions[r].Width = splitterSizes[pGrid.Name].Item2[r].Width;
+                    pGrid.ColumnDefinitions[r].Width = splitterSizes[pGrid.Name].Item2[r];
                 }
 
-                pGrid.Height = paneSizes[pGrid.Name].Height;
-                pGrid.Width = paneSizes[pGrid.Name].Width;
+                pGrid.Height = double.NaN;
+                pGrid.Width = double.NaN;
                 pGrid.Visibility = Visibility.Visible;
             }
 
