@@ -265,16 +265,23 @@ namespace Steema.TeeChart
         }
 
         /// <summary>
-        /// Draws the chart into a bitmap of its size.
+        /// Draws the chart into a bitmap of its size, or of 800 x 600 pixels while it has no size (never laid out).
         /// </summary>
         internal Bitmap ToBitmap()
         {
+            Size size = this.Size;
+            if (this.Width == 0 || this.Height == 0)
+            {
+                this.Size = new Size(800, 600);
+            }
+
             var bitmap = new Bitmap(this.Width, this.Height);
             using (Graphics g = Graphics.FromImage(bitmap))
             {
                 this.Draw(g);
             }
 
+            this.Size = size;
             return bitmap;
         }
 
