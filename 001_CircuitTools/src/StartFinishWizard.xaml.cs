@@ -369,7 +369,7 @@ namespace CircuitTools
             IList<CountryInfo> databaseCountries = Countries.ToList();
             int lapCount;
             bool success = GetCircuit(getAllCircuits, filedata, ref databaseCountries, out position, out lapCount, out fastestLapTime, out fastestLapDistance, out fastestLapStartIndex, out fastestLapEndIndex);
-            Countries = new ObservableCollection<CountryInfo>(databaseCountries);
+            Countries = new ObservableCollection<CountryInfo>(databaseCountries.Any() ? databaseCountries : Countries);
 
             return success;
         }
@@ -2043,11 +2043,11 @@ namespace CircuitTools
                                 this.RemoveSplit(SplitType.Finish);
                             }
 
-                            if (split != null)
+                            if (split != null && !Countries[0].SplitFiles[0].Splits.Contains(split))
                             {
                                 Countries[0].SplitFiles[0].Splits.Add(split);
                             }
-                            else
+                            else if (split == null)
                             {
                                 Countries[0].SplitFiles[0].Splits.Add(SplitPoint.GetEcefSplitPoint(
                                     (LatitudeMinutes)ChartPoints[index].LatitudeY,

@@ -247,7 +247,7 @@ namespace CircuitTools
                 Environment.GetCommandLineArgs().Skip(1).Where
                 (
                     p => File.Exists(p) && ((Helper.GetFileFormat(p) == FileFormat.VBO) || (Helper.GetFileFormat(p) == FileFormat.DBN))
-                )
+                ).Select(Path.GetFullPath)
             );
 
             // Don't want to show release in the title

@@ -676,7 +676,7 @@ namespace CircuitTools
                     {
                         foreach (Lap mainDataLap in this.MainSessionData)
                         {
-                            if (mainDataLap.Splits[splitNum - 1] == lap.Splits[splitNum - 1])
+                            if (mainDataLap.Splits[splitNum - 1]?.StartTime == lap.Splits[splitNum - 1]?.StartTime)
                             {
                                 lap = mainDataLap;
                                 break;

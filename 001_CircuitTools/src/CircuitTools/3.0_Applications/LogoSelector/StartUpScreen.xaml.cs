@@ -99,7 +99,11 @@ namespace CircuitTools
         /// <param name="configuration">The configuration.</param>
         public StartupScreen(ConfigurationTypes configuration)
         {
-            this.Activated += this.LookForUpdates;
+            if (Properties.Settings.Default.CheckForUpdatesAutomatically)
+            {
+                this.Activated += this.LookForUpdates;
+            }
+
             this.Configuration = configuration;
             this.InitializeComponent();
             this.RecentFilesList = new List<RecentFiles>();
