@@ -32,14 +32,15 @@ namespace Melmevo.Core
         }
 
         /// <summary>
-        /// Compares two values: equal when they are no more than the tolerance apart.
+        /// Compares two values: equal when they are no more than the tolerance apart, otherwise Greater when the second
+        /// value is greater than the first and Smaller when it is smaller.
         /// </summary>
         public static ValueIs Compare(double a, double b, double tolerance)
         {
             if (Math.Abs(a - b) <= tolerance || a.Equals(b))
                 return ValueIs.Equal;
 
-            return a > b ? ValueIs.Greater : ValueIs.Smaller;
+            return b > a ? ValueIs.Greater : ValueIs.Smaller;
         }
 
         /// <summary>

@@ -77,7 +77,7 @@ namespace Melmevo.FileRoutines
         /// </summary>
         public static void Load(RequiredChannel channels, RequiredCalculatedChannel calculatedChannels, string path, Action<LoadCompleteEventArgs> callback)
         {
-            ParsedData parsedData = ReadOrNull(() => DataFileReader.Parse(path, true, true, loadCancellation.Token));
+            ParsedData parsedData = ReadOrNull(() => DataFileReader.Parse(path, true, true, CancellationToken.None));
             if (parsedData != null && channels == RequiredChannel.LatLon && (parsedData.Data.LatitudeMinutes == null || parsedData.Data.LongitudeMinutes == null))
             {
                 parsedData = null;
@@ -109,7 +109,7 @@ namespace Melmevo.FileRoutines
         }
 
         /// <summary>
-        /// Stops the loads under way; each still calls back, with no parsed data.
+        /// Stops the loads under way that Load(path, callback) started; each still calls back, with no parsed data.
         /// </summary>
         public static void CancelLoad()
         {

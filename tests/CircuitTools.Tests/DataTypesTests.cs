@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Melmevo.Core;
 using Melmevo.DataTypes;
 using Melmevo.Utilities;
 using Xunit;
@@ -36,6 +37,14 @@ namespace CircuitTools.Tests
             Assert.Equal(3, new double[] { 5, 1, 3 }.Median());
             Assert.Equal(2.5, new double[] { 4, 1, 3, 2 }.Median());
             Assert.True(double.IsNaN(new double[0].Median()));
+        }
+
+        [Fact]
+        public void CompareSaysHowTheSecondValueStandsToTheFirst()
+        {
+            Assert.Equal(ValueIs.Greater, Maths.Compare(1, 2, 1e-11));
+            Assert.Equal(ValueIs.Smaller, Maths.Compare(2, 1, 1e-11));
+            Assert.Equal(ValueIs.Equal, Maths.Compare(1, 1 + 1e-12, 1e-11));
         }
 
         [Fact]

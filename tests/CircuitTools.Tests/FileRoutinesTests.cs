@@ -168,10 +168,14 @@ namespace CircuitTools.Tests
         public void CancelLoadStillCallsEveryLoadBack()
         {
             string path = this.WriteVbo("big.vbo", string.Empty, Enumerable.Repeat(Rows[0], 100000).ToArray());
+            MelmevoDataFile.ParsedData chosen = null;
+            Task chosenLoad = Task.Run(() => MelmevoDataFile.Load(MelmevoDataFile.RequiredChannel.LatLon, MelmevoDataFile.RequiredCalculatedChannel.None, path, e => chosen = e.ParsedData));
+            SpinWait.SpinUntil(() => chosenLoad.Status == TaskStatus.Running, 5000);
             List<Task<MelmevoDataFile.ParsedData>> loads = Enumerable.Range(0, 3).Select(i => LoadAsync(path)).ToList();
             MelmevoDataFile.CancelLoad();
-            Assert.True(Task.WaitAll(loads.ToArray(), 10000));
+            Assert.True(Task.WaitAll(loads.Append(chosenLoad).ToArray(), 10000));
             Assert.All(loads, l => Assert.Null(l.Result));
+            Assert.NotNull(chosen);
         }
 
         [Theory]

@@ -375,8 +375,8 @@ namespace CircuitTools
         }
         public void SendGraphLimits()
         {
-            double minX = chartControl.chart.Axes.Bottom.Minimum;
-            double maxX = chartControl.chart.Axes.Bottom.Maximum;
+            double minX = chartControl.XAxisMinimum;
+            double maxX = chartControl.XAxisMaximum;
             SendGraphLimits(new GraphLimitsEventArgs(minX, maxX));
         }
 
