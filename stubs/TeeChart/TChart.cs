@@ -564,7 +564,7 @@ namespace Steema.TeeChart
     }
 
     /// <summary>
-    /// Prints the chart, scaled to fit the page.
+    /// Prints the chart, scaled to fit the page (at 800 x 600 pixels while it has no size, as ToBitmap).
     /// </summary>
     public class Printer
     {
@@ -573,10 +573,17 @@ namespace Steema.TeeChart
             this.PrintDocument.PrintPage += (sender, e) =>
             {
                 Rectangle page = e.MarginBounds;
+                Size size = chart.Size;
+                if (chart.Width == 0 || chart.Height == 0)
+                {   // Not laid out: print at the size an export uses
+                    chart.Size = new Size(800, 600);
+                }
+
                 float scale = Math.Min(page.Width / (float)chart.Width, page.Height / (float)chart.Height);
                 e.Graphics.TranslateTransform(page.Left, page.Top);
                 e.Graphics.ScaleTransform(scale, scale);
                 chart.Draw(e.Graphics);
+                chart.Size = size;
             };
         }
 

@@ -331,7 +331,7 @@ namespace CircuitTools
         /// <summary>
         /// Gets the position of the cursor in percent.
         /// </summary> 
-        private double PositionPercentage => 100 * (chartControl.CursorXValue - chartControl.chart.Axes.Bottom.Minimum) / (chartControl.chart.Axes.Bottom.Maximum - chartControl.chart.Axes.Bottom.Minimum);
+        private double PositionPercentage => 100 * (chartControl.CursorXValue - chartControl.XAxisMinimum) / (chartControl.XAxisMaximum - chartControl.XAxisMinimum);
 
 
         /// <summary>

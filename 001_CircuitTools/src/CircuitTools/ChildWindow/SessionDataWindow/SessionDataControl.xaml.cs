@@ -608,7 +608,7 @@ namespace CircuitTools
             if (this.ApplicationSettings.ShowUnfinishedLaps && lapData != null && !lapData.Finalised)
             {
                 i--;
-                this.FinaliseLap(fileData, lapData, i, (double)currentTime, (double)currentDistance);
+                this.FinaliseLap(fileData, lapData, i, (double)fileDataCalculatedElapsedTimeSeconds[i] - startToFinishStartTime, (double)fileDataCalculatedDistanceMetres[i] - startToFinishStartDistance);
                 this.FinaliseSplit(lapData.Splits[splitNumber], i, null, null);
                 lapsData.Add(lapData);
             }

@@ -2273,6 +2273,7 @@ namespace CircuitTools
                             }
 
                             this.SetXAxisMinMax(positionMinimum, positionMaximum);
+                            this.SyncXAxisLimitsWithChart();
                         }
 
                         break;
@@ -2879,7 +2880,7 @@ namespace CircuitTools
                                     {
                                         if (Maths.Compare(channel.XValues[i], this.cursor.XValue, 1e-11) != ValueIs.Greater)
                                         {
-                                            int j = i + (int)ConvertXPositionToCurrentUnits(moveBy);
+                                            int j = i + (int)moveBy;
                                             while (j >= 0 && j < channel.XValues.Count && channel.XValues[j] == channel.XValues[i])
                                             {
                                                 j += moveBy > 0 ? 1 : -1;
