@@ -265,9 +265,9 @@ namespace Steema.TeeChart
         }
 
         /// <summary>
-        /// Draws the chart into a bitmap of its size, or of 800 x 600 pixels while it has no size (never laid out).
+        /// Gives the chart 800 x 600 pixels while it has no size (never laid out), to draw it; returns the size to put back.
         /// </summary>
-        internal Bitmap ToBitmap()
+        internal Size SizeForDrawing()
         {
             Size size = this.Size;
             if (this.Width == 0 || this.Height == 0)
@@ -275,6 +275,15 @@ namespace Steema.TeeChart
                 this.Size = new Size(800, 600);
             }
 
+            return size;
+        }
+
+        /// <summary>
+        /// Draws the chart into a bitmap of its size, or of 800 x 600 pixels while it has no size (never laid out).
+        /// </summary>
+        internal Bitmap ToBitmap()
+        {
+            Size size = this.SizeForDrawing();
             var bitmap = new Bitmap(this.Width, this.Height);
             using (Graphics g = Graphics.FromImage(bitmap))
             {
@@ -573,12 +582,7 @@ namespace Steema.TeeChart
             this.PrintDocument.PrintPage += (sender, e) =>
             {
                 Rectangle page = e.MarginBounds;
-                Size size = chart.Size;
-                if (chart.Width == 0 || chart.Height == 0)
-                {   // Not laid out: print at the size an export uses
-                    chart.Size = new Size(800, 600);
-                }
-
+                Size size = chart.SizeForDrawing();
                 float scale = Math.Min(page.Width / (float)chart.Width, page.Height / (float)chart.Height);
                 e.Graphics.TranslateTransform(page.Left, page.Top);
                 e.Graphics.ScaleTransform(scale, scale);
