@@ -41,7 +41,7 @@ namespace Melmevo.DataTypes
 
         public bool Equals(Range<T> other)
         {
-            return EqualityComparer<T>.Default.Equals(this.Min, other.Min) && EqualityComparer<T>.Default.Equals(this.Max, other.Max);
+            return this.isSet == other.isSet && EqualityComparer<T>.Default.Equals(this.Min, other.Min) && EqualityComparer<T>.Default.Equals(this.Max, other.Max);
         }
 
         public override bool Equals(object obj)

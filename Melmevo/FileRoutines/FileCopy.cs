@@ -41,7 +41,8 @@ namespace Melmevo.FileRoutines
 
         /// <summary>
         /// Raised when a file failed (the handler sets UserAction, honoured once it returns), and once at the end:
-        /// when all is copied or after Abort (Cancelled). Nothing is raised after the handler chose Abort.
+        /// when all is copied, after Abort (Cancelled), or when the copy stops on an error outside a file's copy
+        /// (Cancelled, with that Error). Nothing is raised after the handler chose Abort.
         /// </summary>
         public event EventHandler<FileCopyCompletedEventArgs> Completed;
 
@@ -51,7 +52,17 @@ namespace Melmevo.FileRoutines
         public void CopyFileGroups(List<IEnumerable<string>> groups, string destinationFolder)
         {
             SynchronizationContext context = SynchronizationContext.Current ?? new SynchronizationContext();
-            Task.Run(() => this.Copy(groups, destinationFolder, context));
+            Task.Run(() =>
+            {
+                try
+                {
+                    this.Copy(groups, destinationFolder, context);
+                }
+                catch (Exception error)
+                {
+                    context.Send(x => this.Completed?.Invoke(this, new FileCopyCompletedEventArgs(error, true, null)), null);
+                }
+            });
         }
 
         /// <summary>
@@ -88,9 +99,10 @@ namespace Melmevo.FileRoutines
                     {
                         retry = false;
                         long startBytes = doneBytes;
+                        bool created = false;
                         try
                         {
-                            CopyFile(source, destination, copied => reportBytes(doneBytes = startBytes + copied), () => this.abortRequested);
+                            CopyFile(source, destination, copied => { created = true; reportBytes(doneBytes = startBytes + copied); }, () => this.abortRequested);
                         }
                         catch (OperationCanceledException)
                         {
@@ -101,6 +113,11 @@ namespace Melmevo.FileRoutines
                             doneBytes = startBytes;
                             FileCopyCompletedEventArgs failed = new FileCopyCompletedEventArgs(error, false, source);
                             context.Send(x => this.Completed?.Invoke(this, failed), null);
+                            if (created)
+                            {
+                                System.IO.File.Delete(destination);
+                            }
+
                             if (failed.UserAction == FileCopyAction.Abort)
                             {
                                 return;
@@ -122,7 +139,8 @@ namespace Melmevo.FileRoutines
         }
 
         /// <summary>
-        /// Copies one file in blocks, reporting the bytes copied and stopping with OperationCanceledException when asked.
+        /// Copies one file in blocks, reporting the bytes copied (none yet once the destination is created) and stopping
+        /// with OperationCanceledException when asked.
         /// </summary>
         private static void CopyFile(string source, string destination, Action<long> progress, Func<bool> stop)
         {
@@ -132,6 +150,7 @@ namespace Melmevo.FileRoutines
             {
                 long copied = 0;
                 int read;
+                progress(copied);
                 while ((read = input.Read(buffer, 0, buffer.Length)) > 0)
                 {
                     if (stop())
@@ -159,7 +178,7 @@ namespace Melmevo.FileRoutines
         }
 
         /// <summary>
-        /// Why the file failed; null at the end of the copy.
+        /// Why the file failed, or why the copy stopped; null at the end of the copy.
         /// </summary>
         public Exception Error { get; }
 

@@ -27,7 +27,7 @@ namespace CircuitTools.Tests
             Assert.True(Range<int>.Empty.IsNaN);
             Assert.True(new Range<double>(double.NaN, 1).IsNaN);
             Assert.False(new Range<double>(0, 0).IsNaN);
-            Assert.True(Range<int>.Empty == new Range<int>(0, 0));
+            Assert.True(Range<int>.Empty != new Range<int>(0, 0));
             Assert.True(new Range<int>(1, 2) != new Range<int>(1, 3));
         }
 

@@ -206,6 +206,24 @@ namespace CircuitTools.Tests
             Assert.Equal(skipped, File.Exists(Path.Combine(destination, "b.vbo")));
         }
 
+        [Fact]
+        public void FileCopyEndsCancelledWhenAHandlerThrows()
+        {
+            string source = Path.Combine(this.folder, "a.vbo");
+            File.WriteAllText(source, "data");
+            InvalidOperationException thrown = new InvalidOperationException();
+            TaskCompletionSource<FileCopyCompletedEventArgs> completed = new TaskCompletionSource<FileCopyCompletedEventArgs>();
+            FileCopy copy = new FileCopy();
+            copy.ItemProgressChanged += (s, e) => throw thrown;
+            copy.Completed += (s, e) => completed.SetResult(e);
+            SynchronizationContext.SetSynchronizationContext(null);
+            copy.CopyFileGroups(new List<IEnumerable<string>> { new[] { source } }, Directory.CreateDirectory(Path.Combine(this.folder, "copy")).FullName);
+
+            Assert.True(completed.Task.Wait(5000));
+            Assert.True(completed.Task.Result.Cancelled);
+            Assert.Same(thrown, completed.Task.Result.Error);
+        }
+
         private static MelmevoDataFile.ParsedData Load(string path)
         {
             Task<MelmevoDataFile.ParsedData> load = LoadAsync(path);
