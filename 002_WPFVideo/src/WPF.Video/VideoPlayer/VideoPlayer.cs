@@ -446,8 +446,11 @@ namespace Melmevo.WPF.Video
                     foreach (VideoChannel channel in channels)
                         channel.IsMuted = true;
                 }
-                else
+                else if (MuteBackgroundChannels)
                     MuteBackgroundChannelsIfNecessary();
+                else
+                    foreach (VideoChannel channel in channels)
+                        channel.IsMuted = false;
                 OnPropertyChanged();
             }
         }
@@ -532,10 +535,10 @@ namespace Melmevo.WPF.Video
             if (result)
             {
                 //Start a GStreamer message loop in the background.
+                MainLoop loop = messageLoop = new MainLoop();
                 new System.Threading.Thread(() =>
                 {
-                    messageLoop = new MainLoop();
-                    messageLoop.Run();
+                    loop.Run();
                 })
                 {
                     Name = "GStreamer Message Loop",

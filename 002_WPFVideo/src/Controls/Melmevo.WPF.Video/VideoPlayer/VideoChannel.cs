@@ -51,12 +51,12 @@ namespace Melmevo.WPF.Video
 		private readonly AudioBin audioBin;
 
 		/// <summary>
-		/// The element responsible for generating the background audio for any gaps in content
+		/// Holds the settings of the elements generating the background audio for any gaps in content
 		/// </summary>
 		private readonly Element gapAudioGenerator;
 
 		/// <summary>
-		/// Constrains the gap audio generator
+		/// Holds the constraints of the gap audio generators
 		/// </summary>
 		private readonly Element gapAudioCapsFilter;
 
@@ -81,12 +81,12 @@ namespace Melmevo.WPF.Video
 		private readonly VideoBin videoBin;
 
 		/// <summary>
-		/// The element responsible for generating the video frames to display for any gaps in content
+		/// Holds the settings of the elements generating the video frames to display for any gaps in content
 		/// </summary>
 		private readonly Element gapVideoGenerator;
 
 		/// <summary>
-		/// Constrains the gap video generator
+		/// Holds the constraints of the gap video generators
 		/// </summary>
 		private readonly Element gapVideoCapsFilter;
 
@@ -169,6 +169,11 @@ namespace Melmevo.WPF.Video
 		/// Object used for thread locking during state changes
 		/// </summary>
 		private readonly object stateChangeLock = new object();
+
+		/// <summary>
+		/// Object used for thread locking while the file names are set or discovered
+		/// </summary>
+		private readonly object fileNamesLock = new object();
 
 		/// <summary>
 		/// Is the read duration being executed?
@@ -568,13 +573,16 @@ namespace Melmevo.WPF.Video
 			}
 			set
 			{
-				if (value == null)
+				lock (fileNamesLock)
 				{
-					SetFileNames(value);
-				}
-				else if (!value.SequenceEqual(fileNames))
-				{
-					SetFileNames(value);
+					if (value == null)
+					{
+						SetFileNames(value);
+					}
+					else if (!value.SequenceEqual(fileNames))
+					{
+						SetFileNames(value);
+					}
 				}
 				OnPropertyChanged("FileNames");
 			}
@@ -1517,7 +1525,6 @@ namespace Melmevo.WPF.Video
 		{
 			foreach (var source in gapAudioSources)
 			{
-				source.Remove(gapAudioSourceBin);
 				audioComposition.Remove(source);
 				source.Dispose();
 			}
@@ -1525,7 +1532,6 @@ namespace Melmevo.WPF.Video
 
 			foreach (var source in gapVideoSources)
 			{
-				source.Remove(gapVideoSourceBin);
 				videoComposition.Remove(source);
 				source.Dispose();
 			}
@@ -1541,8 +1547,14 @@ namespace Melmevo.WPF.Video
 		{
 			var positionNanoseconds = (ulong)(position * 1e9);
 			var durationNanoseconds = (long)(duration * 1e9);
+			var generator = ElementFactory.Make("audiotestsrc");
+			generator["wave"] = (int)GapAudioWave;
+			generator["freq"] = GapAudioFrequency;
+			generator["volume"] = GapAudioVolume;
+			var capsFilter = ElementFactory.Make("capsfilter");
+			capsFilter["caps"] = gapAudioCapsFilter["caps"];
 			var gap = ElementFactory.Make("gnlsource") as Bin;
-			gap.Add(gapAudioSourceBin);
+			gap.Add(new SourceBin(generator, capsFilter));
 			gap["caps"] = gapAudioCapsFilter["caps"];
 			gap["inpoint"] = (ulong)0;
 			gap["start"] = positionNanoseconds;
@@ -1562,8 +1574,12 @@ namespace Melmevo.WPF.Video
 		{
 			var positionNanoseconds = (ulong)(position * 1e9);
 			var durationNanoseconds = (long)(duration * 1e9);
+			var generator = ElementFactory.Make("videotestsrc");
+			generator["pattern"] = (int)GapVideoPattern;
+			var capsFilter = ElementFactory.Make("capsfilter");
+			capsFilter["caps"] = gapVideoCapsFilter["caps"];
 			var gap = ElementFactory.Make("gnlsource") as Bin;
-			gap.Add(gapVideoSourceBin);
+			gap.Add(new SourceBin(generator, capsFilter));
 			gap["caps"] = gapVideoCapsFilter["caps"];
 			gap["inpoint"] = (ulong)0;
 			gap["start"] = positionNanoseconds;
@@ -1672,7 +1688,13 @@ namespace Melmevo.WPF.Video
 			scheduledFileNames.Clear();
 			scheduledFileNames.AddRange(fileNames);
 
-			Task.Factory.StartNew(() => DiscoverFileInfo());
+			Task.Factory.StartNew(() =>
+			{
+				lock (fileNamesLock)
+				{
+					DiscoverFileInfo();
+				}
+			});
 
 			OnPropertyChanged("FileName");
 			OnPropertyChanged("FileNames");
@@ -1772,18 +1794,24 @@ namespace Melmevo.WPF.Video
 					else
 					{
 						durations.Add(0);
-						AudioProperties = null;
-						VideoProperties = null;
-						DisplayAspectRatio = VideoChannel.defaultDisplayAspectRatio;
+						if (isFirstFile)
+						{
+							AudioProperties = null;
+							VideoProperties = null;
+							DisplayAspectRatio = VideoChannel.defaultDisplayAspectRatio;
+						}
 					}
 					fileInfo?.Dispose();
 				}
 				else
 				{
 					durations.Add(0);
-					AudioProperties = null;
-					VideoProperties = null;
-					DisplayAspectRatio = VideoChannel.defaultDisplayAspectRatio;
+					if (isFirstFile)
+					{
+						AudioProperties = null;
+						VideoProperties = null;
+						DisplayAspectRatio = VideoChannel.defaultDisplayAspectRatio;
+					}
 				}
 			}
 			discoverer.Dispose();
@@ -1804,6 +1832,7 @@ namespace Melmevo.WPF.Video
 			{
 				return;
 			}
+			scheduledFileNames.Clear();
 
 			if (filePositions.Count < fileNames.Count)
 			{
@@ -2452,7 +2481,9 @@ namespace Melmevo.WPF.Video
 							gapVideoSourceBin.Dispose();
 						}
 						durationTimer.Dispose();
+						clickTimer.Stop();
 
+						pipeline.Bus.Message -= OnPipelineBusMessage;
 						pipeline.Dispose();
 						VideoPlayer.AudioModeChanged -= OnGlobalAudioModeChanged;
 						VideoPlayer.VideoModeChanged -= OnGlobalVideoModeChanged;
