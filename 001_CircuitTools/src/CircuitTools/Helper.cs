@@ -74,7 +74,7 @@ namespace CircuitTools
             if (newName == string.Empty)
             {
                 // If there isn't a file extension, the whole name goes to the new name!
-                if (file.Name.IndexOf(file.Extension) < 0)
+                if (file.Extension == string.Empty)
                 {
                     newName = file.Name;
                 }
@@ -96,7 +96,7 @@ namespace CircuitTools
             }
             else
             {
-                newName = newName.Remove(newName.Length - 4);
+                newName = newName.Remove(newName.Length - file.Extension.Length);
             }
 
             NewVideoFile = string.Empty;
@@ -147,11 +147,15 @@ namespace CircuitTools
                                         writer.WriteLine(aviFileExtension);
 
                                         reader.ReadLine();
+                                        if (fsargs.FileSections[0].Lines.Count > 1 && !string.IsNullOrEmpty(fsargs.FileSections[0].Lines[1]))
+                                        {
+                                            reader.ReadLine();
+                                        }
                                     }
                                     else
                                     {
                                         writer.WriteLine(line);
-                                        byteCounter += (line.Length * 2) + 4;
+                                        byteCounter += line.Length + 2;
                                         // Update Progress
                                         percentComplete = byteCounter / fileSize * 100;
                                         if ((int)percentComplete > lastIntPercent)
@@ -286,6 +290,7 @@ namespace CircuitTools
                             });
                         }
                     });  // end Part 2.1
+                    RenamingFile = false;
                 }
                 else
                 {
@@ -937,7 +942,13 @@ namespace CircuitTools
             else
             {
                 // virtualisation, need to cause the grid to scroll
+                dataGrid.ScrollIntoView(dataGrid.Items[row], dataGrid.Columns[col]);
+                dataGrid.UpdateLayout();
                 cell = GetCell(dataGrid, col, row);
+                if (cell != null)
+                {
+                    retVal = GetCellValueAsString(dataGrid, col, row);
+                }
             }
             return retVal;
         }

@@ -53,8 +53,13 @@ namespace CircuitTools
                 {
                     this.appFileData.FileData[s].Data.Details.TheFile = new FileInfo(newFilePath);
 
+                    if (this.appFileData.FileData[s].Data.Data.AviFiles == null)
+                    {
+                        continue;
+                    }
+
                     fileToReplace = this.appFileData.FileData[s].Data.Data.AviFiles.BaseName;
-                    newBaseName = this.appFileData.FileData[s].Data.Details.TheFile.Name.Remove(this.appFileData.FileData[s].Data.Details.TheFile.Name.IndexOf(this.appFileData.FileData[s].Data.Details.TheFile.Extension));
+                    newBaseName = this.appFileData.FileData[s].Data.Details.TheFile.Name.Remove(this.appFileData.FileData[s].Data.Details.TheFile.Name.IndexOf(this.appFileData.FileData[s].Data.Details.TheFile.Extension)) + (fileToReplace.EndsWith("_") ? "_" : String.Empty);
                     //// Update the base file name.
                     this.appFileData.FileData[s].Data.Data.AviFiles.BaseName = newBaseName;
                     if (this.appFileData.FileData[s].Data.Data.AviFiles != null && this.appFileData.FileData[s].Data.Data.AviFiles.Files != null && this.appFileData.FileData[s].Data.Data.AviFiles.Files.Count > 0)

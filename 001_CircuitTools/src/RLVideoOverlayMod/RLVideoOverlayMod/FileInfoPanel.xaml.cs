@@ -1021,7 +1021,7 @@ namespace CircuitTools
 					newPath += originalExtension;
 				}
 
-				if (File.Exists(newPath) == false || MessageBox.Show((string)Application.Current.Resources["ReplaceFileQuery"], (string)Application.Current.Resources["Confirmation"], MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+				if (newPath.ToUpper() != SelectedFile.ToUpper() && (File.Exists(newPath) == false || MessageBox.Show((string)Application.Current.Resources["ReplaceFileQuery"], (string)Application.Current.Resources["Confirmation"], MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes))
 				{
 					SelectedFile = null;
 

@@ -34,6 +34,7 @@ namespace CircuitTools
 		private FileCopy fileCopy;
 		private Helper.TransferFileOptions lastTransferType;
 		private List<IEnumerable<string>> fileGroups = new List<IEnumerable<string>>();
+		private readonly List<string> skippedFiles = new List<string>();
 		private IEnumerable<string> vboDbnFileNames;
 		private readonly SyncedLock fileGroupsLock = new SyncedLock("FileGroupsLock", 5000);
 		private bool isInitializingFileGroups;
@@ -81,6 +82,7 @@ namespace CircuitTools
 				driveDetectionTimer.Start();
 			};
 			worker.RunWorkerAsync();
+			Closed += (s, e) => driveDetectionTimer.Stop();
 		}
 
 		#endregion
@@ -309,7 +311,7 @@ namespace CircuitTools
 			}
 			using (fileGroupsLock.Lock())
 			{
-				this.Dispatcher.Invoke(new Action(() =>
+				this.Dispatcher.BeginInvoke(new Action(() =>
 					{
 						isInitializingFileGroups = false;
 						if (IsCopyRequested)
@@ -398,7 +400,7 @@ namespace CircuitTools
 
 		private void AppendFirstFileCircuitNameToTodaysDirectory(int fileIndex = 0)
 		{
-			dfv.TodaysDirectory = null;
+			dfv.TodaysDirectory = dfv.GetFileDateStamp();
 
 			if (Directory.Exists(SDDrive))
 			{
@@ -671,6 +673,7 @@ namespace CircuitTools
 
 			dfv.CustomOpenDialogDirectory = path;
 
+			skippedFiles.Clear();
 			fileCopy = new FileCopy();
 			fileCopy.ProgressChanged += OnProgressChanged;
 			fileCopy.ItemProgressChanged += OnItemProgressChanged;
@@ -705,6 +708,7 @@ namespace CircuitTools
 						return;
 					case MessageBoxResult.No:
 						e.UserAction = FileCopyAction.Skip;
+						skippedFiles.Add(e.FileName);
 						return;
 					default:
 						e.UserAction = FileCopyAction.Abort;
@@ -717,7 +721,7 @@ namespace CircuitTools
 			FileNameProgress = null;
 
 			IncreaseSessionNumber();
-			if (e.Cancelled)
+			if (e.Cancelled || e.Error != null)
 			{
 				UpdateSourceFolderIfNecessary();
 				ReadSDDriveContentInfo();
@@ -729,7 +733,7 @@ namespace CircuitTools
 				if (lastTransferType == Helper.TransferFileOptions.Move)
 				{
 					bool success = true;
-					foreach (string filename in fileGroups.SelectMany(g => g))
+					foreach (string filename in fileGroups.SelectMany(g => g).Except(skippedFiles))
 					{
 						try
 						{
