@@ -476,6 +476,7 @@ namespace CircuitTools
 			{
 				if (disposing)
 				{
+                    AppSettings.PropertyChanged -= OnApplicationSettingsPropertyChanged;
                     chartControl?.Dispose();
                 }
                 disposedValue = true;

@@ -141,7 +141,8 @@ namespace CircuitTools
                 SplitToSplitTime = this.SplitToSplitTime,
                 startToSplitTime = this.StartToSplitTime,
                 StartTime = this.StartTime,
-                EndTime = this.EndTime
+                EndTime = this.EndTime,
+                Finalised = this.Finalised
             };
             return split;
         }

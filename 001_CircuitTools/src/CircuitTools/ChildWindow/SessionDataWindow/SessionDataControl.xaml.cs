@@ -398,6 +398,7 @@ namespace CircuitTools
             {
                 int index = this.tabControl.Items.Count;
                 FileData fileData = this.ApplicationFileData.FileData[index];
+                stringBuilder.Clear();
                 stringBuilder.Append(MissingChannelText(fileData.Data.Data.UtcTime, "UTC Time"));
                 stringBuilder.Append(MissingChannelText(fileData.Data.Data.Satellites, "Satellites"));
                 stringBuilder.Append(MissingChannelText(fileData.Data.Data.LatitudeMinutes, "Latitude"));
@@ -1286,7 +1287,7 @@ namespace CircuitTools
             }
 
             this.oldSelectedLapsAsNSDI = tempSelectedLapsAsNsdi;
-            this.oldDisplayedChannelsCount = this.oldSelectedLapsAsNSDI.Count;
+            this.oldDisplayedChannelsCount = this.ApplicationSettings.DisplayedChannels.Count;
 
             this.SessionDataChanged?.Invoke(this, new SessionDataChangedEventArgs(selectedLapsAsNsdi, e.RedrawAllRuns, this.ShowSplitIndexRange));
             this.RunsUpdated?.Invoke(this, new RunsUpdatedEventArgs(lapsOnGraph));

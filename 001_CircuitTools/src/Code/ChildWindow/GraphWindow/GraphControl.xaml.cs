@@ -305,7 +305,7 @@ namespace CircuitTools
             {
                 if (!string.IsNullOrEmpty(Progress.CurrentStatus))
                 {
-                    this.xAxisMinimum = this.chart.Axes.Bottom.Minimum;
+                    this.xAxisMinimum = this.ConvertXPositionToStandardUnits(this.chart.Axes.Bottom.Minimum);
                 }
 
                 return this.xAxisMinimum ?? this.ConvertXPositionToStandardUnits(this.chart.Axes.Bottom.Minimum);
@@ -324,7 +324,7 @@ namespace CircuitTools
             {
                 if (!string.IsNullOrEmpty(Progress.CurrentStatus))
                 {
-                    this.xAxisMaximum = this.chart.Axes.Bottom.Maximum;
+                    this.xAxisMaximum = this.ConvertXPositionToStandardUnits(this.chart.Axes.Bottom.Maximum);
                 }
 
                 return this.xAxisMaximum ?? this.ConvertXPositionToStandardUnits(this.chart.Axes.Bottom.Maximum);
@@ -2706,12 +2706,16 @@ namespace CircuitTools
                     break;
                 case Key.M:
                     action = SplitActions.Move;
+                    type = SplitType.Manual;
                     break;
                 case Key.D:
                     action = SplitActions.Delete;
+                    type = SplitType.Manual;
                     break;
+                case Key.C:
                 case Key.R:
                     action = SplitActions.Rename;
+                    type = SplitType.Manual;
                     break;
             }
 

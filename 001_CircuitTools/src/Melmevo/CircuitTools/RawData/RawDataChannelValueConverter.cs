@@ -86,7 +86,7 @@ namespace CircuitTools
 					{
 						if(ApplicationSettings.RawDataViewFormat == RawDataViews.Delta)
 						{
-							rawData = ((sbyte)(byte)returnValue).ToString("+0;-0;+0");
+							rawData = ((int)returnValue).ToString("+0;-0;+0");
 						}
 						else
 						{

@@ -471,7 +471,7 @@ namespace CircuitTools
                         }
                     }
 
-                    for (int index = compareDataEnd; index < lastIndex; index++)
+                    for (int index = compareDataEnd + 1; index < lastIndex; index++)
                     {
                         compareChannels[compareLap.Index].LatLongPositionCompareIndex[index] = -1;
                         compareChannels[compareLap.Index].LatLongPositionTimeOffset[index] = 0;
