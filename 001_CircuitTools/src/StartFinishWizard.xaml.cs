@@ -422,11 +422,11 @@ namespace CircuitTools
                                     success = true;
                                     break;
                                 }
+                            }
 
-                                if (success)
-                                {
-                                    break;
-                                }
+                            if (success)
+                            {
+                                break;
                             }
                         }
                     }
@@ -600,16 +600,11 @@ namespace CircuitTools
         /// <summary>
         /// Matches a position against the database to find all circuits nearby.
         /// </summary>
-        /// <param name="position">The position to be matched.</param>
+        /// <param name="position">The position to be matched, or null for every circuit in the database.</param>
         /// <returns>The list of circuits that are at the approximate position.</returns>
         private static IList<CountryInfo> CheckDatabase(System.Nullable<WPFPoint> position)
         {
-            if (!position.HasValue)
-            {
-                return null;
-            }
-
-            List<Circuit> circuits = TrackUtilities.GetCircuitsNear(position.Value.Y, position.Value.X, false);
+            List<Circuit> circuits = TrackUtilities.GetCircuitsNear(position.GetValueOrDefault().Y, position.GetValueOrDefault().X, !position.HasValue);
 
             List<CountryInfo> countries = circuits.Select(x => x.Country).Distinct().Select(x => new CountryInfo(x)).ToList();
             foreach (CountryInfo country in countries)
@@ -883,7 +878,7 @@ namespace CircuitTools
 
             FileInfo theFile = fileData.Data.Details.TheFile;
 
-            if (theFile != null && Helper.GetFileFormat(theFile.FullName) != FileFormat.VBO)
+            if (theFile == null || Helper.GetFileFormat(theFile.FullName) != FileFormat.VBO)
             {
                 SaveYesButton.IsEnabled = false;
             }
@@ -917,7 +912,7 @@ namespace CircuitTools
             }
 
             FileInfo theFile = fileData.Data.Details.TheFile;
-            if (theFile != null && Helper.GetFileFormat(theFile.FullName) != FileFormat.VBO)
+            if (theFile == null || Helper.GetFileFormat(theFile.FullName) != FileFormat.VBO)
             {
                 SaveYesButton.IsEnabled = false;
             }
@@ -1419,7 +1414,7 @@ namespace CircuitTools
                         min.X = this.trackOverlay.MinXValue();
                     }
 
-                    if (this.trackOverlay.MaxXValue() < max.X)
+                    if (this.trackOverlay.MaxXValue() > max.X)
                     {
                         max.X = this.trackOverlay.MaxXValue();
                     }
@@ -1429,7 +1424,7 @@ namespace CircuitTools
                         min.Y = this.trackOverlay.MinYValue();
                     }
 
-                    if (this.trackOverlay.MaxYValue() < max.Y)
+                    if (this.trackOverlay.MaxYValue() > max.Y)
                     {
                         max.Y = this.trackOverlay.MaxYValue();
                     }
@@ -2084,6 +2079,11 @@ namespace CircuitTools
         {
             double index;
             int nearestSplitIndex = this.cursor.NearestPoint(CursorToolStyles.Both, out index);
+            if (nearestSplitIndex < 0)
+            {
+                return;
+            }
+
             ChartPoint cp = this.ChartPoints[nearestSplitIndex];
 
             ObservableCollection<SplitPoint> splits = this.Countries[0].SplitFiles[0].Splits;

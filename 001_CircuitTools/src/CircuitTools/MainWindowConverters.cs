@@ -54,7 +54,7 @@ namespace CircuitTools
                 }
             }
 
-            return retVal;
+            return (bool)value ? retVal : Binding.DoNothing;
         }
     }
 
@@ -108,7 +108,7 @@ namespace CircuitTools
                 }
             }
 
-            return retVal;
+            return (bool)value ? retVal : Binding.DoNothing;
         }
     }
 
@@ -174,7 +174,7 @@ namespace CircuitTools
                 }
             }
 
-            return retVal;
+            return (bool)value ? retVal : Binding.DoNothing;
         }
     }
 
@@ -321,7 +321,7 @@ namespace CircuitTools
                 }
             }
 
-            return retVal;
+            return (bool)value ? retVal : Binding.DoNothing;
         }
     }
 
@@ -371,7 +371,7 @@ namespace CircuitTools
                     throw new Exception("Unhandled XAxis type. (MainWindowConverters.xaml.cs)");
             }
 
-            return retVal;
+            return (bool)value ? retVal : Binding.DoNothing;
         }
     }
 }

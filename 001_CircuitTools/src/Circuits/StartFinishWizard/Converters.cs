@@ -69,7 +69,7 @@ namespace CircuitTools
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return (SectorGenerationTypes)Enum.Parse(typeof(SectorGenerationTypes), (string)parameter);
+            return (bool)value ? (SectorGenerationTypes)Enum.Parse(typeof(SectorGenerationTypes), (string)parameter) : Binding.DoNothing;
         }
     }
 }
