@@ -467,6 +467,7 @@ namespace CircuitTools
                 }
             }
 
+            this.appSettings.PropertyChanged -= this.OnApplicationSettingsPropertyChanged;
             this.DisplayedLapsChanged = null;
             this.PropertyChanged = null;
             this.RunsUpdated = null;
@@ -676,7 +677,7 @@ namespace CircuitTools
                     {
                         foreach (Lap mainDataLap in this.MainSessionData)
                         {
-                            if (mainDataLap.Splits[splitNum - 1]?.StartTime == lap.Splits[splitNum - 1]?.StartTime)
+                            if (mainDataLap.Splits[splitNum - 1]?.StartTime == this.IdealLap.Splits[splitNum - 1]?.StartTime)
                             {
                                 lap = mainDataLap;
                                 break;

@@ -124,7 +124,7 @@ namespace CircuitTools
         /// <param name="newText">new status text to set</param>
         public static void UpdateStatusString(string newText)
         {
-            UpdateStatus(newText, -1, 1);
+            UpdateStatus(newText, -1, -1);
         }
 
         /// <summary>
@@ -133,7 +133,7 @@ namespace CircuitTools
         /// <param name="segmentsTotal">new Segments Total value</param>
         public static void UpdateStatusSegmentsTotal(int segmentsTotal)
         {
-            UpdateStatus(string.Empty, segmentsTotal, 1);
+            UpdateStatus(string.Empty, segmentsTotal, -1);
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ namespace CircuitTools
                     ps.Text = newText;
                 }
 
-                if (weighting != 1)
+                if (weighting != -1)
                 {
                     ps.Weighting = weighting;
                 }

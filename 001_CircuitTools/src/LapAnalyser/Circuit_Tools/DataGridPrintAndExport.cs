@@ -49,30 +49,34 @@ namespace CircuitTools
         }
         #endregion
         #region Private Methods
-        private static void copyDataToClipboard(DataGrid grid)
+        private static string copyDataToClipboard(DataGrid grid)
         {
             DataGridSelectionMode selMode = grid.SelectionMode;
             grid.SelectionMode = DataGridSelectionMode.Extended;
             grid.SelectAllCells();
             grid.ClipboardCopyMode = DataGridClipboardCopyMode.IncludeHeader;
+            Clipboard.Clear();
             ApplicationCommands.Copy.Execute(null, grid);
             grid.UnselectAllCells();
             grid.SelectionMode = selMode;
+            return Clipboard.GetText();
         }
 
         private static void copyAllDataToClipboard(ItemCollection tabs)
         {
+            string text = string.Empty;
             foreach (SessionTab tab in tabs)
             {
                 if (((ApplicationSettings)Application.Current.Resources["ApplicationSettings"]).ShowWholeSessions)
-                    copyDataToClipboard(((Session)tab.Content).summaryDataGrid);
+                    text += copyDataToClipboard(((Session)tab.Content).summaryDataGrid);
                 else
                 {
-                    copyDataToClipboard(((Session)tab.Content).mainDataGrid);
-                    copyDataToClipboard(((Session)tab.Content).summaryDataGrid);
+                    text += copyDataToClipboard(((Session)tab.Content).mainDataGrid);
+                    text += copyDataToClipboard(((Session)tab.Content).summaryDataGrid);
                 }
 
             }
+            Clipboard.SetText(text);
         }
         #endregion
     }

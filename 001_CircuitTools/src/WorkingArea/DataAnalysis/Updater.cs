@@ -72,6 +72,7 @@ namespace CircuitTools
 
             if (result == null)
             {
+                OnUpdateCheckDone();
                 return;
             }
 

@@ -117,6 +117,7 @@ namespace CircuitTools
 
         private void OnVideoPlayerInitialized(object sender, EventArgs e)
         {
+            VideoPlayer.Initialized -= OnVideoPlayerInitialized;
             if (videoPlayer.Channels.Any())
             {
                 return;
@@ -241,7 +242,7 @@ namespace CircuitTools
             {
                 if ((string.Compare(oldDirectoryName, videoData.Directory, true) == 0) &&
                     (string.Compare(videoData.AviBaseName, e.OldAviBaseName, true) == 0) &&
-                    (videoData.AviFilePaths != null) && (videoData.AviFilePaths.Count() == newAviFullPaths.Count()))
+                    (videoData.AviFilePaths != null) && (videoData.AviFilePaths.Count() == oldAviFullPaths.Count()))
                 {
                     var match = true;
                     for (var i = 0; i < oldAviFullPaths.Length; i++)
@@ -409,6 +410,7 @@ namespace CircuitTools
             {
                 if (disposing)
                 {
+                    VideoPlayer.Initialized -= OnVideoPlayerInitialized;
                     videoPlayer?.Dispose();
                 }
 

@@ -151,8 +151,11 @@ namespace CircuitTools
                             var firstVideoInfo = new Discoverer(Path.Combine(dateFolder, aviFileNames.First()));
                             if (firstFileStartTimeSeconds > firstVideoInfo.Duration)
                             {
-                                // We padded back, but the preceding lap is in a previous avi file, so get rid of the first file.
-                                aviFileNames.RemoveAt(0);
+                                // We padded back, but the preceding lap is in a previous avi file, so get rid of the first file unless it is the only one.
+                                if (aviFileNames.Count > 1)
+                                {
+                                    aviFileNames.RemoveAt(0);
+                                }
                                 firstFileStartTimeSeconds = 0;
                             }
                         }

@@ -123,7 +123,7 @@ namespace CircuitTools
             }
             else
             {
-                Melmevo.WPF.Video.VideoPlayer.Initialized += (s, e) => videoPlayerInitializedEvent.Set();
+                Melmevo.WPF.Video.VideoPlayer.Initialized += OnVideoPlayerInitialized;
 
                 // Early in the program load, the player may have begun initializing
                 // So there is the possibility that we may miss getting the event,
@@ -148,7 +148,7 @@ namespace CircuitTools
             }
             else
             {
-                Melmevo.WPF.Video.VideoPlayer.ChannelsInitialized += (s, e) => videoPlayerChannelsInitializedEvent.Set();
+                Melmevo.WPF.Video.VideoPlayer.ChannelsInitialized += OnVideoPlayerChannelsInitialized;
 
                 // Early in the program load, the player may have begun initializing
                 // So there is the possibility that we may miss getting the event,
@@ -280,6 +280,10 @@ namespace CircuitTools
         {
             appSettings.PropertyChanged -= OnApplicationSettingsPropertyChanged;
         }
+
+        private void OnVideoPlayerInitialized(object sender, EventArgs e) => videoPlayerInitializedEvent.Set();
+
+        private void OnVideoPlayerChannelsInitialized(object sender, EventArgs e) => videoPlayerChannelsInitializedEvent.Set();
 
         #endregion
 
@@ -859,10 +863,10 @@ namespace CircuitTools
 
             WaitHandle.WaitAll(new[] { videoPlayerInitializedEvent, videoPlayerChannelsInitializedEvent });
 
-            while (true)
+            while (!disposedValue)
             {
                 seekEvent.WaitOne();
-                if (mainWindow.LoadingData == 0)
+                if (!disposedValue && mainWindow.LoadingData == 0)
                 {
                     using (channelSeekTableLock.Lock())
                     {
@@ -1113,18 +1117,26 @@ namespace CircuitTools
         {
             if (!disposedValue)
             {
+                disposedValue = true;
+
                 if (disposing)
                 {
                     // Dispose managed state (managed objects)
+                    appSettings.PropertyChanged -= OnApplicationSettingsPropertyChanged;
+                    Melmevo.WPF.Video.VideoPlayer.Initialized -= OnVideoPlayerInitialized;
+                    Melmevo.WPF.Video.VideoPlayer.ChannelsInitialized -= OnVideoPlayerChannelsInitialized;
                     playbackSpeedTimer?.Dispose();
                     playTimer?.Dispose();
+
+                    // Let the seek worker out of its waits, so it sees the window is disposed and ends
+                    videoPlayerInitializedEvent?.Set();
+                    videoPlayerChannelsInitializedEvent?.Set();
+                    seekEvent?.Set();
 
                     videoPlayerInitializedEvent?.Dispose();
                     videoPlayerChannelsInitializedEvent?.Dispose();
                     seekEvent?.Dispose();
                 }
-
-                disposedValue = true;
             }
         }
 
