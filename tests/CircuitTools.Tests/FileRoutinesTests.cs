@@ -216,8 +216,10 @@ namespace CircuitTools.Tests
             FileCopy copy = new FileCopy();
             copy.ItemProgressChanged += (s, e) => throw thrown;
             copy.Completed += (s, e) => completed.SetResult(e);
+            SynchronizationContext testContext = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(null);
             copy.CopyFileGroups(new List<IEnumerable<string>> { new[] { source } }, Directory.CreateDirectory(Path.Combine(this.folder, "copy")).FullName);
+            SynchronizationContext.SetSynchronizationContext(testContext);
 
             Assert.True(completed.Task.Wait(5000));
             Assert.True(completed.Task.Result.Cancelled);
