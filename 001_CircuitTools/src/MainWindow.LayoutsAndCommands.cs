@@ -7,7 +7,6 @@ using CircuitTools.AboutBox;
 using Melmevo.Utilities;
 using Melmevo.DataSource;
 using System.ComponentModel;
-using WPF.Video;
 using System.Windows.Input;
 using Melmevo.WPF.Video;
 using Melmevo.FileRoutines;

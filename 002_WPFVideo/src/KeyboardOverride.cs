@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Input;
 using Melmevo.Utilities;
 
-namespace WPF.Video
+namespace Melmevo.WPF.Video
 {
     /// <summary>
     /// Keys that test mode adds to every window of the program.
