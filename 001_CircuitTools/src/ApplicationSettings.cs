@@ -1,6 +1,5 @@
 using Melmevo.DataSource;
 using Melmevo.Utilities;
-using Melmevo.WPF.Controls.Graphing;
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using Melmevo.DataSource;
 using Melmevo.DataTypes;
-using Melmevo.DataTypes.Win;
 using Melmevo.Utilities.Win;
 using Melmevo.WPF.Utilities;
 using System;

@@ -1,5 +1,4 @@
 using CircuitTools.Layouts;
-using CircuitTools.Telemetry;
 using Fluent;
 using Microsoft.Win32;
 using Melmevo.Core;
@@ -9,9 +8,6 @@ using Melmevo.Licensing;
 using Melmevo.Maths;
 using Melmevo.Utilities;
 using Melmevo.Utilities.Win;
-using Melmevo.Video;
-using Melmevo.Video.GStreamer;
-using Melmevo.Video.GStreamer.Configuration;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,3 @@
-using CircuitTools.ViewModels;
-using CircuitTools.Windows;
 using Enumeration.Localization;
 using Fluent;
 using Microsoft.Win32;

@@ -26,7 +26,6 @@ namespace CircuitTools
     using Melmevo.Core;
     using Melmevo.DataSource;
     using Melmevo.DataTypes;
-    using Melmevo.DataTypes.Win;
     using Melmevo.FileRoutines;
     using Melmevo.Maths;
     using Melmevo.TrackDatabaseControls;

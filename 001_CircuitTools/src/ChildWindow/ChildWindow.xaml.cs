@@ -9,7 +9,6 @@ using Melmevo.WPF.Controls;
 using Melmevo.DataSource;
 using Melmevo.DataTypes;
 using System.Diagnostics;
-using Melmevo.DataTypes.Win;
 using Melmevo.Utilities;
 using Melmevo.Utilities.Win;
 using System.Windows;

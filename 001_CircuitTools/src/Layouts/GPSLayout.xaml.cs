@@ -1,4 +1,3 @@
-using CircuitTools.Dashboards;
 using CircuitTools.Layouts;
 using Melmevo.Utilities;
 using System;
