@@ -55,10 +55,10 @@ namespace CircuitTools
 						if (fd.Data.Data.Can != null)
 						{										
 							string strippedChannelName = channelHeader.Trim().Replace(" ", "");
-							Melmevo.FileRoutines.MelmevoDataFile.File.CanData parsedData = fd.Data.Data.Can.Find(parsedCANData => ((Melmevo.FileRoutines.MelmevoDataFile.File.CanChannel)parsedCANData).Name.Replace(" ", "") == strippedChannelName);
-							if (parsedData != null && !string.IsNullOrWhiteSpace(((Melmevo.FileRoutines.MelmevoDataFile.File.CanChannel)parsedData).Units))
+							Melmevo.FileRoutines.MelmevoDataFile.File.CanData parsedData = fd.Data.Data.Can.Find(parsedCANData => parsedCANData.Name.Replace(" ", "") == strippedChannelName);
+							if (parsedData != null && !string.IsNullOrWhiteSpace(parsedData.Units))
 							{
-								channelHeader += " (" + ((Melmevo.FileRoutines.MelmevoDataFile.File.CanChannel)parsedData).Units + ")";
+								channelHeader += " (" + parsedData.Units + ")";
 							}
 						}
 					}
