@@ -41,7 +41,7 @@ namespace CircuitTools
 			get { return fileData; }
 			set
 			{
-				if ((object)fileData != (object)value)
+				if (fileData != value)
 				{
 					fileData = value;
 					OnPropertyChanged("FileData");
