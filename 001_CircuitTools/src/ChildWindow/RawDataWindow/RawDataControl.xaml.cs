@@ -532,16 +532,12 @@ namespace CircuitTools
                 {
                     value1 = Helper.GetValueAsDouble(innerChannel, compareIndex);
                     value2 = Helper.GetValueAsDouble(innerChannel, compareIndex);
-                    var tempTotal = total;
-                    var tempValue = Maths.FindExactValue(endGraphDistance, startGraphDistance, sessionDataInfo.CursorPos, value1, value2);
-                    total = tempTotal - tempValue;
+                    total = total - Maths.FindExactValue(endGraphDistance, startGraphDistance, sessionDataInfo.CursorPos, value1, value2);
                 }
 
                 if (Maths.Compare(startValue, -1) != ValueIs.Equal)
                 {
-                    var tempTotal = total;
-                    var tempValue = startValue;
-                    total = tempTotal - tempValue;
+                    total = total - startValue;
                 }
             }
 
