@@ -610,41 +610,41 @@ namespace CircuitTools
                         {
                             int startIndex = gri.StartIndex;
                             int endIndex = gri.EndIndex;
-                            double j = -1;
+                            double noStartValue = -1;
                             Melmevo.FileRoutines.MelmevoDataFile.File.Data data = gri.FileData.Data.Data;
 
-                            sats.Values[graphRunInfoCounter].CalculateValues(data.Satellites, startIndex, endIndex, j);
-                            utcTime.Values[graphRunInfoCounter].CalculateValues(data.UtcTime, startIndex, endIndex, j);
-                            latitude.Values[graphRunInfoCounter].CalculateValues(data.LatitudeMinutes, startIndex, endIndex, j);
-                            longitude.Values[graphRunInfoCounter].CalculateValues(data.LongitudeMinutes, startIndex, endIndex, j);
-                            speed.Values[graphRunInfoCounter].CalculateValues(data.SpeedKilometresPerHour, startIndex, endIndex, j);
-                            heading.Values[graphRunInfoCounter].CalculateValues(data.Heading, startIndex, endIndex, j);
-                            height.Values[graphRunInfoCounter].CalculateValues(data.HeightMetres, startIndex, endIndex, j);
-                            triggerEventTime.Values[graphRunInfoCounter].CalculateValues(data.TriggerEventTimeSeconds, startIndex, endIndex, j);
+                            sats.Values[graphRunInfoCounter].CalculateValues(data.Satellites, startIndex, endIndex, noStartValue);
+                            utcTime.Values[graphRunInfoCounter].CalculateValues(data.UtcTime, startIndex, endIndex, noStartValue);
+                            latitude.Values[graphRunInfoCounter].CalculateValues(data.LatitudeMinutes, startIndex, endIndex, noStartValue);
+                            longitude.Values[graphRunInfoCounter].CalculateValues(data.LongitudeMinutes, startIndex, endIndex, noStartValue);
+                            speed.Values[graphRunInfoCounter].CalculateValues(data.SpeedKilometresPerHour, startIndex, endIndex, noStartValue);
+                            heading.Values[graphRunInfoCounter].CalculateValues(data.Heading, startIndex, endIndex, noStartValue);
+                            height.Values[graphRunInfoCounter].CalculateValues(data.HeightMetres, startIndex, endIndex, noStartValue);
+                            triggerEventTime.Values[graphRunInfoCounter].CalculateValues(data.TriggerEventTimeSeconds, startIndex, endIndex, noStartValue);
 
                             if (data?.VerticalVelocityKilometresPerHour?.Count() > 0)
                             {
-                                verticalVelocity.Values[graphRunInfoCounter].CalculateValues(data.VerticalVelocityKilometresPerHour, startIndex, endIndex, j);
+                                verticalVelocity.Values[graphRunInfoCounter].CalculateValues(data.VerticalVelocityKilometresPerHour, startIndex, endIndex, noStartValue);
                             }
 
-                            speedQuality.Values[graphRunInfoCounter].CalculateValues(data.SpeedQualityKilometresPerHour, startIndex, endIndex, j);
-                            gpsLatAcc.Values[graphRunInfoCounter].CalculateValues(data.GpsLateralAcceleration, startIndex, endIndex, j);
-                            gpsLongAcc.Values[graphRunInfoCounter].CalculateValues(data.GpsLongitudinalAcceleration, startIndex, endIndex, j);
-                            glonassSats.Values[graphRunInfoCounter].CalculateValues(data.GlonassSatellites, startIndex, endIndex, j);
-                            gpsSats.Values[graphRunInfoCounter].CalculateValues(data.GpsSatellites, startIndex, endIndex, j);
+                            speedQuality.Values[graphRunInfoCounter].CalculateValues(data.SpeedQualityKilometresPerHour, startIndex, endIndex, noStartValue);
+                            gpsLatAcc.Values[graphRunInfoCounter].CalculateValues(data.GpsLateralAcceleration, startIndex, endIndex, noStartValue);
+                            gpsLongAcc.Values[graphRunInfoCounter].CalculateValues(data.GpsLongitudinalAcceleration, startIndex, endIndex, noStartValue);
+                            glonassSats.Values[graphRunInfoCounter].CalculateValues(data.GlonassSatellites, startIndex, endIndex, noStartValue);
+                            gpsSats.Values[graphRunInfoCounter].CalculateValues(data.GpsSatellites, startIndex, endIndex, noStartValue);
 
                             ExtraCalculatedData dataCalculated = gri.FileData.Calculated;
                             int graphStart = startIndices[graphRunInfoCounter];
 
                             distance.Values[graphRunInfoCounter].CalculateValues(dataCalculated.DistanceMetres, startIndex, endIndex, (double)dataCalculated.DistanceMetres[graphStart]);
                             elapsedTime.Values[graphRunInfoCounter].CalculateValues(dataCalculated.ElapsedTimeSeconds, startIndex, endIndex, (double)dataCalculated.ElapsedTimeSeconds[graphStart]);
-                            latAcc.Values[graphRunInfoCounter].CalculateValues(dataCalculated.LateralAcceleration, startIndex, endIndex, j);
-                            longAcc.Values[graphRunInfoCounter].CalculateValues(dataCalculated.LongitudinalAcceleration, startIndex, endIndex, j);
-                            combinedG.Values[graphRunInfoCounter].CalculateValues(dataCalculated.CombinedAcceleration, startIndex, endIndex, j);
+                            latAcc.Values[graphRunInfoCounter].CalculateValues(dataCalculated.LateralAcceleration, startIndex, endIndex, noStartValue);
+                            longAcc.Values[graphRunInfoCounter].CalculateValues(dataCalculated.LongitudinalAcceleration, startIndex, endIndex, noStartValue);
+                            combinedG.Values[graphRunInfoCounter].CalculateValues(dataCalculated.CombinedAcceleration, startIndex, endIndex, noStartValue);
 
                             if (dataCalculated?.VerticalAcceleration?.Count() > 0)
                             {
-                                vertAcc.Values[graphRunInfoCounter].CalculateValues(dataCalculated.VerticalAcceleration, startIndex, endIndex, j);
+                                vertAcc.Values[graphRunInfoCounter].CalculateValues(dataCalculated.VerticalAcceleration, startIndex, endIndex, noStartValue);
                             }
 
                             timeDiffByLatLongPosition.Values[graphRunInfoCounter].CalculateValues(gri.FileData.ChannelSpecificData[graphRunInfoCounter].LatLongPositionTimeOffset, startIndex, endIndex, gri.FileData.ChannelSpecificData[graphRunInfoCounter].LatLongPositionTimeOffset[deltaTStartIndices[graphRunInfoCounter]]);
@@ -664,7 +664,7 @@ namespace CircuitTools
                                     }
                                 }
 
-                                canDataValue.Values[graphRunInfoCounter].CalculateValues(sourceCANData, startIndex, endIndex, j);
+                                canDataValue.Values[graphRunInfoCounter].CalculateValues(sourceCANData, startIndex, endIndex, noStartValue);
                             }
                         }
                     }
