@@ -19,7 +19,7 @@ namespace Melmevo.WPF.Video
         /// <summary>
         /// The number of nanoseconds in one second.
         /// </summary>
-        internal const double NanosecondsPerSecond = (double)1e9;
+        internal const double NanosecondsPerSecond = 1e9;
 
         /// <summary>
         /// One nanosecond.
