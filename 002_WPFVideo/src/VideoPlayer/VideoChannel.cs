@@ -1585,7 +1585,7 @@ namespace Melmevo.WPF.Video
 			gap["start"] = positionNanoseconds;
 			gap["duration"] = durationNanoseconds;
 			gap["active"] = true;
-			gap["priority"] = uint.MaxValue - 0;
+			gap["priority"] = uint.MaxValue;
 			gapVideoSources.Add(gap);
 			videoComposition.Add(gap);
 		}
