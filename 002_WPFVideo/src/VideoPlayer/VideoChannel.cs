@@ -1437,9 +1437,9 @@ namespace Melmevo.WPF.Video
 				position = 0;
 			}
 
-			var positionNanoseconds = (ulong)(position * 1e9);
-			var durationNanoseconds = (long)(duration * 1e9);
-			var inPointNanoseconds = (ulong)(inPoint * 1e9);
+			var positionNanoseconds = (ulong)(position * VideoPlayer.NanosecondsPerSecond);
+			var durationNanoseconds = (long)(duration * VideoPlayer.NanosecondsPerSecond);
+			var inPointNanoseconds = (ulong)(inPoint * VideoPlayer.NanosecondsPerSecond);
 
 			source["caps"] = Caps.FromString(caps);
 			source["inpoint"] = inPointNanoseconds;
@@ -1545,8 +1545,8 @@ namespace Melmevo.WPF.Video
 		/// <param name="duration">The duration of the gap in seconds</param>
 		private void AddGapAudio(double position, double duration)
 		{
-			var positionNanoseconds = (ulong)(position * 1e9);
-			var durationNanoseconds = (long)(duration * 1e9);
+			var positionNanoseconds = (ulong)(position * VideoPlayer.NanosecondsPerSecond);
+			var durationNanoseconds = (long)(duration * VideoPlayer.NanosecondsPerSecond);
 			var generator = ElementFactory.Make("audiotestsrc");
 			generator["wave"] = (int)GapAudioWave;
 			generator["freq"] = GapAudioFrequency;
@@ -1572,8 +1572,8 @@ namespace Melmevo.WPF.Video
 		/// <param name="duration">The duration of the gap in seconds</param>
 		private void AddGapVideo(double position, double duration)
 		{
-			var positionNanoseconds = (ulong)(position * 1e9);
-			var durationNanoseconds = (long)(duration * 1e9);
+			var positionNanoseconds = (ulong)(position * VideoPlayer.NanosecondsPerSecond);
+			var durationNanoseconds = (long)(duration * VideoPlayer.NanosecondsPerSecond);
 			var generator = ElementFactory.Make("videotestsrc");
 			generator["pattern"] = (int)GapVideoPattern;
 			var capsFilter = ElementFactory.Make("capsfilter");
@@ -1605,7 +1605,7 @@ namespace Melmevo.WPF.Video
 				{
 					var position = value.ElementAt(fileIndex);
 					var active = position < double.MaxValue && position > double.MinValue;
-					var positionNanoSeconds = (ulong)(position * 1e9);
+					var positionNanoSeconds = (ulong)(position * VideoPlayer.NanosecondsPerSecond);
 					if (VideoPlayer.IsAudioEnabled)
 					{
 						SetFileSourcePosition(audioSources.ElementAtOrDefault(fileIndex), positionNanoSeconds, active);
@@ -1729,7 +1729,7 @@ namespace Melmevo.WPF.Video
 
 					if (fileInfo != null && fileInfo.Result == DiscovererResult.Ok)
 					{
-						durations.Add(fileInfo.Duration * 1e-9);
+						durations.Add(fileInfo.Duration * VideoPlayer.Nanosecond);
 						if (isFirstFile)
 						{
 							if (VideoPlayer.IsAudioEnabled)
@@ -1867,7 +1867,7 @@ namespace Melmevo.WPF.Video
 
 			if (Pipeline.QueryDuration(Format.Time, out var totalDurationNanoseconds) && totalDurationNanoseconds > 0)
 			{
-				Duration = totalDurationNanoseconds * 1e-9;
+				Duration = totalDurationNanoseconds * VideoPlayer.Nanosecond;
 				HasDuration = true;
 				SeekDelayed();
 				GotDuration?.Invoke(this, EventArgs.Empty);
@@ -2259,7 +2259,7 @@ namespace Melmevo.WPF.Video
 			}
 
 			var seekFlags = GetSeekFlags(seekMode, IsPlaying, speed > 1);
-			var positionNanoseconds = (long)(1e9 * positionToSeek);
+			var positionNanoseconds = (long)(VideoPlayer.NanosecondsPerSecond * positionToSeek);
 			Pipeline.Seek(speed, Format.Time, seekFlags, SeekType.Set, positionNanoseconds, SeekType.None, 0);
 		}
 
@@ -2325,7 +2325,7 @@ namespace Melmevo.WPF.Video
 		{
 			if (element.QueryPosition(Format.Time, out var positionNanoseconds))
 			{
-				lastPosition = positionNanoseconds * 1e-9;
+				lastPosition = positionNanoseconds * VideoPlayer.Nanosecond;
 			}
 			return lastPosition;
 		}
