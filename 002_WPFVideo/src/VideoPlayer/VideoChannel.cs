@@ -1605,14 +1605,14 @@ namespace Melmevo.WPF.Video
 				{
 					var position = value.ElementAt(fileIndex);
 					var active = position < double.MaxValue && position > double.MinValue;
-					var positionNanoSeconds = (ulong)(position * VideoPlayer.NanosecondsPerSecond);
+					var positionNanoseconds = (ulong)(position * VideoPlayer.NanosecondsPerSecond);
 					if (VideoPlayer.IsAudioEnabled)
 					{
-						SetFileSourcePosition(audioSources.ElementAtOrDefault(fileIndex), positionNanoSeconds, active);
+						SetFileSourcePosition(audioSources.ElementAtOrDefault(fileIndex), positionNanoseconds, active);
 					}
 					if (VideoPlayer.IsVideoEnabled)
 					{
-						SetFileSourcePosition(videoSources.ElementAtOrDefault(fileIndex), positionNanoSeconds, active);
+						SetFileSourcePosition(videoSources.ElementAtOrDefault(fileIndex), positionNanoseconds, active);
 					}
 				}
 
@@ -1780,8 +1780,8 @@ namespace Melmevo.WPF.Video
 								if (VideoProperties != null)
 								{
 									var videoSize = new Fraction(VideoProperties.Width, VideoProperties.Height);
-									var videoRatio = new Fraction(VideoProperties.ParNum, VideoProperties.ParDenom);
-									DisplayAspectRatio = videoSize * videoRatio;
+									var pixelAspectRatio = new Fraction(VideoProperties.ParNum, VideoProperties.ParDenom);
+									DisplayAspectRatio = videoSize * pixelAspectRatio;
 								}
 								else
 								{
@@ -1955,8 +1955,8 @@ namespace Melmevo.WPF.Video
 				{
 					var fileName = fileNames.ElementAt(i);
 					var position = filePositions.ElementAtOrDefault(i);
-					var fileIndex = (uint)(firstPriority + (fileNames.Count() - i));
-					AddVideoToTimeline(fileName, position, duration, fileIndex);
+					var filePriority = (uint)(firstPriority + (fileNames.Count() - i));
+					AddVideoToTimeline(fileName, position, duration, filePriority);
 				}
 			}
 			CreateGapSources();
