@@ -138,12 +138,12 @@ namespace Melmevo.WPF.Video
 		/// <summary>
 		/// The sink of the windowed screen.
 		/// </summary>
-		private Element videoSink1;
+		private Element windowedVideoSink;
 
 		/// <summary>
 		/// The sink of the full-screen screen.
 		/// </summary>
-		private Element videoSink2;
+		private Element fullScreenVideoSink;
 
 		/// <summary>
 		/// Creates a new instance of the <see cref="VideoBin"/> class, with the text overlay off and no sinks.
@@ -164,19 +164,19 @@ namespace Melmevo.WPF.Video
 		/// <summary>
 		/// Gets or sets the sink of the windowed screen, or null for none.
 		/// </summary>
-		public Element VideoSink1
+		public Element WindowedVideoSink
 		{
-			get => this.videoSink1;
-			set => this.videoSink1 = this.ReplaceSink(this.tee, this.videoSink1, value);
+			get => this.windowedVideoSink;
+			set => this.windowedVideoSink = this.ReplaceSink(this.tee, this.windowedVideoSink, value);
 		}
 
 		/// <summary>
 		/// Gets or sets the sink of the full-screen screen, or null for none.
 		/// </summary>
-		public Element VideoSink2
+		public Element FullScreenVideoSink
 		{
-			get => this.videoSink2;
-			set => this.videoSink2 = this.ReplaceSink(this.tee, this.videoSink2, value);
+			get => this.fullScreenVideoSink;
+			set => this.fullScreenVideoSink = this.ReplaceSink(this.tee, this.fullScreenVideoSink, value);
 		}
 
 		/// <summary>

@@ -506,11 +506,11 @@ namespace Melmevo.WPF.Video
 				{
 					if (videoScreen != null && videoScreen.IsLoaded && videoScreen.IsVisible)
 					{
-						videoBin.VideoSink1 = videoScreen.DisplayVideoChannel(this);
+						videoBin.WindowedVideoSink = videoScreen.DisplayVideoChannel(this);
 					}
 					if (fullScreenVideoScreen != null && fullScreenVideoScreen.IsLoaded && fullScreenVideoScreen.IsVisible)
 					{
-						videoBin.VideoSink2 = fullScreenVideoScreen.DisplayVideoChannel(this);
+						videoBin.FullScreenVideoSink = fullScreenVideoScreen.DisplayVideoChannel(this);
 					}
 				}
 				OnPropertyChanged("VideoMode");
@@ -835,20 +835,20 @@ namespace Melmevo.WPF.Video
 				}
 				if (videoScreen != null)
 				{
-					videoBin.VideoSink1 = videoScreen.DisplayVideoChannel(null);
+					videoBin.WindowedVideoSink = videoScreen.DisplayVideoChannel(null);
 					videoScreen.PreviewMouseDown -= OnScreenClick;
 				}
 				videoScreen = value;
 				if (videoBin != null)
 				{
-					videoBin.VideoSink1 = null;
+					videoBin.WindowedVideoSink = null;
 				}
 				if (VideoPlayer.IsVideoEnabled && videoScreen != null)
 				{
 					videoScreen.PreviewMouseDown += OnScreenClick;
 					if (videoBin != null)
 					{
-						videoBin.VideoSink1 = videoScreen.DisplayVideoChannel(this);
+						videoBin.WindowedVideoSink = videoScreen.DisplayVideoChannel(this);
 					}
 				}
 				OnPropertyChanged("VideoScreen");
@@ -868,20 +868,20 @@ namespace Melmevo.WPF.Video
 			{
 				if (fullScreenVideoScreen != null)
 				{
-					videoBin.VideoSink2 = fullScreenVideoScreen.DisplayVideoChannel(null);
+					videoBin.FullScreenVideoSink = fullScreenVideoScreen.DisplayVideoChannel(null);
 					fullScreenVideoScreen.PreviewMouseDown -= OnScreenClick;
 					fullScreenVideoScreen.Loaded -= OnFullScreenVideoScreenLoaded;
 					fullScreenVideoScreen.IsVisibleChanged -= OnFullScreenVideoScreenIsVisibleChanged;
 				}
 				fullScreenVideoScreen = value;
-				videoBin.VideoSink2 = null;
+				videoBin.FullScreenVideoSink = null;
 				if (VideoPlayer.IsVideoEnabled && fullScreenVideoScreen != null)
 				{
 					if (fullScreenVideoScreen.IsLoaded)
 					{
 						if (fullScreenVideoScreen.IsVisible)
 						{
-							videoBin.VideoSink2 = fullScreenVideoScreen.DisplayVideoChannel(this);
+							videoBin.FullScreenVideoSink = fullScreenVideoScreen.DisplayVideoChannel(this);
 						}
 						else
 						{
@@ -2146,7 +2146,7 @@ namespace Melmevo.WPF.Video
 			{
 				if (videoScreen.IsVisible)
 				{
-					videoBin.VideoSink1 = videoScreen.DisplayVideoChannel(this);
+					videoBin.WindowedVideoSink = videoScreen.DisplayVideoChannel(this);
 				}
 				else
 				{
@@ -2165,7 +2165,7 @@ namespace Melmevo.WPF.Video
 		{
 			if ((bool)e.NewValue && videoScreen != null && videoScreen.VideoChannel != this)
 			{
-				videoBin.VideoSink1 = videoScreen.DisplayVideoChannel(this);
+				videoBin.WindowedVideoSink = videoScreen.DisplayVideoChannel(this);
 				videoScreen.IsVisibleChanged -= OnVideoScreenIsVisibleChanged;
 			}
 		}
@@ -2376,7 +2376,7 @@ namespace Melmevo.WPF.Video
 
 			if (fullScreenVideoScreen.IsVisible)
 			{
-				videoBin.VideoSink2 = fullScreenVideoScreen.DisplayVideoChannel(this);
+				videoBin.FullScreenVideoSink = fullScreenVideoScreen.DisplayVideoChannel(this);
 			}
 			else
 			{
@@ -2394,7 +2394,7 @@ namespace Melmevo.WPF.Video
 		{
 			if ((bool)e.NewValue && fullScreenVideoScreen != null && fullScreenVideoScreen.VideoChannel != this)
 			{
-				videoBin.VideoSink2 = fullScreenVideoScreen.DisplayVideoChannel(this);
+				videoBin.FullScreenVideoSink = fullScreenVideoScreen.DisplayVideoChannel(this);
 				fullScreenVideoScreen.IsVisibleChanged -= OnFullScreenVideoScreenIsVisibleChanged;
 			}
 		}
@@ -2427,14 +2427,14 @@ namespace Melmevo.WPF.Video
 
 						if (videoScreen != null)
 						{
-							videoBin.VideoSink1 = videoScreen.DisplayVideoChannel(null);
+							videoBin.WindowedVideoSink = videoScreen.DisplayVideoChannel(null);
 							videoScreen.PreviewMouseDown -= OnScreenClick;
 							videoScreen = null;
 						}
 
 						if (fullScreenVideoScreen != null)
 						{
-							videoBin.VideoSink2 = fullScreenVideoScreen.DisplayVideoChannel(null);
+							videoBin.FullScreenVideoSink = fullScreenVideoScreen.DisplayVideoChannel(null);
 							fullScreenVideoScreen.PreviewMouseDown -= OnScreenClick;
 							fullScreenVideoScreen.Loaded -= OnFullScreenVideoScreenLoaded;
 							fullScreenVideoScreen.IsVisibleChanged -= OnFullScreenVideoScreenIsVisibleChanged;
