@@ -173,9 +173,9 @@ namespace CircuitTools
         #endregion
 
         #region Constructors
-        public VideoData(VideoChannel Video)
+        public VideoData(VideoChannel channel)
         {
-            videoChannel = Video;
+            videoChannel = channel;
         }
 
         #endregion
