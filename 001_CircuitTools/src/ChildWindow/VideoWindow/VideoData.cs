@@ -52,7 +52,7 @@ namespace CircuitTools
 
         private void OnVideoChannelGotDuration(object sender, EventArgs e)
         {
-            videoChannel.IsTextOverlayEnabled = appSettings.IsHDSpeedOverlayDisplayed && videoChannel.VideoProperties.Height == 720;
+            videoChannel.IsTextOverlayEnabled = appSettings.IsHDSpeedOverlayDisplayed && videoChannel.VideoProperties.Height == (uint)VerticalVideoResolution.HD;
         }
         
 
@@ -128,7 +128,7 @@ namespace CircuitTools
 
                     if (videoChannel.VideoProperties != null)
                     {
-                        videoChannel.IsTextOverlayEnabled = videoChannel.VideoProperties.Height == 720;
+                        videoChannel.IsTextOverlayEnabled = videoChannel.VideoProperties.Height == (uint)VerticalVideoResolution.HD;
                     }
                     else
                     {
