@@ -93,7 +93,7 @@ namespace CircuitTools
             nameof(PlaybackState),
             typeof(PlaybackStates),
             typeof(VideoWindow),
-            new FrameworkPropertyMetadata(global::CircuitTools.PlaybackStates.Stopped, OnPlaybackStatePropertyChanged)
+            new FrameworkPropertyMetadata(PlaybackStates.Stopped, OnPlaybackStatePropertyChanged)
         );
 
         #endregion
