@@ -159,9 +159,9 @@ namespace CircuitTools
                 }
             }
 
-            var workerThread = new BackgroundWorker();
-            workerThread.DoWork += OnSeekWorkerDoWork;
-            workerThread.RunWorkerAsync();
+            var seekWorker = new BackgroundWorker();
+            seekWorker.DoWork += OnSeekWorkerDoWork;
+            seekWorker.RunWorkerAsync();
 
             appSettings.PropertyChanged += OnApplicationSettingsPropertyChanged;
 
