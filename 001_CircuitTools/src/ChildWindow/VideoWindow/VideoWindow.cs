@@ -708,18 +708,18 @@ namespace CircuitTools
             foreach (SessionDataInformation session in data.Sessions.Take(maxVideos)
                 .Where(s => s?.FileInfo?.Data.Data.AviFiles?.Files != null))
             {
-                AviDetails videoData = session.FileInfo.Data.Data.AviFiles;
-                double startTime = 1e-3 * (int)videoData.SyncTime[session.StartIndex];
+                AviDetails aviFiles = session.FileInfo.Data.Data.AviFiles;
+                double startTime = 1e-3 * (int)aviFiles.SyncTime[session.StartIndex];
                 if (startTime < 0) { startTime = 0; }
-                double endTime = 1e-3 * (int)videoData.SyncTime[session.EndIndex];
+                double endTime = 1e-3 * (int)aviFiles.SyncTime[session.EndIndex];
                 if (endTime < 0) { endTime = 0; }
 
-                int startAviFileIndex = (int)videoData.FileIndex[session.StartIndex];
-                int endAviFileIndex = (int)videoData.FileIndex[session.EndIndex];
+                int startAviFileIndex = (int)aviFiles.FileIndex[session.StartIndex];
+                int endAviFileIndex = (int)aviFiles.FileIndex[session.EndIndex];
 
                 GetNowAndOldAxisValues(xAxis, session, out double now, out double old);
 
-                double multiplier = startAviFileIndex == endAviFileIndex
+                double syncTime = startAviFileIndex == endAviFileIndex
                     ? Melmevo.Core.Maths.FindExactValue(now, old, session.CursorPos, endTime, startTime)
                     : startTime;
 
@@ -728,9 +728,9 @@ namespace CircuitTools
 
                 if (file.AviFileIndexes != null && file.AviFileStartPositions.Any())
                 {
-                    int index = file.AviFileIndexes.Aggregate(0, (i, fileInd) => fileInd < endAviFileIndex ? i + 1 : i);
+                    int index = file.AviFileIndexes.Aggregate(0, (i, fileIndex) => fileIndex < endAviFileIndex ? i + 1 : i);
 
-                    newTime = file.AviFileStartPositions.ElementAt(index) + multiplier;
+                    newTime = file.AviFileStartPositions.ElementAt(index) + syncTime;
                     if (newTime < 0) { newTime = 0; }
                 }
 
@@ -1053,40 +1053,40 @@ namespace CircuitTools
                     continue;
                 }
 
-                VideoData vd = videoControl.Data[session.SessionNumber];
+                VideoData videoData = videoControl.Data[session.SessionNumber];
 
                 if (session.FileInfo == null && session.StartIndex >= 0 && session.EndIndex >= 0)
                 {
-                    vd.Clear();
+                    videoData.Clear();
                     border.ToolTip = null;
                 }
                 else if (session.FileInfo?.Data.Data.AviFiles != null)
                 {
-                    FileData channel = session.FileInfo;
+                    FileData file = session.FileInfo;
 
-                    vd.AviStartPositions = channel.AviFileStartPositions;
+                    videoData.AviStartPositions = file.AviFileStartPositions;
 
-                    vd.AviFilePaths = channel.AviFilePaths;
-                    vd.AviBaseName = channel.Data.Data.AviFiles.BaseName;
-                        vd.Directory = channel.Data.Details.TheFile.Directory?.FullName;
+                    videoData.AviFilePaths = file.AviFilePaths;
+                    videoData.AviBaseName = file.Data.Data.AviFiles.BaseName;
+                        videoData.Directory = file.Data.Details.TheFile.Directory?.FullName;
 
-                    vd.EndTime = (double)channel.Calculated.ElapsedTimeSeconds[session.EndIndex];
-                    vd.StartTime = (double)channel.Calculated.ElapsedTimeSeconds[session.StartIndex];
-                    vd.StartFrame = (int)channel.Data.Data.AviFiles.SyncTime[session.StartIndex] / 1000.0;
-                    vd.EndFrame = (int)channel.Data.Data.AviFiles.SyncTime[session.EndIndex] / 1000.0;
+                    videoData.EndTime = (double)file.Calculated.ElapsedTimeSeconds[session.EndIndex];
+                    videoData.StartTime = (double)file.Calculated.ElapsedTimeSeconds[session.StartIndex];
+                    videoData.StartFrame = (int)file.Data.Data.AviFiles.SyncTime[session.StartIndex] / 1000.0;
+                    videoData.EndFrame = (int)file.Data.Data.AviFiles.SyncTime[session.EndIndex] / 1000.0;
 
-                    if (vd.StartTime < 0)
+                    if (videoData.StartTime < 0)
                     {
-                        vd.StartTime = 0;
+                        videoData.StartTime = 0;
                     }
-                    vd.ElapsedTimeSeconds = (double)channel.Calculated.ElapsedTimeSeconds[session.EndIndex] - (double)channel.Calculated.ElapsedTimeSeconds[session.StartIndex];
+                    videoData.ElapsedTimeSeconds = (double)file.Calculated.ElapsedTimeSeconds[session.EndIndex] - (double)file.Calculated.ElapsedTimeSeconds[session.StartIndex];
 
-                    vd.Lap = session.Lap;
-                    border.ToolTip = vd.Lap.LongName;
+                    videoData.Lap = session.Lap;
+                    border.ToolTip = videoData.Lap.LongName;
                 }
                 else
                 {
-                    vd.Clear();
+                    videoData.Clear();
                     border.ToolTip = null;
                 }
             }
