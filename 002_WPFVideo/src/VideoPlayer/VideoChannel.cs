@@ -1676,8 +1676,7 @@ namespace Melmevo.WPF.Video
 			if (newFileNames != null)
 			{
 				var files = newFileNames
-					.Where(f => File.Exists(f) || string.Equals(f, DummyFileName))
-					.Select(f => f);
+					.Where(f => File.Exists(f) || string.Equals(f, DummyFileName));
 				fileNames.AddRange(files);
 			}
 			fileDurations.Clear();
