@@ -506,11 +506,11 @@ namespace Melmevo.WPF.Video
 				{
 					if (videoScreen != null && videoScreen.IsLoaded && videoScreen.IsVisible)
 					{
-						videoBin.VideoSink1 = videoScreen.DisplayVideoChannel(this);
+						videoBin.WindowedVideoSink = videoScreen.DisplayVideoChannel(this);
 					}
 					if (fullScreenVideoScreen != null && fullScreenVideoScreen.IsLoaded && fullScreenVideoScreen.IsVisible)
 					{
-						videoBin.VideoSink2 = fullScreenVideoScreen.DisplayVideoChannel(this);
+						videoBin.FullScreenVideoSink = fullScreenVideoScreen.DisplayVideoChannel(this);
 					}
 				}
 				OnPropertyChanged("VideoMode");
@@ -835,20 +835,20 @@ namespace Melmevo.WPF.Video
 				}
 				if (videoScreen != null)
 				{
-					videoBin.VideoSink1 = videoScreen.DisplayVideoChannel(null);
+					videoBin.WindowedVideoSink = videoScreen.DisplayVideoChannel(null);
 					videoScreen.PreviewMouseDown -= OnScreenClick;
 				}
 				videoScreen = value;
 				if (videoBin != null)
 				{
-					videoBin.VideoSink1 = null;
+					videoBin.WindowedVideoSink = null;
 				}
 				if (VideoPlayer.IsVideoEnabled && videoScreen != null)
 				{
 					videoScreen.PreviewMouseDown += OnScreenClick;
 					if (videoBin != null)
 					{
-						videoBin.VideoSink1 = videoScreen.DisplayVideoChannel(this);
+						videoBin.WindowedVideoSink = videoScreen.DisplayVideoChannel(this);
 					}
 				}
 				OnPropertyChanged("VideoScreen");
@@ -868,20 +868,20 @@ namespace Melmevo.WPF.Video
 			{
 				if (fullScreenVideoScreen != null)
 				{
-					videoBin.VideoSink2 = fullScreenVideoScreen.DisplayVideoChannel(null);
+					videoBin.FullScreenVideoSink = fullScreenVideoScreen.DisplayVideoChannel(null);
 					fullScreenVideoScreen.PreviewMouseDown -= OnScreenClick;
 					fullScreenVideoScreen.Loaded -= OnFullScreenVideoScreenLoaded;
 					fullScreenVideoScreen.IsVisibleChanged -= OnFullScreenVideoScreenIsVisibleChanged;
 				}
 				fullScreenVideoScreen = value;
-				videoBin.VideoSink2 = null;
+				videoBin.FullScreenVideoSink = null;
 				if (VideoPlayer.IsVideoEnabled && fullScreenVideoScreen != null)
 				{
 					if (fullScreenVideoScreen.IsLoaded)
 					{
 						if (fullScreenVideoScreen.IsVisible)
 						{
-							videoBin.VideoSink2 = fullScreenVideoScreen.DisplayVideoChannel(this);
+							videoBin.FullScreenVideoSink = fullScreenVideoScreen.DisplayVideoChannel(this);
 						}
 						else
 						{
@@ -1437,9 +1437,9 @@ namespace Melmevo.WPF.Video
 				position = 0;
 			}
 
-			var positionNanoseconds = (ulong)(position * 1e9);
-			var durationNanoseconds = (long)(duration * 1e9);
-			var inPointNanoseconds = (ulong)(inPoint * 1e9);
+			var positionNanoseconds = (ulong)(position * VideoPlayer.NanosecondsPerSecond);
+			var durationNanoseconds = (long)(duration * VideoPlayer.NanosecondsPerSecond);
+			var inPointNanoseconds = (ulong)(inPoint * VideoPlayer.NanosecondsPerSecond);
 
 			source["caps"] = Caps.FromString(caps);
 			source["inpoint"] = inPointNanoseconds;
@@ -1545,8 +1545,8 @@ namespace Melmevo.WPF.Video
 		/// <param name="duration">The duration of the gap in seconds</param>
 		private void AddGapAudio(double position, double duration)
 		{
-			var positionNanoseconds = (ulong)(position * 1e9);
-			var durationNanoseconds = (long)(duration * 1e9);
+			var positionNanoseconds = (ulong)(position * VideoPlayer.NanosecondsPerSecond);
+			var durationNanoseconds = (long)(duration * VideoPlayer.NanosecondsPerSecond);
 			var generator = ElementFactory.Make("audiotestsrc");
 			generator["wave"] = (int)GapAudioWave;
 			generator["freq"] = GapAudioFrequency;
@@ -1572,8 +1572,8 @@ namespace Melmevo.WPF.Video
 		/// <param name="duration">The duration of the gap in seconds</param>
 		private void AddGapVideo(double position, double duration)
 		{
-			var positionNanoseconds = (ulong)(position * 1e9);
-			var durationNanoseconds = (long)(duration * 1e9);
+			var positionNanoseconds = (ulong)(position * VideoPlayer.NanosecondsPerSecond);
+			var durationNanoseconds = (long)(duration * VideoPlayer.NanosecondsPerSecond);
 			var generator = ElementFactory.Make("videotestsrc");
 			generator["pattern"] = (int)GapVideoPattern;
 			var capsFilter = ElementFactory.Make("capsfilter");
@@ -1585,7 +1585,7 @@ namespace Melmevo.WPF.Video
 			gap["start"] = positionNanoseconds;
 			gap["duration"] = durationNanoseconds;
 			gap["active"] = true;
-			gap["priority"] = uint.MaxValue - 0;
+			gap["priority"] = uint.MaxValue;
 			gapVideoSources.Add(gap);
 			videoComposition.Add(gap);
 		}
@@ -1605,14 +1605,14 @@ namespace Melmevo.WPF.Video
 				{
 					var position = value.ElementAt(fileIndex);
 					var active = position < double.MaxValue && position > double.MinValue;
-					var positionNanoSeconds = (ulong)(position * 1e9);
+					var positionNanoseconds = (ulong)(position * VideoPlayer.NanosecondsPerSecond);
 					if (VideoPlayer.IsAudioEnabled)
 					{
-						SetFileSourcePosition(audioSources.ElementAtOrDefault(fileIndex), positionNanoSeconds, active);
+						SetFileSourcePosition(audioSources.ElementAtOrDefault(fileIndex), positionNanoseconds, active);
 					}
 					if (VideoPlayer.IsVideoEnabled)
 					{
-						SetFileSourcePosition(videoSources.ElementAtOrDefault(fileIndex), positionNanoSeconds, active);
+						SetFileSourcePosition(videoSources.ElementAtOrDefault(fileIndex), positionNanoseconds, active);
 					}
 				}
 
@@ -1676,8 +1676,7 @@ namespace Melmevo.WPF.Video
 			if (newFileNames != null)
 			{
 				var files = newFileNames
-					.Where(f => File.Exists(f) || string.Equals(f, DummyFileName))
-					.Select(f => f);
+					.Where(f => File.Exists(f) || string.Equals(f, DummyFileName));
 				fileNames.AddRange(files);
 			}
 			fileDurations.Clear();
@@ -1729,7 +1728,7 @@ namespace Melmevo.WPF.Video
 
 					if (fileInfo != null && fileInfo.Result == DiscovererResult.Ok)
 					{
-						durations.Add(fileInfo.Duration * 1e-9);
+						durations.Add(fileInfo.Duration * VideoPlayer.Nanosecond);
 						if (isFirstFile)
 						{
 							if (VideoPlayer.IsAudioEnabled)
@@ -1780,8 +1779,8 @@ namespace Melmevo.WPF.Video
 								if (VideoProperties != null)
 								{
 									var videoSize = new Fraction(VideoProperties.Width, VideoProperties.Height);
-									var videoRatio = new Fraction(VideoProperties.ParNum, VideoProperties.ParDenom);
-									DisplayAspectRatio = videoSize * videoRatio;
+									var pixelAspectRatio = new Fraction(VideoProperties.ParNum, VideoProperties.ParDenom);
+									DisplayAspectRatio = videoSize * pixelAspectRatio;
 								}
 								else
 								{
@@ -1867,7 +1866,7 @@ namespace Melmevo.WPF.Video
 
 			if (Pipeline.QueryDuration(Format.Time, out var totalDurationNanoseconds) && totalDurationNanoseconds > 0)
 			{
-				Duration = totalDurationNanoseconds * 1e-9;
+				Duration = totalDurationNanoseconds * VideoPlayer.Nanosecond;
 				HasDuration = true;
 				SeekDelayed();
 				GotDuration?.Invoke(this, EventArgs.Empty);
@@ -1955,8 +1954,8 @@ namespace Melmevo.WPF.Video
 				{
 					var fileName = fileNames.ElementAt(i);
 					var position = filePositions.ElementAtOrDefault(i);
-					var fileIndex = (uint)(firstPriority + (fileNames.Count() - i));
-					AddVideoToTimeline(fileName, position, duration, fileIndex);
+					var filePriority = (uint)(firstPriority + (fileNames.Count() - i));
+					AddVideoToTimeline(fileName, position, duration, filePriority);
 				}
 			}
 			CreateGapSources();
@@ -2146,7 +2145,7 @@ namespace Melmevo.WPF.Video
 			{
 				if (videoScreen.IsVisible)
 				{
-					videoBin.VideoSink1 = videoScreen.DisplayVideoChannel(this);
+					videoBin.WindowedVideoSink = videoScreen.DisplayVideoChannel(this);
 				}
 				else
 				{
@@ -2165,7 +2164,7 @@ namespace Melmevo.WPF.Video
 		{
 			if ((bool)e.NewValue && videoScreen != null && videoScreen.VideoChannel != this)
 			{
-				videoBin.VideoSink1 = videoScreen.DisplayVideoChannel(this);
+				videoBin.WindowedVideoSink = videoScreen.DisplayVideoChannel(this);
 				videoScreen.IsVisibleChanged -= OnVideoScreenIsVisibleChanged;
 			}
 		}
@@ -2259,7 +2258,7 @@ namespace Melmevo.WPF.Video
 			}
 
 			var seekFlags = GetSeekFlags(seekMode, IsPlaying, speed > 1);
-			var positionNanoseconds = (long)(1e9 * positionToSeek);
+			var positionNanoseconds = (long)(VideoPlayer.NanosecondsPerSecond * positionToSeek);
 			Pipeline.Seek(speed, Format.Time, seekFlags, SeekType.Set, positionNanoseconds, SeekType.None, 0);
 		}
 
@@ -2325,7 +2324,7 @@ namespace Melmevo.WPF.Video
 		{
 			if (element.QueryPosition(Format.Time, out var positionNanoseconds))
 			{
-				lastPosition = positionNanoseconds * 1e-9;
+				lastPosition = positionNanoseconds * VideoPlayer.Nanosecond;
 			}
 			return lastPosition;
 		}
@@ -2376,7 +2375,7 @@ namespace Melmevo.WPF.Video
 
 			if (fullScreenVideoScreen.IsVisible)
 			{
-				videoBin.VideoSink2 = fullScreenVideoScreen.DisplayVideoChannel(this);
+				videoBin.FullScreenVideoSink = fullScreenVideoScreen.DisplayVideoChannel(this);
 			}
 			else
 			{
@@ -2394,7 +2393,7 @@ namespace Melmevo.WPF.Video
 		{
 			if ((bool)e.NewValue && fullScreenVideoScreen != null && fullScreenVideoScreen.VideoChannel != this)
 			{
-				videoBin.VideoSink2 = fullScreenVideoScreen.DisplayVideoChannel(this);
+				videoBin.FullScreenVideoSink = fullScreenVideoScreen.DisplayVideoChannel(this);
 				fullScreenVideoScreen.IsVisibleChanged -= OnFullScreenVideoScreenIsVisibleChanged;
 			}
 		}
@@ -2427,14 +2426,14 @@ namespace Melmevo.WPF.Video
 
 						if (videoScreen != null)
 						{
-							videoBin.VideoSink1 = videoScreen.DisplayVideoChannel(null);
+							videoBin.WindowedVideoSink = videoScreen.DisplayVideoChannel(null);
 							videoScreen.PreviewMouseDown -= OnScreenClick;
 							videoScreen = null;
 						}
 
 						if (fullScreenVideoScreen != null)
 						{
-							videoBin.VideoSink2 = fullScreenVideoScreen.DisplayVideoChannel(null);
+							videoBin.FullScreenVideoSink = fullScreenVideoScreen.DisplayVideoChannel(null);
 							fullScreenVideoScreen.PreviewMouseDown -= OnScreenClick;
 							fullScreenVideoScreen.Loaded -= OnFullScreenVideoScreenLoaded;
 							fullScreenVideoScreen.IsVisibleChanged -= OnFullScreenVideoScreenIsVisibleChanged;
