@@ -2266,7 +2266,7 @@ namespace CircuitTools
             Melmevo.FileRoutines.Win.SplitFile.Load(null);
         }
 
-        private void SaveSplts_Click(object sender, RoutedEventArgs e)
+        private void SaveSplits_Click(object sender, RoutedEventArgs e)
         {
             Progress.PushStatus((string)Application.Current.Resources["SavingSplitFile"]);
             Melmevo.FileRoutines.SplitFile.SaveComplete += this.file_SplitFile_SaveComplete;
