@@ -1110,9 +1110,9 @@ namespace CircuitTools
 
             if (ordereddict == null)
             {
-                List<SplitPoint> readwritesplits2 = new List<SplitPoint>(readOnlySplits);
-                SortStartAndFinishSplits(readwritesplits2, startFinish, finish);
-                return readwritesplits2;
+                List<SplitPoint> readwritesplits = new List<SplitPoint>(readOnlySplits);
+                SortStartAndFinishSplits(readwritesplits, startFinish, finish);
+                return readwritesplits;
             }
 
             // return the dictionary values ordered on the distance, Start/Finish and Finish being at the ends
