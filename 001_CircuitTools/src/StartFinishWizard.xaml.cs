@@ -1982,13 +1982,13 @@ namespace CircuitTools
             }
             else
             {
-                double oldindex;
+                double difference;
                 Point? result = null;
                 int index = 0;
                 int oldIndex = 0;
                 if (split == null)
                 {
-                    index = this.cursor.NearestPoint(CursorToolStyles.Both, out oldindex);
+                    index = this.cursor.NearestPoint(CursorToolStyles.Both, out difference);
                     if (index >= 0)
                     {
                         oldIndex = index >= 10 ? index - 10 : 0;
@@ -2077,8 +2077,8 @@ namespace CircuitTools
 
         private void RemoveSplitNearCursor()
         {
-            double index;
-            int nearestSplitIndex = this.cursor.NearestPoint(CursorToolStyles.Both, out index);
+            double difference;
+            int nearestSplitIndex = this.cursor.NearestPoint(CursorToolStyles.Both, out difference);
             if (nearestSplitIndex < 0)
             {
                 return;
