@@ -2152,15 +2152,15 @@ namespace CircuitTools
             }
         }
 
-        private void GetNewLapCount(SplitPoint split, ObservableCollection<SplitPoint> splits, bool checkAutogenerate, int i, int oldindex)
+        private void GetNewLapCount(SplitPoint split, ObservableCollection<SplitPoint> splits, bool checkAutogenerate, int index, int oldIndex)
         {
             CountryInfo countryInfo = null;
 
             // ESC-4283: if no splits then use the start/finish data for calculations
             if (split == null && splits == null)
             {
-                countryInfo = GetLapCount(this.ChartPoints[i].LatitudeY, this.ChartPoints[oldindex].LatitudeY,
-                                            this.ChartPoints[i].LongitudeX, this.ChartPoints[oldindex].LongitudeX);
+                countryInfo = GetLapCount(this.ChartPoints[index].LatitudeY, this.ChartPoints[oldIndex].LatitudeY,
+                                            this.ChartPoints[index].LongitudeX, this.ChartPoints[oldIndex].LongitudeX);
             }
             else
             {
