@@ -267,8 +267,8 @@ namespace CircuitTools
                         {
                             if (filedata.Calculated.DistanceMetres[i] >= distance)
                             {
-                                string count = "Equal " + (++overdistancecounter).ToString();
-                                AddEcefSplit(i, count);
+                                string splitName = "Equal " + (++overdistancecounter).ToString();
+                                AddEcefSplit(i, splitName);
 
                                 distance += sectorDistance;
                                 generatecounter++;
@@ -299,8 +299,8 @@ namespace CircuitTools
                                     originalspeed = double.MinValue;
                                     if (CheckSpeed(startindex, SpeedChecks.IsMaximum))
                                     {
-                                        string max = "MaxSpeed " + (++maxSpeedCount).ToString();
-                                        AddEcefSplit(startindex, max);
+                                        string splitName = "MaxSpeed " + (++maxSpeedCount).ToString();
+                                        AddEcefSplit(startindex, splitName);
                                     }
                                 }
                             }
@@ -347,8 +347,8 @@ namespace CircuitTools
                                 {
                                     if (CheckSpeed(startindex, lastCheck))
                                     {
-                                        string max = "AccelDecel " + (++count).ToString();
-                                        AddEcefSplit(startindex, max);
+                                        string splitName = "AccelDecel " + (++count).ToString();
+                                        AddEcefSplit(startindex, splitName);
                                         lastCheck = lastCheck == SpeedChecks.IsMaximum ? SpeedChecks.IsMinimum : SpeedChecks.IsMaximum;
                                     }
 
@@ -511,11 +511,11 @@ namespace CircuitTools
                                     difference[i] = Math.Abs(laps[i].Distance[0] - countries[0].SplitFiles[i].TrackLength);
                                     valid[i] = true;
                                     hasLapCounts = true;
-                                    foreach (double count in laps[i].Distance) // walk through them all to find the circuit that it is nearest to
+                                    foreach (double lapDistance in laps[i].Distance) // walk through them all to find the circuit that it is nearest to
                                     {
-                                        if (Math.Abs(count - countries[0].SplitFiles[i].TrackLength) < difference[i])
+                                        if (Math.Abs(lapDistance - countries[0].SplitFiles[i].TrackLength) < difference[i])
                                         {
-                                            difference[i] = Math.Abs(count - countries[0].SplitFiles[i].TrackLength);
+                                            difference[i] = Math.Abs(lapDistance - countries[0].SplitFiles[i].TrackLength);
                                         }
                                     }
                                 }
@@ -956,9 +956,9 @@ namespace CircuitTools
             IEnumerable<SplitPoint> sortedSplits = StartFinishWizard.SortSplits(filedata.Data.Data, Countries[0].SplitFiles[0].Splits, GateWidthMetres);
 
             Countries[0].SplitFiles[0].Splits.Clear();
-            foreach (SplitPoint splits in sortedSplits)
+            foreach (SplitPoint split in sortedSplits)
             {
-                Countries[0].SplitFiles[0].Splits.Add(splits);
+                Countries[0].SplitFiles[0].Splits.Add(split);
             }
 
             if (sender is Button && ((Button)sender).Name.Equals(this.SaveYesButton.Name))
