@@ -1366,7 +1366,7 @@ namespace CircuitTools
                     {
                         // limit the amount of splits to 20
                         var amountOfSplits = Countries.FirstOrDefault()?.SplitFiles.FirstOrDefault()?.Splits.Count(ss => ss.Type == SplitType.Sector);
-                        if ((amountOfSplits ?? 0) >= 20)
+                        if ((amountOfSplits ?? 0) >= ((Constants)Application.Current.Resources["Constants"]).MaxSplits)
                         {
                             var message = (string)Application.Current.Resources["TooManySplitPoints"];
                             MessageBox.Show(string.Format((string)Application.Current.Resources["MaxSplitPointsFormat"], ((Constants)Application.Current.Resources["Constants"]).MaxSplits), message);
