@@ -65,7 +65,7 @@ namespace CircuitTools
 
 
         private System.Windows.Forms.Integration.WindowsFormsHost host = null;
-        private System.ComponentModel.BackgroundWorker veMapBw;
+        private System.ComponentModel.BackgroundWorker chartBw;
         private bool startFinishSet;
         private WpfVirtualEarthControl.VEMap veMap;
         private Steema.TeeChart.TChart mapChart;
@@ -1293,9 +1293,9 @@ namespace CircuitTools
             mapChart.Chart.Width = squareSize;
             mapChart.Chart.Height = squareSize;
 
-            veMapBw = new System.ComponentModel.BackgroundWorker();
-            veMapBw.DoWork += new System.ComponentModel.DoWorkEventHandler(this.TChartBw_DoWork);
-            veMapBw.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.TChartBw_RunWorkerCompleted);
+            chartBw = new System.ComponentModel.BackgroundWorker();
+            chartBw.DoWork += new System.ComponentModel.DoWorkEventHandler(this.TChartBw_DoWork);
+            chartBw.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.TChartBw_RunWorkerCompleted);
 
             this.KeyUp += new KeyEventHandler(delegate(object sender, KeyEventArgs e)
             {
@@ -1478,7 +1478,7 @@ namespace CircuitTools
                     {
                         this.veMap.SetMapStyle(WpfVirtualEarthControl.VEMapStyle.Road);
                         Helper.WaitForPriority();
-                        this.veMapBw.RunWorkerAsync();
+                        this.chartBw.RunWorkerAsync();
                         success = true;
                         Helper.WaitForPriority();
                     }
@@ -1506,9 +1506,9 @@ namespace CircuitTools
             }
             else
             {
-                if (veMapBw != null)
+                if (chartBw != null)
                 {
-                    this.veMapBw.RunWorkerAsync();
+                    this.chartBw.RunWorkerAsync();
                 }
             }
         }
@@ -2550,12 +2550,12 @@ namespace CircuitTools
                         this.host = null;
                     }
 
-                    if (this.veMapBw != null)
+                    if (this.chartBw != null)
                     {
-                        this.veMapBw.DoWork -= new System.ComponentModel.DoWorkEventHandler(this.TChartBw_DoWork);
-                        this.veMapBw.RunWorkerCompleted -= new System.ComponentModel.RunWorkerCompletedEventHandler(this.TChartBw_RunWorkerCompleted);
-                        this.veMapBw.Dispose();
-                        this.veMapBw = null;
+                        this.chartBw.DoWork -= new System.ComponentModel.DoWorkEventHandler(this.TChartBw_DoWork);
+                        this.chartBw.RunWorkerCompleted -= new System.ComponentModel.RunWorkerCompletedEventHandler(this.TChartBw_RunWorkerCompleted);
+                        this.chartBw.Dispose();
+                        this.chartBw = null;
                     }
 
                     this.filedata = null;
