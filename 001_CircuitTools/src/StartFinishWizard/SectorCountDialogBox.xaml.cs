@@ -69,7 +69,7 @@ namespace CircuitTools
 
         private void TextBox_KeyUp(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Enter || e.Key == Key.Return)
             {
                 e.Handled = true;
                 UpdateSectorCount(sender as TextBox);

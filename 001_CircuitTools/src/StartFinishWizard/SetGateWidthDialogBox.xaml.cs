@@ -54,7 +54,7 @@ namespace CircuitTools
 
         private void TextBox_KeyUp(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Enter || e.Key == Key.Return)
             {                
                 e.Handled = true;
                 OK_Click(sender, new RoutedEventArgs());
