@@ -42,11 +42,11 @@ namespace CircuitTools
     {
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            int Left = (int)(BindingHelper.ConvertToDouble(values[0]) ?? 0);
-            int Right = (int)(BindingHelper.ConvertToDouble(values[1]) ?? 0);
+            int left = (int)(BindingHelper.ConvertToDouble(values[0]) ?? 0);
+            int right = (int)(BindingHelper.ConvertToDouble(values[1]) ?? 0);
             bool startFinishDefined = BindingHelper.ConvertToBool(values[2]) ?? false;
 
-            if (Left == 0 && Right == 0)
+            if (left == 0 && right == 0)
             {
                 return startFinishDefined ? "0" : "0 (" + (string)Application.Current.Resources["NoStartFinishDefined"] + ")";
             }
