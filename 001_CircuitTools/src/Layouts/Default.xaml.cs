@@ -32,10 +32,10 @@ namespace CircuitTools.Layouts
 
         private void GridSplitter_DragStarted(object sender, System.Windows.Controls.Primitives.DragStartedEventArgs e)
         {
-            foreach (ChildWindow SortWindow in ApplicationSettings.ChildWindows)
+            foreach (ChildWindow childWindow in ApplicationSettings.ChildWindows)
             {
-                if (!(SortWindow.Parent is WrapPanel))
-                    SortWindow.Visibility = Visibility.Hidden;
+                if (!(childWindow.Parent is WrapPanel))
+                    childWindow.Visibility = Visibility.Hidden;
             }
             SessionDataGridHeight = leftGrid.RowDefinitions[0].ActualHeight;
             VideoGridHeight = rightGrid.RowDefinitions[0].ActualHeight;
@@ -43,8 +43,8 @@ namespace CircuitTools.Layouts
 
         private void GridSplitter_DragCompleted(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e)
         {
-            foreach (ChildWindow SortWindow in ApplicationSettings.ChildWindows)
-            { SortWindow.Visibility = Visibility.Visible; }
+            foreach (ChildWindow childWindow in ApplicationSettings.ChildWindows)
+            { childWindow.Visibility = Visibility.Visible; }
 
             // snap the two row splitters together when they are close
             if (Math.Abs(leftGrid.RowDefinitions[0].ActualHeight - rightGrid.RowDefinitions[0].ActualHeight) <= 20)
