@@ -1394,7 +1394,7 @@ namespace CircuitTools
         }
 
         /// <summary>
-        /// Squares the ChartBuilder chart, so that the track is not stretched.
+        /// Squares the TeeChart chart, so that the track is not stretched.
         /// </summary>
         /// <param name="full">If true, squares the chart to Max and Min values of the track.</param>
         private void SquareChart(bool full)
