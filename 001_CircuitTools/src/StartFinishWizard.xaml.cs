@@ -1368,8 +1368,8 @@ namespace CircuitTools
                         var amountOfSplits = Countries.FirstOrDefault()?.SplitFiles.FirstOrDefault()?.Splits.Count(ss => ss.Type == SplitType.Sector);
                         if ((amountOfSplits ?? 0) >= ((Constants)Application.Current.Resources["Constants"]).MaxSplits)
                         {
-                            var message = (string)Application.Current.Resources["TooManySplitPoints"];
-                            MessageBox.Show(string.Format((string)Application.Current.Resources["MaxSplitPointsFormat"], ((Constants)Application.Current.Resources["Constants"]).MaxSplits), message);
+                            var caption = (string)Application.Current.Resources["TooManySplitPoints"];
+                            MessageBox.Show(string.Format((string)Application.Current.Resources["MaxSplitPointsFormat"], ((Constants)Application.Current.Resources["Constants"]).MaxSplits), caption);
                         }
                         else
                         {
