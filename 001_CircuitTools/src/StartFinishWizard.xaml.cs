@@ -65,7 +65,7 @@ namespace CircuitTools
 
 
         private System.Windows.Forms.Integration.WindowsFormsHost host = null;
-        private System.ComponentModel.BackgroundWorker veMapBw;
+        private System.ComponentModel.BackgroundWorker chartBw;
         private bool startFinishSet;
         private WpfVirtualEarthControl.VEMap veMap;
         private Steema.TeeChart.TChart mapChart;
@@ -267,8 +267,8 @@ namespace CircuitTools
                         {
                             if (filedata.Calculated.DistanceMetres[i] >= distance)
                             {
-                                string count = "Equal " + (++overdistancecounter).ToString();
-                                AddEcefSplit(i, count);
+                                string splitName = "Equal " + (++overdistancecounter).ToString();
+                                AddEcefSplit(i, splitName);
 
                                 distance += sectorDistance;
                                 generatecounter++;
@@ -299,8 +299,8 @@ namespace CircuitTools
                                     originalspeed = double.MinValue;
                                     if (CheckSpeed(startindex, SpeedChecks.IsMaximum))
                                     {
-                                        string max = "MaxSpeed " + (++maxSpeedCount).ToString();
-                                        AddEcefSplit(startindex, max);
+                                        string splitName = "MaxSpeed " + (++maxSpeedCount).ToString();
+                                        AddEcefSplit(startindex, splitName);
                                     }
                                 }
                             }
@@ -347,8 +347,8 @@ namespace CircuitTools
                                 {
                                     if (CheckSpeed(startindex, lastCheck))
                                     {
-                                        string max = "AccelDecel " + (++count).ToString();
-                                        AddEcefSplit(startindex, max);
+                                        string splitName = "AccelDecel " + (++count).ToString();
+                                        AddEcefSplit(startindex, splitName);
                                         lastCheck = lastCheck == SpeedChecks.IsMaximum ? SpeedChecks.IsMinimum : SpeedChecks.IsMaximum;
                                     }
 
@@ -511,11 +511,11 @@ namespace CircuitTools
                                     difference[i] = Math.Abs(laps[i].Distance[0] - countries[0].SplitFiles[i].TrackLength);
                                     valid[i] = true;
                                     hasLapCounts = true;
-                                    foreach (double count in laps[i].Distance) // walk through them all to find the circuit that it is nearest to
+                                    foreach (double lapDistance in laps[i].Distance) // walk through them all to find the circuit that it is nearest to
                                     {
-                                        if (Math.Abs(count - countries[0].SplitFiles[i].TrackLength) < difference[i])
+                                        if (Math.Abs(lapDistance - countries[0].SplitFiles[i].TrackLength) < difference[i])
                                         {
-                                            difference[i] = Math.Abs(count - countries[0].SplitFiles[i].TrackLength);
+                                            difference[i] = Math.Abs(lapDistance - countries[0].SplitFiles[i].TrackLength);
                                         }
                                     }
                                 }
@@ -956,9 +956,9 @@ namespace CircuitTools
             IEnumerable<SplitPoint> sortedSplits = StartFinishWizard.SortSplits(filedata.Data.Data, Countries[0].SplitFiles[0].Splits, GateWidthMetres);
 
             Countries[0].SplitFiles[0].Splits.Clear();
-            foreach (SplitPoint splits in sortedSplits)
+            foreach (SplitPoint split in sortedSplits)
             {
-                Countries[0].SplitFiles[0].Splits.Add(splits);
+                Countries[0].SplitFiles[0].Splits.Add(split);
             }
 
             if (sender is Button && ((Button)sender).Name.Equals(this.SaveYesButton.Name))
@@ -1110,9 +1110,9 @@ namespace CircuitTools
 
             if (ordereddict == null)
             {
-                List<SplitPoint> readwritesplits2 = new List<SplitPoint>(readOnlySplits);
-                SortStartAndFinishSplits(readwritesplits2, startFinish, finish);
-                return readwritesplits2;
+                List<SplitPoint> readwritesplits = new List<SplitPoint>(readOnlySplits);
+                SortStartAndFinishSplits(readwritesplits, startFinish, finish);
+                return readwritesplits;
             }
 
             // return the dictionary values ordered on the distance, Start/Finish and Finish being at the ends
@@ -1293,9 +1293,9 @@ namespace CircuitTools
             mapChart.Chart.Width = squareSize;
             mapChart.Chart.Height = squareSize;
 
-            veMapBw = new System.ComponentModel.BackgroundWorker();
-            veMapBw.DoWork += new System.ComponentModel.DoWorkEventHandler(this.TChartBw_DoWork);
-            veMapBw.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.TChartBw_RunWorkerCompleted);
+            chartBw = new System.ComponentModel.BackgroundWorker();
+            chartBw.DoWork += new System.ComponentModel.DoWorkEventHandler(this.TChartBw_DoWork);
+            chartBw.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.TChartBw_RunWorkerCompleted);
 
             this.KeyUp += new KeyEventHandler(delegate(object sender, KeyEventArgs e)
             {
@@ -1366,10 +1366,10 @@ namespace CircuitTools
                     {
                         // limit the amount of splits to 20
                         var amountOfSplits = Countries.FirstOrDefault()?.SplitFiles.FirstOrDefault()?.Splits.Count(ss => ss.Type == SplitType.Sector);
-                        if ((amountOfSplits ?? 0) >= 20)
+                        if ((amountOfSplits ?? 0) >= ((Constants)Application.Current.Resources["Constants"]).MaxSplits)
                         {
-                            var message = (string)Application.Current.Resources["TooManySplitPoints"];
-                            MessageBox.Show(string.Format((string)Application.Current.Resources["MaxSplitPointsFormat"], ((Constants)Application.Current.Resources["Constants"]).MaxSplits), message);
+                            var caption = (string)Application.Current.Resources["TooManySplitPoints"];
+                            MessageBox.Show(string.Format((string)Application.Current.Resources["MaxSplitPointsFormat"], ((Constants)Application.Current.Resources["Constants"]).MaxSplits), caption);
                         }
                         else
                         {
@@ -1394,7 +1394,7 @@ namespace CircuitTools
         }
 
         /// <summary>
-        /// Squares the ChartBuilder chart, so that the track is not stretched.
+        /// Squares the TeeChart chart, so that the track is not stretched.
         /// </summary>
         /// <param name="full">If true, squares the chart to Max and Min values of the track.</param>
         private void SquareChart(bool full)
@@ -1478,7 +1478,7 @@ namespace CircuitTools
                     {
                         this.veMap.SetMapStyle(WpfVirtualEarthControl.VEMapStyle.Road);
                         Helper.WaitForPriority();
-                        this.veMapBw.RunWorkerAsync();
+                        this.chartBw.RunWorkerAsync();
                         success = true;
                         Helper.WaitForPriority();
                     }
@@ -1506,9 +1506,9 @@ namespace CircuitTools
             }
             else
             {
-                if (veMapBw != null)
+                if (chartBw != null)
                 {
-                    this.veMapBw.RunWorkerAsync();
+                    this.chartBw.RunWorkerAsync();
                 }
             }
         }
@@ -1982,13 +1982,13 @@ namespace CircuitTools
             }
             else
             {
-                double oldindex;
+                double difference;
                 Point? result = null;
                 int index = 0;
                 int oldIndex = 0;
                 if (split == null)
                 {
-                    index = this.cursor.NearestPoint(CursorToolStyles.Both, out oldindex);
+                    index = this.cursor.NearestPoint(CursorToolStyles.Both, out difference);
                     if (index >= 0)
                     {
                         oldIndex = index >= 10 ? index - 10 : 0;
@@ -2077,8 +2077,8 @@ namespace CircuitTools
 
         private void RemoveSplitNearCursor()
         {
-            double index;
-            int nearestSplitIndex = this.cursor.NearestPoint(CursorToolStyles.Both, out index);
+            double difference;
+            int nearestSplitIndex = this.cursor.NearestPoint(CursorToolStyles.Both, out difference);
             if (nearestSplitIndex < 0)
             {
                 return;
@@ -2152,15 +2152,15 @@ namespace CircuitTools
             }
         }
 
-        private void GetNewLapCount(SplitPoint split, ObservableCollection<SplitPoint> splits, bool checkAutogenerate, int i, int oldindex)
+        private void GetNewLapCount(SplitPoint split, ObservableCollection<SplitPoint> splits, bool checkAutogenerate, int index, int oldIndex)
         {
             CountryInfo countryInfo = null;
 
             // ESC-4283: if no splits then use the start/finish data for calculations
             if (split == null && splits == null)
             {
-                countryInfo = GetLapCount(this.ChartPoints[i].LatitudeY, this.ChartPoints[oldindex].LatitudeY,
-                                            this.ChartPoints[i].LongitudeX, this.ChartPoints[oldindex].LongitudeX);
+                countryInfo = GetLapCount(this.ChartPoints[index].LatitudeY, this.ChartPoints[oldIndex].LatitudeY,
+                                            this.ChartPoints[index].LongitudeX, this.ChartPoints[oldIndex].LongitudeX);
             }
             else
             {
@@ -2266,7 +2266,7 @@ namespace CircuitTools
             Melmevo.FileRoutines.Win.SplitFile.Load(null);
         }
 
-        private void SaveSplts_Click(object sender, RoutedEventArgs e)
+        private void SaveSplits_Click(object sender, RoutedEventArgs e)
         {
             Progress.PushStatus((string)Application.Current.Resources["SavingSplitFile"]);
             Melmevo.FileRoutines.SplitFile.SaveComplete += this.file_SplitFile_SaveComplete;
@@ -2550,12 +2550,12 @@ namespace CircuitTools
                         this.host = null;
                     }
 
-                    if (this.veMapBw != null)
+                    if (this.chartBw != null)
                     {
-                        this.veMapBw.DoWork -= new System.ComponentModel.DoWorkEventHandler(this.TChartBw_DoWork);
-                        this.veMapBw.RunWorkerCompleted -= new System.ComponentModel.RunWorkerCompletedEventHandler(this.TChartBw_RunWorkerCompleted);
-                        this.veMapBw.Dispose();
-                        this.veMapBw = null;
+                        this.chartBw.DoWork -= new System.ComponentModel.DoWorkEventHandler(this.TChartBw_DoWork);
+                        this.chartBw.RunWorkerCompleted -= new System.ComponentModel.RunWorkerCompletedEventHandler(this.TChartBw_RunWorkerCompleted);
+                        this.chartBw.Dispose();
+                        this.chartBw = null;
                     }
 
                     this.filedata = null;
