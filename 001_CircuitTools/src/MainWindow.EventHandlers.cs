@@ -419,24 +419,24 @@ namespace CircuitTools
             switch ((string)e.Parameter)
             {
                 case "Session":
-                    this.WindowToDisplay = this.sessionDataWindow;
+                    this.windowToDisplay = this.sessionDataWindow;
                     exportCurrent = true;
                     break;
                 case "RawData":
-                    this.WindowToDisplay = this.rawDataWindow;
+                    this.windowToDisplay = this.rawDataWindow;
                     break;
                 case "Graph":
-                    this.WindowToDisplay = this.graphWindow;
+                    this.windowToDisplay = this.graphWindow;
                     break;
                 case "Track":
-                    this.WindowToDisplay = this.trackWindow;
+                    this.windowToDisplay = this.trackWindow;
                     break;
                 case "GPlot":
-                    this.WindowToDisplay = this.gplotWindow;
+                    this.windowToDisplay = this.gplotWindow;
                     break;
             }
 
-            this.WindowToDisplay.Export(exportCurrent);
+            this.windowToDisplay.Export(exportCurrent);
         }
 
         /// <summary>
@@ -451,23 +451,23 @@ namespace CircuitTools
             switch ((string)e.Parameter)
             {
                 case "Session":
-                    this.WindowToDisplay = this.sessionDataWindow;
+                    this.windowToDisplay = this.sessionDataWindow;
                     printCurrent = true;
                     break;
                 case "RawData":
-                    this.WindowToDisplay = this.rawDataWindow;
+                    this.windowToDisplay = this.rawDataWindow;
                     break;
                 case "Graph":
-                    this.WindowToDisplay = this.graphWindow;
+                    this.windowToDisplay = this.graphWindow;
                     break;
                 case "Track":
-                    this.WindowToDisplay = this.trackWindow;
+                    this.windowToDisplay = this.trackWindow;
                     break;
                 case "GPlot":
-                    this.WindowToDisplay = this.gplotWindow;
+                    this.windowToDisplay = this.gplotWindow;
                     break;
             }
-            this.WindowToDisplay.Print(printCurrent);
+            this.windowToDisplay.Print(printCurrent);
         }
 
         #endregion Child Window Events

@@ -133,7 +133,7 @@ namespace CircuitTools
         private SessionDataWindow sessionDataWindow;
         private GPlotWindow gplotWindow;
         private TrackWindow trackWindow;
-        private ChildWindow WindowToDisplay = null;
+        private ChildWindow windowToDisplay = null;
 
         #endregion Child windows
 
