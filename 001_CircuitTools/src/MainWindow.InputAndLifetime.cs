@@ -457,11 +457,11 @@ namespace CircuitTools
 
         private void OnReadComments(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
-            OpenFileDialog openfileDialog = new OpenFileDialog { Filter = (string)Application.Current.Resources["VBOFileFilter"] };
-            if (openfileDialog.ShowDialog().Value)
+            OpenFileDialog openFileDialog = new OpenFileDialog { Filter = (string)Application.Current.Resources["VBOFileFilter"] };
+            if (openFileDialog.ShowDialog().Value)
             {
                 Melmevo.FileRoutines.MelmevoDataFile.ReadFileSectionComplete += new EventHandler<Melmevo.FileRoutines.MelmevoDataFile.ReadFileSectionCompleteEventArgs>(File_MelmevoDataFileSectionLoaded);
-                Melmevo.FileRoutines.MelmevoDataFile.ReadFileSection(openfileDialog.FileName, "[Comments]");
+                Melmevo.FileRoutines.MelmevoDataFile.ReadFileSection(openFileDialog.FileName, "[Comments]");
             }
         }
 
@@ -590,7 +590,7 @@ namespace CircuitTools
                 {
                     Application.Current.Exit += (s, a) =>
                     {
-                        ProcessStartInfo Info = new ProcessStartInfo()
+                        ProcessStartInfo startInfo = new ProcessStartInfo()
                         {
                             Arguments = "/C ping 127.0.0.1 -n 4 && \"" + Environment.ProcessPath + "\" " + restartArguments,
                             WindowStyle = ProcessWindowStyle.Hidden,
@@ -598,7 +598,7 @@ namespace CircuitTools
                             FileName = "cmd.exe"
                         };
 
-                        Process.Start(Info);
+                        Process.Start(startInfo);
                     };
                 }
                 #endregion

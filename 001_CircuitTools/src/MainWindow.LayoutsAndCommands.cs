@@ -41,15 +41,15 @@ namespace CircuitTools
             {
                 return;
             }
-            var filesUndertest = new List<string>() { "Driver1.vbo", "Driver2.vbo", "Driver3.vbo", "Driver4.vbo" };
-            filesUndertest = filesUndertest.Select(x => Path.Combine(folder, x)).ToList();
+            var filesUnderTest = new List<string>() { "Driver1.vbo", "Driver2.vbo", "Driver3.vbo", "Driver4.vbo" };
+            filesUnderTest = filesUnderTest.Select(x => Path.Combine(folder, x)).ToList();
             Task.Factory.StartNew(() =>
             {
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
                     cbx75PercentScreen.IsChecked = true;
                     RibbonDefaultLayoutRadioButton.IsChecked = true;
-                    Load(filesUndertest);
+                    Load(filesUnderTest);
                     if (Properties.Settings.Default.TestModeEnableRecordDropout)
                     {
                         KeyboardOverride.EnableRecordDropout();
@@ -71,9 +71,9 @@ namespace CircuitTools
                 return;
             }
 
-            if (mainGrid.Children[0] is ILayout IL)
+            if (mainGrid.Children[0] is ILayout layout)
             {
-                IL.SaveGridSettings(new Size(mainGrid.ActualWidth, mainGrid.ActualHeight));
+                layout.SaveGridSettings(new Size(mainGrid.ActualWidth, mainGrid.ActualHeight));
                 return;
             }
             MessageBox.Show("Layout doesn't support ILayout  - SaveGridSettings()");
@@ -405,42 +405,42 @@ namespace CircuitTools
         #endregion
 
         #region Session Data
-        private void BackUpDirectory(string SourceDir, string TargetDir)
+        private void BackUpDirectory(string sourceDir, string targetDir)
         {
             bool result = true;
-            WalkDirTree(SourceDir, SourceDir, TargetDir, false, ref result);
+            WalkDirTree(sourceDir, sourceDir, targetDir, false, ref result);
             if (!result)
             {
-                WalkDirTree(TargetDir, TargetDir, SourceDir, false, ref result);
+                WalkDirTree(targetDir, targetDir, sourceDir, false, ref result);
             }
         }
 
-        private void WalkDirTree(string AbsoluteRoot, string SourceDir, string TargetDir, bool DeleteSource, ref bool result)
+        private void WalkDirTree(string absoluteRoot, string sourceDir, string targetDir, bool deleteSource, ref bool result)
         {
-            string NewTargetDir;
-            foreach (string file in Directory.GetFiles(SourceDir, "*.*"))
+            string targetPath;
+            foreach (string file in Directory.GetFiles(sourceDir, "*.*"))
             {
                 Helper.WaitForPriority();
-                NewTargetDir = string.Empty;
-                if (AbsoluteRoot != SourceDir)
+                targetPath = string.Empty;
+                if (absoluteRoot != sourceDir)
                 {
-                    NewTargetDir = SourceDir.Remove(0, AbsoluteRoot.Length + 1);
-                    NewTargetDir = Path.Combine(TargetDir, NewTargetDir);
-                    NewTargetDir = Path.Combine(NewTargetDir, Path.GetFileName(file));
+                    targetPath = sourceDir.Remove(0, absoluteRoot.Length + 1);
+                    targetPath = Path.Combine(targetDir, targetPath);
+                    targetPath = Path.Combine(targetPath, Path.GetFileName(file));
                 }
                 else
                 {
-                    NewTargetDir = Path.Combine(TargetDir, Path.GetFileName(file));
+                    targetPath = Path.Combine(targetDir, Path.GetFileName(file));
                 }
 
-                if (!Directory.Exists(Path.GetDirectoryName(NewTargetDir)))
+                if (!Directory.Exists(Path.GetDirectoryName(targetPath)))
                 {
-                    Directory.CreateDirectory(Path.GetDirectoryName(NewTargetDir));
+                    Directory.CreateDirectory(Path.GetDirectoryName(targetPath));
                 }
                 try
                 {
-                    File.Copy(file, NewTargetDir, true);
-                    if (DeleteSource)
+                    File.Copy(file, targetPath, true);
+                    if (deleteSource)
                     {
                         File.Delete(file);
                     }
@@ -451,16 +451,16 @@ namespace CircuitTools
                 }
             }
 
-            foreach (string directory in Directory.GetDirectories(SourceDir))
+            foreach (string directory in Directory.GetDirectories(sourceDir))
             {
-                WalkDirTree(AbsoluteRoot, directory, TargetDir, DeleteSource, ref result);
+                WalkDirTree(absoluteRoot, directory, targetDir, deleteSource, ref result);
             }
 
-            if (DeleteSource)
+            if (deleteSource)
             {
                 try
                 {
-                    Directory.Delete(SourceDir);
+                    Directory.Delete(sourceDir);
                 }
                 catch
                 {
@@ -621,19 +621,19 @@ namespace CircuitTools
             OnChartScroll(ChartScrollDirections.Down);
         }
 
-        private void OnChartScroll(ChartScrollDirections ScrollDirection)
+        private void OnChartScroll(ChartScrollDirections scrollDirection)
         {
             if (ribbon.SelectedTabItem == GraphTab)
             {
-                graphWindow.ChartScroll(ScrollDirection, ModifierKeys.Control);
+                graphWindow.ChartScroll(scrollDirection, ModifierKeys.Control);
             }
             else if (ribbon.SelectedTabItem == TrackTab)
             {
-                trackWindow.ChartScroll(ScrollDirection, ModifierKeys.Control);
+                trackWindow.ChartScroll(scrollDirection, ModifierKeys.Control);
             }
             else
             {
-                graphWindow.ChartScroll(ScrollDirection, ModifierKeys.None);
+                graphWindow.ChartScroll(scrollDirection, ModifierKeys.None);
             }
         }
         #endregion
@@ -654,15 +654,15 @@ namespace CircuitTools
             OnChartZoom(ChartZoomDirections.Full);
         }
 
-        private void OnChartZoom(ChartZoomDirections ZoomDirection)
+        private void OnChartZoom(ChartZoomDirections zoomDirection)
         {
             if (ribbon.SelectedTabItem == GraphTab)
             {
-                graphWindow.ChartZoom(ZoomDirection);
+                graphWindow.ChartZoom(zoomDirection);
             }
             else if (ribbon.SelectedTabItem == TrackTab)
             {
-                trackWindow.ChartZoom(ZoomDirection);
+                trackWindow.ChartZoom(zoomDirection);
             }
         }
 
@@ -708,15 +708,15 @@ namespace CircuitTools
             Session selectedContent = sessionDataWindow.sessionDataControl.tabControl.SelectedContent as Session;
             if (selectedTabIndex >= 0 && selectedContent != null)
             {
-                FileData SelectedFile = appFileData.FileData[selectedTabIndex];
-                FileInfo fileInfo = SelectedFile.Data.Details.TheFile;
+                FileData selectedFile = appFileData.FileData[selectedTabIndex];
+                FileInfo fileInfo = selectedFile.Data.Details.TheFile;
 
                 if (fileInfo != null && Helper.GetFileFormat(fileInfo.FullName) == FileFormat.VBO)
                 {
                     SessionData data = new SessionData
                     {
                         FileName = Path.GetFileName(fileInfo.FullName),
-                        TotalTime = (double)SelectedFile.Calculated.ElapsedTimeSeconds.Last(),
+                        TotalTime = (double)selectedFile.Calculated.ElapsedTimeSeconds.Last(),
                         LapCount = selectedContent.GetNumberOfLaps(),
                         BestLapTime = selectedContent.GetFastestLapLength(),
                         CountryName = appFileData.CountryName,
@@ -774,10 +774,10 @@ namespace CircuitTools
                 FileInfo fileInfo = appFileData.FileData[selectedTabIndex].Data.Details.TheFile;
                 if (fileInfo != null)
                 {
-                    string FilePath = fileInfo.FullName;
-                    if (File.Exists(FilePath))
+                    string filePath = fileInfo.FullName;
+                    if (File.Exists(filePath))
                     {
-                        RenameFile(FilePath);
+                        RenameFile(filePath);
                     }
                 }
             }
@@ -833,9 +833,9 @@ namespace CircuitTools
 
         private void CloseCurrentSession()
         {
-            if (sessionDataWindow.sessionDataControl.tabControl.SelectedItem is TabItem TI)
+            if (sessionDataWindow.sessionDataControl.tabControl.SelectedItem is TabItem tabItem)
             {
-                sessionDataWindow.sessionDataControl.TabItemClosableCloseButton_Click(TI, new RoutedEventArgs());
+                sessionDataWindow.sessionDataControl.TabItemClosableCloseButton_Click(tabItem, new RoutedEventArgs());
             }
         }
         #endregion

@@ -40,23 +40,23 @@ namespace CircuitTools
 {
     public partial class MainWindow : RibbonWindow, INotifyPropertyChanged
     {
-        public static void CalculateBasePoint(MelmevoDataFile.ParsedData Data)
+        public static void CalculateBasePoint(MelmevoDataFile.ParsedData data)
         {
-            if (Data.Data.Satellites != null && Data.Data.Satellites.Count == Data.Details.LineCount &&
-                Data.Data.Satellites.Any(x => x != 0))
+            if (data.Data.Satellites != null && data.Data.Satellites.Count == data.Details.LineCount &&
+                data.Data.Satellites.Any(x => x != 0))
             {
-                for (int i = 0; i < Data.Details.LineCount; i++)
+                for (int i = 0; i < data.Details.LineCount; i++)
                 {
-                    if (Data.Data.Satellites[i] >= (Satellites)4)
+                    if (data.Data.Satellites[i] >= (Satellites)4)
                     {
-                        BasePoint.Calculate(Data.Data.LatitudeMinutes[i], Data.Data.LongitudeMinutes[i]);
+                        BasePoint.Calculate(data.Data.LatitudeMinutes[i], data.Data.LongitudeMinutes[i]);
                         break;
                     }
                 }
             }
-            else if (Data.Details.LineCount > 0)
+            else if (data.Details.LineCount > 0)
             {
-                BasePoint.Calculate(Data.Data.LatitudeMinutes[0], Data.Data.LongitudeMinutes[0]);
+                BasePoint.Calculate(data.Data.LatitudeMinutes[0], data.Data.LongitudeMinutes[0]);
             }
 
             Global.Instance.Splits = ((ApplicationFileData)WpfApp.Current.Resources["ApplicationFileData"]).Splits;
@@ -411,9 +411,9 @@ namespace CircuitTools
         {
             base.OnSourceInitialized(e);
             //Add a hook to check for messages being sent
-            HwndSource SRC = PresentationSource.FromVisual(this) as HwndSource;
-            if (SRC != null)
-                SRC.AddHook(WinProc);
+            HwndSource source = PresentationSource.FromVisual(this) as HwndSource;
+            if (source != null)
+                source.AddHook(WinProc);
 
             //Set the window.state of the mainwindow based on user preferences
             var settings = (WindowSizeAndLocation)WpfApp.Current.Resources["WindowSizesAndLocations"];
