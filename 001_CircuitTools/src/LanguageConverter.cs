@@ -7,15 +7,15 @@ namespace CircuitTools
     {
         public object Convert(object value, System.Type targetType, object parameter, CultureInfo culture)
         {
-            string str = (string)value;
-            string str2 = (string)parameter;
+            string currentCulture = (string)value;
+            string menuCulture = (string)parameter;
 
             //if cur culture is null, set it to the application default (English), and return whether this displayname is default
 
-            if (string.IsNullOrEmpty(str))
-                return IsSameCultureOrSubculture(str2, "en");
+            if (string.IsNullOrEmpty(currentCulture))
+                return IsSameCultureOrSubculture(menuCulture, "en");
 
-            return IsSameCultureOrSubculture(str2, str);
+            return IsSameCultureOrSubculture(menuCulture, currentCulture);
         }
 
         public object ConvertBack(object value, System.Type targetType, object parameter, CultureInfo culture)

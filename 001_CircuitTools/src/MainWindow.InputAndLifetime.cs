@@ -580,12 +580,12 @@ namespace CircuitTools
                 appSettings.RibbonShowQuickAccessToolbarOnTop = ribbon.ShowQuickAccessToolBarAboveRibbon;
                 appSettings.Save();
 
-                WindowSizeAndLocation size = (WindowSizeAndLocation)Application.Current.Resources["WindowSizesAndLocations"];
-                size.ApplicationLocation = new Point(Left, Top);
-                size.ApplicationSize = new Size(Width, Height);
-                size.ApplicationState = WindowState;
-                size.ApplicationSaved = true;
-                size.Save();
+                WindowSizeAndLocation windowSizesAndLocations = (WindowSizeAndLocation)Application.Current.Resources["WindowSizesAndLocations"];
+                windowSizesAndLocations.ApplicationLocation = new Point(Left, Top);
+                windowSizesAndLocations.ApplicationSize = new Size(Width, Height);
+                windowSizesAndLocations.ApplicationState = WindowState;
+                windowSizesAndLocations.ApplicationSaved = true;
+                windowSizesAndLocations.Save();
                 if (restartRequired)
                 {
                     Application.Current.Exit += (s, a) =>
@@ -711,14 +711,14 @@ namespace CircuitTools
                     continue;
                 }
 
-                for (int c = 0; c < splitterSizes[pGrid.Name].Item1.Count; c++)
+                for (int r = 0; r < splitterSizes[pGrid.Name].Item1.Count; r++)
                 {
-                    pGrid.RowDefinitions[c].Height = splitterSizes[pGrid.Name].Item1[c];
+                    pGrid.RowDefinitions[r].Height = splitterSizes[pGrid.Name].Item1[r];
                 }
 
-                for (int r = 0; r < splitterSizes[pGrid.Name].Item2.Count; r++)
+                for (int c = 0; c < splitterSizes[pGrid.Name].Item2.Count; c++)
                 {
-                    pGrid.ColumnDefinitions[r].Width = splitterSizes[pGrid.Name].Item2[r];
+                    pGrid.ColumnDefinitions[c].Width = splitterSizes[pGrid.Name].Item2[c];
                 }
 
                 pGrid.Height = double.NaN;
@@ -748,7 +748,7 @@ namespace CircuitTools
 
         private void OnApplicationSettingsPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            List<string> list = new List<string> { "AccelerationUnits", "DistanceUnits", "SpeedUnits" };
+            List<string> unitPropertyNames = new List<string> { "AccelerationUnits", "DistanceUnits", "SpeedUnits" };
             if (e.PropertyName == "AccelerationSmoothValue")
             {
                 foreach (FileData fileData in this.appFileData.FileData)
@@ -762,7 +762,7 @@ namespace CircuitTools
                     return;
                 }
             }
-            else if (!list.Contains(e.PropertyName))
+            else if (!unitPropertyNames.Contains(e.PropertyName))
             {
                 return;
             }

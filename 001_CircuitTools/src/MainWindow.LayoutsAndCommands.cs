@@ -726,18 +726,18 @@ namespace CircuitTools
                     // Get the session section from the file so we pre-populate some values
                     MelmevoDataFile.ReadFileSection(fileInfo.FullName, "[session data]", fsargs =>
                     {
-                        MelmevoDataFile.File.Section ses = fsargs.FileSections?.FirstOrDefault();
-                        if (ses != null)
+                        MelmevoDataFile.File.Section sessionSection = fsargs.FileSections?.FirstOrDefault();
+                        if (sessionSection != null)
                         {
-                            Helper.ReadSessionData(data, ses);
+                            Helper.ReadSessionData(data, sessionSection);
                         }
 
                         MelmevoDataFile.ReadFileSection(fileInfo.FullName, "[circuit details]", fsargs2 =>
                         {
-                            MelmevoDataFile.File.Section cid = fsargs2.FileSections?.FirstOrDefault();
-                            if (cid != null)
+                            MelmevoDataFile.File.Section circuitSection = fsargs2.FileSections?.FirstOrDefault();
+                            if (circuitSection != null)
                             {
-                                Helper.ReadCircuitDetails(data, cid);
+                                Helper.ReadCircuitDetails(data, circuitSection);
                             }
 
                             SessionInformationEditor sei = new SessionInformationEditor(data)

@@ -339,15 +339,15 @@ namespace CircuitTools
                     }
 
                     DependencyObject visual;
-                    bool makeGraph = false;
+                    bool isInFocusScope = false;
                     for (visual = e.OriginalSource as Visual; visual != null && visual != this; visual = VisualTreeHelper.GetParent(visual) as Visual)
                         if ((bool)visual.GetValue(FocusManager.IsFocusScopeProperty))
                         {
-                            makeGraph = true;
+                            isInFocusScope = true;
                             break;
                         }
 
-                    if (makeGraph == false)
+                    if (isInFocusScope == false)
                         this.Dispatcher.BeginInvoke(new Action(() => this.ResetRibbonFocusToGraphWindow()), DispatcherPriority.ApplicationIdle);
                 };
             }
