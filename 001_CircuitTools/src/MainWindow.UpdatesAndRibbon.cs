@@ -587,7 +587,7 @@ namespace CircuitTools
         private void OnFontComboBoxSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             UpdateTextBoxOrComboBoxBinding(sender);
-            ((WpfComboBox)(Fluent.ComboBox)sender).Text = appSettings.Font;
+            ((WpfComboBox)sender).Text = appSettings.Font;
             QueueFocusGraphWindow();
         }
 
