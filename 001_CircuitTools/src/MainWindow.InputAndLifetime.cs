@@ -348,7 +348,7 @@ namespace CircuitTools
                     videoWindow.PlayPause(true);
                     graphWindow.LimitsChanged();
                 }
-                else if (e.Key == Key.Return || e.Key == Key.Return)
+                else if (e.Key == Key.Enter || e.Key == Key.Return)
                 {
                     videoWindow.PlayPause(true);
                     graphWindow.LimitsChanged();

@@ -554,7 +554,7 @@ namespace CircuitTools
 
         private void OnRibbonTextBoxOrComboBoxKeyUp(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Enter || e.Key == Key.Return)
             {
                 UpdateTextBoxOrComboBoxBinding(sender);
                 QueueFocusGraphWindow();
@@ -608,7 +608,7 @@ namespace CircuitTools
 
         private void OnPlaybackSpeedComboBoxKeyUp(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return || e.Key == Key.Escape)
+            if (e.Key == Key.Enter || e.Key == Key.Return || e.Key == Key.Escape)
             {
                 QueueFocusGraphWindow();
             }
