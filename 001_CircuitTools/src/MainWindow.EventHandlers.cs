@@ -251,7 +251,7 @@ namespace CircuitTools
         }
 
         /// <summary>
-        ///  Executed method for <see cref="ApplicationCommands.ShowWholeSessions"/>
+        ///  Executed method for <see cref="AppCommands.ShowWholeSessions"/>
         ///  When we only want to see the complete session.
         /// </summary>
         /// <param name="sender">Sender object, this window</param>
@@ -264,7 +264,7 @@ namespace CircuitTools
         }
 
         /// <summary>
-        ///  Executed method for <see cref="ApplicationCommands.ShowLaps"/>
+        ///  Executed method for <see cref="AppCommands.ShowLaps"/>
         ///  When we only want to see the complete session and change it back to show each lap.
         /// </summary>
         /// <param name="sender">Sender object, this window</param>
