@@ -434,7 +434,7 @@ namespace CircuitTools
             sessionDataWindow.UpdateShowChannels(e);
         }
 
-        private void ChannelsDataWindow_ChannelsDataChanged(object sender, ChannelsDataChangedExtraEventArgs e)
+        private void SessionDataWindow_ChannelsDataChanged(object sender, ChannelsDataChangedExtraEventArgs e)
         {
             Progress.PushStatus(Application.Current.Resources["UpdatingRuns"] as string);
             graphWindow.ChannelsDataChanged(e);

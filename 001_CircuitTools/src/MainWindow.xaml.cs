@@ -311,7 +311,7 @@ namespace CircuitTools
             this.rawDataWindow = new RawDataWindow(this.RawDataTab);
             this.rawDataWindow.rawDataControl.ChannelsUpdated += this.RawDataControl_ChannelsUpdated;
             this.sessionDataWindow = new SessionDataWindow(this.SessionDataTab);
-            this.sessionDataWindow.AddEvents(SessionDataWindow_SessionDataChanged, SessionDataWindow_RunsUpdated, ChannelsDataWindow_ChannelsDataChanged, SessionDataWindow_LoadingFinished);
+            this.sessionDataWindow.AddEvents(SessionDataWindow_SessionDataChanged, SessionDataWindow_RunsUpdated, SessionDataWindow_ChannelsDataChanged, SessionDataWindow_LoadingFinished);
 
             this.trackWindow = new TrackWindow(this.TrackTab);
             this.trackWindow.MoveGraphCursor += this.ChildWindow_MoveGraphCursor;
