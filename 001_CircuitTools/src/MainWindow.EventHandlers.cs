@@ -247,7 +247,7 @@ namespace CircuitTools
         }
 
         /// <summary>
-        ///  Executed method for <see cref="ApplicationCommands.ShowWholeSessions"/>
+        ///  Executed method for <see cref="AppCommands.ShowWholeSessions"/>
         ///  When we only want to see the complete session.
         /// </summary>
         /// <param name="sender">Sender object, this window</param>
@@ -260,7 +260,7 @@ namespace CircuitTools
         }
 
         /// <summary>
-        ///  Executed method for <see cref="ApplicationCommands.ShowLaps"/>
+        ///  Executed method for <see cref="AppCommands.ShowLaps"/>
         ///  When we only want to see the complete session and change it back to show each lap.
         /// </summary>
         /// <param name="sender">Sender object, this window</param>
@@ -415,24 +415,24 @@ namespace CircuitTools
             switch ((string)e.Parameter)
             {
                 case "Session":
-                    this.WindowToDisplay = this.sessionDataWindow;
+                    this.windowToDisplay = this.sessionDataWindow;
                     exportCurrent = true;
                     break;
                 case "RawData":
-                    this.WindowToDisplay = this.rawDataWindow;
+                    this.windowToDisplay = this.rawDataWindow;
                     break;
                 case "Graph":
-                    this.WindowToDisplay = this.graphWindow;
+                    this.windowToDisplay = this.graphWindow;
                     break;
                 case "Track":
-                    this.WindowToDisplay = this.trackWindow;
+                    this.windowToDisplay = this.trackWindow;
                     break;
                 case "GPlot":
-                    this.WindowToDisplay = this.gplotWindow;
+                    this.windowToDisplay = this.gplotWindow;
                     break;
             }
 
-            this.WindowToDisplay.Export(exportCurrent);
+            this.windowToDisplay.Export(exportCurrent);
         }
 
         /// <summary>
@@ -447,23 +447,23 @@ namespace CircuitTools
             switch ((string)e.Parameter)
             {
                 case "Session":
-                    this.WindowToDisplay = this.sessionDataWindow;
+                    this.windowToDisplay = this.sessionDataWindow;
                     printCurrent = true;
                     break;
                 case "RawData":
-                    this.WindowToDisplay = this.rawDataWindow;
+                    this.windowToDisplay = this.rawDataWindow;
                     break;
                 case "Graph":
-                    this.WindowToDisplay = this.graphWindow;
+                    this.windowToDisplay = this.graphWindow;
                     break;
                 case "Track":
-                    this.WindowToDisplay = this.trackWindow;
+                    this.windowToDisplay = this.trackWindow;
                     break;
                 case "GPlot":
-                    this.WindowToDisplay = this.gplotWindow;
+                    this.windowToDisplay = this.gplotWindow;
                     break;
             }
-            this.WindowToDisplay.Print(printCurrent);
+            this.windowToDisplay.Print(printCurrent);
         }
 
         #endregion Child Window Events

@@ -348,7 +348,7 @@ namespace CircuitTools
                     videoWindow.PlayPause(true);
                     graphWindow.LimitsChanged();
                 }
-                else if (e.Key == Key.Return || e.Key == Key.Return)
+                else if (e.Key == Key.Enter || e.Key == Key.Return)
                 {
                     videoWindow.PlayPause(true);
                     graphWindow.LimitsChanged();
@@ -434,7 +434,7 @@ namespace CircuitTools
             sessionDataWindow.UpdateShowChannels(e);
         }
 
-        private void ChannelsDataWindow_ChannelsDataChanged(object sender, ChannelsDataChangedExtraEventArgs e)
+        private void SessionDataWindow_ChannelsDataChanged(object sender, ChannelsDataChangedExtraEventArgs e)
         {
             Progress.PushStatus(Application.Current.Resources["UpdatingRuns"] as string);
             graphWindow.ChannelsDataChanged(e);
@@ -457,11 +457,11 @@ namespace CircuitTools
 
         private void OnReadComments(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
-            OpenFileDialog openfileDialog = new OpenFileDialog { Filter = (string)Application.Current.Resources["VBOFileFilter"] };
-            if (openfileDialog.ShowDialog().Value)
+            OpenFileDialog openFileDialog = new OpenFileDialog { Filter = (string)Application.Current.Resources["VBOFileFilter"] };
+            if (openFileDialog.ShowDialog().Value)
             {
                 Melmevo.FileRoutines.MelmevoDataFile.ReadFileSectionComplete += new EventHandler<Melmevo.FileRoutines.MelmevoDataFile.ReadFileSectionCompleteEventArgs>(File_MelmevoDataFileSectionLoaded);
-                Melmevo.FileRoutines.MelmevoDataFile.ReadFileSection(openfileDialog.FileName, "[Comments]");
+                Melmevo.FileRoutines.MelmevoDataFile.ReadFileSection(openFileDialog.FileName, "[Comments]");
             }
         }
 
@@ -580,17 +580,17 @@ namespace CircuitTools
                 appSettings.RibbonShowQuickAccessToolbarOnTop = ribbon.ShowQuickAccessToolBarAboveRibbon;
                 appSettings.Save();
 
-                WindowSizeAndLocation size = (WindowSizeAndLocation)Application.Current.Resources["WindowSizesAndLocations"];
-                size.ApplicationLocation = new Point(Left, Top);
-                size.ApplicationSize = new Size(Width, Height);
-                size.ApplicationState = WindowState;
-                size.ApplicationSaved = true;
-                size.Save();
+                WindowSizeAndLocation windowSizesAndLocations = (WindowSizeAndLocation)Application.Current.Resources["WindowSizesAndLocations"];
+                windowSizesAndLocations.ApplicationLocation = new Point(Left, Top);
+                windowSizesAndLocations.ApplicationSize = new Size(Width, Height);
+                windowSizesAndLocations.ApplicationState = WindowState;
+                windowSizesAndLocations.ApplicationSaved = true;
+                windowSizesAndLocations.Save();
                 if (restartRequired)
                 {
                     Application.Current.Exit += (s, a) =>
                     {
-                        ProcessStartInfo Info = new ProcessStartInfo()
+                        ProcessStartInfo startInfo = new ProcessStartInfo()
                         {
                             Arguments = "/C ping 127.0.0.1 -n 4 && \"" + Environment.ProcessPath + "\" " + restartArguments,
                             WindowStyle = ProcessWindowStyle.Hidden,
@@ -598,7 +598,7 @@ namespace CircuitTools
                             FileName = "cmd.exe"
                         };
 
-                        Process.Start(Info);
+                        Process.Start(startInfo);
                     };
                 }
                 #endregion
@@ -711,14 +711,14 @@ namespace CircuitTools
                     continue;
                 }
 
-                for (int c = 0; c < splitterSizes[pGrid.Name].Item1.Count; c++)
+                for (int r = 0; r < splitterSizes[pGrid.Name].Item1.Count; r++)
                 {
-                    pGrid.RowDefinitions[c].Height = splitterSizes[pGrid.Name].Item1[c];
+                    pGrid.RowDefinitions[r].Height = splitterSizes[pGrid.Name].Item1[r];
                 }
 
-                for (int r = 0; r < splitterSizes[pGrid.Name].Item2.Count; r++)
+                for (int c = 0; c < splitterSizes[pGrid.Name].Item2.Count; c++)
                 {
-                    pGrid.ColumnDefinitions[r].Width = splitterSizes[pGrid.Name].Item2[r];
+                    pGrid.ColumnDefinitions[c].Width = splitterSizes[pGrid.Name].Item2[c];
                 }
 
                 pGrid.Height = double.NaN;
@@ -748,7 +748,7 @@ namespace CircuitTools
 
         private void OnApplicationSettingsPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            List<string> list = new List<string> { "AccelerationUnits", "DistanceUnits", "SpeedUnits" };
+            List<string> unitPropertyNames = new List<string> { "AccelerationUnits", "DistanceUnits", "SpeedUnits" };
             if (e.PropertyName == "AccelerationSmoothValue")
             {
                 foreach (FileData fileData in this.appFileData.FileData)
@@ -762,7 +762,7 @@ namespace CircuitTools
                     return;
                 }
             }
-            else if (!list.Contains(e.PropertyName))
+            else if (!unitPropertyNames.Contains(e.PropertyName))
             {
                 return;
             }

@@ -132,7 +132,7 @@ namespace CircuitTools
         private SessionDataWindow sessionDataWindow;
         private GPlotWindow gplotWindow;
         private TrackWindow trackWindow;
-        private ChildWindow WindowToDisplay = null;
+        private ChildWindow windowToDisplay = null;
 
         #endregion Child windows
 
@@ -310,7 +310,7 @@ namespace CircuitTools
             this.rawDataWindow = new RawDataWindow(this.RawDataTab);
             this.rawDataWindow.rawDataControl.ChannelsUpdated += this.RawDataControl_ChannelsUpdated;
             this.sessionDataWindow = new SessionDataWindow(this.SessionDataTab);
-            this.sessionDataWindow.AddEvents(SessionDataWindow_SessionDataChanged, SessionDataWindow_RunsUpdated, ChannelsDataWindow_ChannelsDataChanged, SessionDataWindow_LoadingFinished);
+            this.sessionDataWindow.AddEvents(SessionDataWindow_SessionDataChanged, SessionDataWindow_RunsUpdated, SessionDataWindow_ChannelsDataChanged, SessionDataWindow_LoadingFinished);
 
             this.trackWindow = new TrackWindow(this.TrackTab);
             this.trackWindow.MoveGraphCursor += this.ChildWindow_MoveGraphCursor;
@@ -338,15 +338,15 @@ namespace CircuitTools
                     }
 
                     DependencyObject visual;
-                    bool makeGraph = false;
+                    bool isInFocusScope = false;
                     for (visual = e.OriginalSource as Visual; visual != null && visual != this; visual = VisualTreeHelper.GetParent(visual) as Visual)
                         if ((bool)visual.GetValue(FocusManager.IsFocusScopeProperty))
                         {
-                            makeGraph = true;
+                            isInFocusScope = true;
                             break;
                         }
 
-                    if (makeGraph == false)
+                    if (isInFocusScope == false)
                         this.Dispatcher.BeginInvoke(new Action(() => this.ResetRibbonFocusToGraphWindow()), DispatcherPriority.ApplicationIdle);
                 };
             }
