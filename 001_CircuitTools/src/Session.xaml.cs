@@ -305,7 +305,7 @@ namespace CircuitTools
 
                 this.InitialiseLap(fileData, this.IdealLap, Application.Current.Resources["Ideal"], null);
 
-                this.initialiseColumns();
+                this.InitialiseColumns();
             }
             else
             {
@@ -516,12 +516,12 @@ namespace CircuitTools
         /// <summary>
         /// Creates the columns based off of the attributes of the datagrid.
         /// </summary>
-        private void initialiseColumns()
+        private void InitialiseColumns()
         {
             for (int index = 1; index < SessionDataControl.MaxSplits; index++)
             {
-                this.addSplitColumn(this.mainDataGrid, index);
-                this.addSplitColumn(this.summaryDataGrid, index);
+                this.AddSplitColumn(this.mainDataGrid, index);
+                this.AddSplitColumn(this.summaryDataGrid, index);
             }
 
             this.mainS1Column.SortMemberPath = string.Format("Splits[0].{0}", this.appSettings.SplitToSplitTimeFormat ? nameof(Split.SplitToSplitTime) : nameof(Split.StartToSplitTime));
@@ -532,7 +532,7 @@ namespace CircuitTools
         /// </summary>
         /// <param name="dataGrid">The datagrid to add the column to.</param>
         /// <param name="columnIndex">The new column to add</param>
-        private void addSplitColumn(DataGrid dataGrid, int columnIndex)
+        private void AddSplitColumn(DataGrid dataGrid, int columnIndex)
         {
             DataGridTextColumn col = new DataGridTextColumn();
             col.Header = (string)Application.Current.Resources["SplitInitial"] + (columnIndex + 1).ToString();

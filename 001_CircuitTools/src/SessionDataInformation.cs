@@ -82,16 +82,16 @@ namespace CircuitTools
         /// <summary>
         /// Initialises a new instance of the <see cref="SessionDataInformation"/> class.
         /// </summary>
-        /// <param name="Data">The Data file.</param>
-        /// <param name="SessionNumber">The Session Number.</param>
-        /// <param name="Colour">The Colour.</param>
-        public SessionDataInformation(FileData Data, int SessionNumber, Color Colour)
+        /// <param name="data">The Data file.</param>
+        /// <param name="sessionNumber">The Session Number.</param>
+        /// <param name="colour">The Colour.</param>
+        public SessionDataInformation(FileData data, int sessionNumber, Color colour)
         {
-            this.FileInfo = Data;
+            this.FileInfo = data;
             this.StartIndex = 0;
             this.EndIndex = FileInfo.Data.Details.LineCount - 1;
-            this.SessionNumber = SessionNumber;
-            this.Colour = Colour;
+            this.SessionNumber = sessionNumber;
+            this.Colour = colour;
         }
     }
 }

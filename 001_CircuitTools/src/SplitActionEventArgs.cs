@@ -32,16 +32,16 @@ namespace CircuitTools
         /// <summary>
         /// Initializes a new instance of the <see cref="SplitActionEventArgs" /> class.
         /// </summary>
-        /// <param name="Action">The action.</param>
-        /// <param name="SplitType">Type of the split.</param>
-        /// <param name="CursorValue">The cursor value.</param>
-        /// <param name="Data">The data.</param>
-        public SplitActionEventArgs(SplitActions Action, SplitType SplitType, double CursorValue, params object[] Data)
+        /// <param name="action">The action.</param>
+        /// <param name="splitType">Type of the split.</param>
+        /// <param name="cursorValue">The cursor value.</param>
+        /// <param name="data">The data.</param>
+        public SplitActionEventArgs(SplitActions action, SplitType splitType, double cursorValue, params object[] data)
         {
-            this.Action = Action;
-            this.SplitType = SplitType;
-            this.CursorValue = CursorValue;
-            this.Data = Data;
+            this.Action = action;
+            this.SplitType = splitType;
+            this.CursorValue = cursorValue;
+            this.Data = data;
         }
     }
 }

@@ -672,23 +672,23 @@ namespace CircuitTools
             sessionData.EndTime = samplesCount - 1;
         }
 
-        private double CalculateRatio(MelmevoDataFile.ParsedData Data)
+        private double CalculateRatio(MelmevoDataFile.ParsedData data)
         {
-            if (Data.Data.Satellites != null && Data.Data.Satellites.Count == Data.Details.LineCount)
+            if (data.Data.Satellites != null && data.Data.Satellites.Count == data.Details.LineCount)
             {
 
-                for (int i = 0; i < Data.Details.LineCount; i++)
+                for (int i = 0; i < data.Details.LineCount; i++)
                 {
-                    if ((int)Data.Data.Satellites[i] >= 4)
+                    if ((int)data.Data.Satellites[i] >= 4)
                     {
-                        BasePoint.Calculate((double)Data.Data.LatitudeMinutes[i], (double)Data.Data.LongitudeMinutes[i]);
+                        BasePoint.Calculate((double)data.Data.LatitudeMinutes[i], (double)data.Data.LongitudeMinutes[i]);
                         break;
                     }
                 }
             }
-            else if (Data.Details.LineCount > 0)
+            else if (data.Details.LineCount > 0)
             {
-                BasePoint.Calculate((double)Data.Data.LatitudeMinutes[0], (double)Data.Data.LongitudeMinutes[0]);
+                BasePoint.Calculate((double)data.Data.LatitudeMinutes[0], (double)data.Data.LongitudeMinutes[0]);
             }
 
             Global.Instance.Splits = ((ApplicationFileData)Application.Current.Resources["ApplicationFileData"]).Splits;
@@ -743,9 +743,9 @@ namespace CircuitTools
             return count;
         }
 
-        public void UpdateColumnVisibility(bool ShowLaps)
+        public void UpdateColumnVisibility(bool showLaps)
         {
-            if (ShowLaps)
+            if (showLaps)
             {
                 this.ShowSplitIndexRange = Range<int>.Empty;
             }
