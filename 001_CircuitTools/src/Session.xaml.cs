@@ -434,10 +434,10 @@ namespace CircuitTools
 
         public virtual void Dispose(bool clearFileData)
         {
-            var lapsToLeave = this.SessionSessionData.Concat(this.MainSessionData).ToArray();
-            this.DestroyOC(this.MainSessionData, OCTypes.MainSession, lapsToLeave);
-            this.DestroyOC(this.SummarySessionData, OCTypes.SummarySession, lapsToLeave);
-            this.DestroyOC(this.SessionSessionData, OCTypes.SessionSession, lapsToLeave);
+            var lapsToDispose = this.SessionSessionData.Concat(this.MainSessionData).ToArray();
+            this.DestroyOC(this.MainSessionData, OCTypes.MainSession, lapsToDispose);
+            this.DestroyOC(this.SummarySessionData, OCTypes.SummarySession, lapsToDispose);
+            this.DestroyOC(this.SessionSessionData, OCTypes.SessionSession, lapsToDispose);
 
             if (this.FastestLap != null)
             {
@@ -453,7 +453,7 @@ namespace CircuitTools
 
             if (this.Globals.GlobalFastestLap != null)
             {
-                if (lapsToLeave.Contains(this.Globals.GlobalFastestLap))
+                if (lapsToDispose.Contains(this.Globals.GlobalFastestLap))
                 {
                     this.Globals.GlobalFastestLap = null;
                 }
@@ -461,7 +461,7 @@ namespace CircuitTools
 
             if (this.Globals.GlobalDatumLap != null)
             {
-                if (lapsToLeave.Contains(this.Globals.GlobalDatumLap))
+                if (lapsToDispose.Contains(this.Globals.GlobalDatumLap))
                 {
                     this.Globals.GlobalDatumLap = null;
                 }
@@ -487,7 +487,7 @@ namespace CircuitTools
         /// <summary>
         /// Removes each lap from it's respective columns and then nulls the respective lists.
         /// </summary>
-        private void DestroyOC(ObservableCollection<Lap> session, OCTypes type, IEnumerable<Lap> lapsToLeave = null)
+        private void DestroyOC(ObservableCollection<Lap> session, OCTypes type, IEnumerable<Lap> lapsToDispose = null)
         {
             if (session != null)
             {
@@ -500,7 +500,7 @@ namespace CircuitTools
                     {
                         if (lap != null)
                         {
-                            if (lapsToLeave == null || lapsToLeave.Contains(lap))
+                            if (lapsToDispose == null || lapsToDispose.Contains(lap))
                             {
                                 lap.Dispose();
                             }
@@ -782,8 +782,8 @@ namespace CircuitTools
 
             if (this.MainSessionData.Any())
             {
-                int fastestLapDistance = StartFinishWizard.FindFastestValidLap(this.MainSessionData.Select(l => l.Time).ToArray(), this.MainSessionData.Select(l => l.Distance).ToArray());
-                this.FastestLap = this.MainSessionData[fastestLapDistance];
+                int fastestLapIndex = StartFinishWizard.FindFastestValidLap(this.MainSessionData.Select(l => l.Time).ToArray(), this.MainSessionData.Select(l => l.Distance).ToArray());
+                this.FastestLap = this.MainSessionData[fastestLapIndex];
             }
 
             foreach (Lap lap in this.MainSessionData)

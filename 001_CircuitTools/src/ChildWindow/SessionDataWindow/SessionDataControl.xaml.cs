@@ -1107,15 +1107,15 @@ namespace CircuitTools
                 List<LapOnGraph> selectedLaps = new List<LapOnGraph>();
                 int i = 0;
 
-                List<SessionDataInformation> temp = this.CalculateAlignmentChannels(ref selectedLaps, ref i);
+                List<SessionDataInformation> selectedLapsAsNSDI = this.CalculateAlignmentChannels(ref selectedLaps, ref i);
                 this.oldSelectedLapsAsNSDI.Clear();
 
-                foreach (SessionDataInformation nsdi in temp)
+                foreach (SessionDataInformation nsdi in selectedLapsAsNSDI)
                 {
                     this.oldSelectedLapsAsNSDI.Add(nsdi);
                 }
 
-                this.SessionDataChanged?.Invoke(this, new SessionDataChangedEventArgs(temp, false, this.ShowSplitIndexRange));
+                this.SessionDataChanged?.Invoke(this, new SessionDataChangedEventArgs(selectedLapsAsNSDI, false, this.ShowSplitIndexRange));
             }
             else
             {
@@ -1280,9 +1280,9 @@ namespace CircuitTools
                     sessionDataInformation.Add(new SessionDataInformation(null, oldsi.SessionNumber, 0, 0, Colors.Black));
                 }
 
-                foreach (SessionDataInformation i1 in sessionDataInformation)
+                foreach (SessionDataInformation removedRun in sessionDataInformation)
                 {
-                    selectedLapsAsNsdi.Insert(0, i1);
+                    selectedLapsAsNsdi.Insert(0, removedRun);
                 }
             }
 
@@ -1351,7 +1351,7 @@ namespace CircuitTools
                     LapOnGraph item = new LapOnGraph((Lap)l.Clone());
                     if (this.ShowSplitIndexRange.Min > 0)
                     {
-                        bool sortUnfinalisedSplits = false;
+                        bool splitRangeFound = false;
                         if (item.Splits != null && item.Splits.Count > 0)
                         {
                             Split start = item.Splits[this.ShowSplitIndexRange.Min - 1];
@@ -1361,11 +1361,11 @@ namespace CircuitTools
                             {
                                 item.StartTime = start.StartTime;
                                 item.EndTime = end.EndTime;
-                                sortUnfinalisedSplits = true;
+                                splitRangeFound = true;
                             }
                         }
 
-                        if (!sortUnfinalisedSplits)
+                        if (!splitRangeFound)
                         {
                             item.Dispose();
                             item = null;
