@@ -150,7 +150,7 @@ namespace CircuitTools
                 {
                     foreach (Lap lap in laps)
                     {
-                        if (remValue <= lap.Splits.Count && remValue <= cellLap.Splits.Count && (Split)lap.Splits[remValue - 1] == (Split)cellLap.Splits[remValue - 1] && lap.IsDisplayed)
+                        if (remValue <= lap.Splits.Count && remValue <= cellLap.Splits.Count && lap.Splits[remValue - 1] == cellLap.Splits[remValue - 1] && lap.IsDisplayed)
                         {
                             result = selectionBrush;
                         }
