@@ -108,15 +108,6 @@ namespace CircuitTools
         /// </summary>
         public bool Finalised
         {
-            get { return Finalised1; }
-            set { Finalised1 = value; }
-        }
-
-        /// <summary>
-        /// Backing accessor for the finalised state of this split.
-        /// </summary>
-        public bool Finalised1
-        {
             get { return finalised; }
             set { finalised = value; }
         }
