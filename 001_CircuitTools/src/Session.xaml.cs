@@ -263,19 +263,6 @@ namespace CircuitTools
             }
         }
 
-        public bool HasValidLaps1
-        {
-            get
-            {
-                return this.hasValidLaps;
-            }
-
-            set
-            {
-                this.hasValidLaps = value;
-            }
-        }
-
         public Session(FileData fileData, Lap sessionData, List<Lap> lapsData)
         {
             this.InitializeComponent();
