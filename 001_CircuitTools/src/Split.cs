@@ -126,7 +126,7 @@ namespace CircuitTools
         /// <returns>Returns the clone of this split.</returns>
         public object Clone()
         {
-            Split split = new Split
+            return new Split
             {
                 Name = this.Name,
                 SplitToSplitTime = this.SplitToSplitTime,
@@ -135,7 +135,6 @@ namespace CircuitTools
                 EndTime = this.EndTime,
                 Finalised = this.Finalised
             };
-            return split;
         }
 
         #region IDisposable Support
