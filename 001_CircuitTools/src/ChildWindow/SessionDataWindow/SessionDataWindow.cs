@@ -13,8 +13,8 @@ namespace CircuitTools
     {
         public SessionDataControl sessionDataControl;
 
-        public SessionDataWindow(Fluent.RibbonTabItem Ribbon)
-            : base(Ribbon)
+        public SessionDataWindow(Fluent.RibbonTabItem ribbon)
+            : base(ribbon)
         {
             Title = (string)Application.Current.Resources["Session"];
             sessionDataControl = new SessionDataControl();
