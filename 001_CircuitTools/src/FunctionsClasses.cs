@@ -149,7 +149,7 @@ namespace CircuitTools
                 {
                     foreach (Lap lap in laps)
                     {
-                        if (remValue <= lap.Splits.Count && remValue <= cellLap.Splits.Count && (Split)lap.Splits[remValue - 1] == (Split)cellLap.Splits[remValue - 1] && lap.IsDisplayed)
+                        if (remValue <= lap.Splits.Count && remValue <= cellLap.Splits.Count && lap.Splits[remValue - 1] == cellLap.Splits[remValue - 1] && lap.IsDisplayed)
                         {
                             result = selectionBrush;
                         }
@@ -206,7 +206,7 @@ namespace CircuitTools
         /// <param name="parameter"></param>
         /// <param name="culture"></param>
         /// <returns></returns>
-        public object[] ConvertBack(object values, Type[] targetType, object parameter, CultureInfo culture)
+        public object[] ConvertBack(object value, Type[] targetType, object parameter, CultureInfo culture)
         {
             throw new NotSupportedException();
         }
@@ -244,7 +244,7 @@ namespace CircuitTools
         /// <param name="parameter"></param>
         /// <param name="culture"></param>
         /// <returns></returns>
-        public object[] ConvertBack(object values, Type[] targetType, object parameter, CultureInfo culture)
+        public object[] ConvertBack(object value, Type[] targetType, object parameter, CultureInfo culture)
         {
             throw new NotSupportedException();
         }
@@ -353,7 +353,7 @@ namespace CircuitTools
         /// <param name="parameter"></param>
         /// <param name="culture"></param>
         /// <returns></returns>
-        public object[] ConvertBack(object values, Type[] targetType, object parameter, CultureInfo culture)
+        public object[] ConvertBack(object value, Type[] targetType, object parameter, CultureInfo culture)
         {
             throw new NotSupportedException();
         }
@@ -416,7 +416,7 @@ namespace CircuitTools
         /// <param name="parameter"></param>
         /// <param name="culture"></param>
         /// <returns></returns>
-        public object[] ConvertBack(object values, Type[] targetType, object parameter, CultureInfo culture)
+        public object[] ConvertBack(object value, Type[] targetType, object parameter, CultureInfo culture)
         {
             throw new NotSupportedException();
         }

@@ -263,19 +263,6 @@ namespace CircuitTools
             }
         }
 
-        public bool HasValidLaps1
-        {
-            get
-            {
-                return this.hasValidLaps;
-            }
-
-            set
-            {
-                this.hasValidLaps = value;
-            }
-        }
-
         public Session(FileData fileData, Lap sessionData, List<Lap> lapsData)
         {
             this.InitializeComponent();
@@ -305,7 +292,7 @@ namespace CircuitTools
 
                 this.InitialiseLap(fileData, this.IdealLap, Application.Current.Resources["Ideal"], null);
 
-                this.initialiseColumns();
+                this.InitialiseColumns();
             }
             else
             {
@@ -434,10 +421,10 @@ namespace CircuitTools
 
         public virtual void Dispose(bool clearFileData)
         {
-            var lapsToLeave = this.SessionSessionData.Concat(this.MainSessionData).ToArray();
-            this.DestroyOC(this.MainSessionData, OCTypes.MainSession, lapsToLeave);
-            this.DestroyOC(this.SummarySessionData, OCTypes.SummarySession, lapsToLeave);
-            this.DestroyOC(this.SessionSessionData, OCTypes.SessionSession, lapsToLeave);
+            var lapsToDispose = this.SessionSessionData.Concat(this.MainSessionData).ToArray();
+            this.DestroyOC(this.MainSessionData, OCTypes.MainSession, lapsToDispose);
+            this.DestroyOC(this.SummarySessionData, OCTypes.SummarySession, lapsToDispose);
+            this.DestroyOC(this.SessionSessionData, OCTypes.SessionSession, lapsToDispose);
 
             if (this.FastestLap != null)
             {
@@ -453,7 +440,7 @@ namespace CircuitTools
 
             if (this.Globals.GlobalFastestLap != null)
             {
-                if (lapsToLeave.Contains(this.Globals.GlobalFastestLap))
+                if (lapsToDispose.Contains(this.Globals.GlobalFastestLap))
                 {
                     this.Globals.GlobalFastestLap = null;
                 }
@@ -461,7 +448,7 @@ namespace CircuitTools
 
             if (this.Globals.GlobalDatumLap != null)
             {
-                if (lapsToLeave.Contains(this.Globals.GlobalDatumLap))
+                if (lapsToDispose.Contains(this.Globals.GlobalDatumLap))
                 {
                     this.Globals.GlobalDatumLap = null;
                 }
@@ -487,7 +474,7 @@ namespace CircuitTools
         /// <summary>
         /// Removes each lap from it's respective columns and then nulls the respective lists.
         /// </summary>
-        private void DestroyOC(ObservableCollection<Lap> session, OCTypes type, IEnumerable<Lap> lapsToLeave = null)
+        private void DestroyOC(ObservableCollection<Lap> session, OCTypes type, IEnumerable<Lap> lapsToDispose = null)
         {
             if (session != null)
             {
@@ -500,7 +487,7 @@ namespace CircuitTools
                     {
                         if (lap != null)
                         {
-                            if (lapsToLeave == null || lapsToLeave.Contains(lap))
+                            if (lapsToDispose == null || lapsToDispose.Contains(lap))
                             {
                                 lap.Dispose();
                             }
@@ -516,12 +503,12 @@ namespace CircuitTools
         /// <summary>
         /// Creates the columns based off of the attributes of the datagrid.
         /// </summary>
-        private void initialiseColumns()
+        private void InitialiseColumns()
         {
             for (int index = 1; index < SessionDataControl.MaxSplits; index++)
             {
-                this.addSplitColumn(this.mainDataGrid, index);
-                this.addSplitColumn(this.summaryDataGrid, index);
+                this.AddSplitColumn(this.mainDataGrid, index);
+                this.AddSplitColumn(this.summaryDataGrid, index);
             }
 
             this.mainS1Column.SortMemberPath = string.Format("Splits[0].{0}", this.appSettings.SplitToSplitTimeFormat ? nameof(Split.SplitToSplitTime) : nameof(Split.StartToSplitTime));
@@ -532,7 +519,7 @@ namespace CircuitTools
         /// </summary>
         /// <param name="dataGrid">The datagrid to add the column to.</param>
         /// <param name="columnIndex">The new column to add</param>
-        private void addSplitColumn(DataGrid dataGrid, int columnIndex)
+        private void AddSplitColumn(DataGrid dataGrid, int columnIndex)
         {
             DataGridTextColumn col = new DataGridTextColumn();
             col.Header = (string)Application.Current.Resources["SplitInitial"] + (columnIndex + 1).ToString();
@@ -782,8 +769,8 @@ namespace CircuitTools
 
             if (this.MainSessionData.Any())
             {
-                int fastestLapDistance = StartFinishWizard.FindFastestValidLap(this.MainSessionData.Select(l => l.Time).ToArray(), this.MainSessionData.Select(l => l.Distance).ToArray());
-                this.FastestLap = this.MainSessionData[fastestLapDistance];
+                int fastestLapIndex = StartFinishWizard.FindFastestValidLap(this.MainSessionData.Select(l => l.Time).ToArray(), this.MainSessionData.Select(l => l.Distance).ToArray());
+                this.FastestLap = this.MainSessionData[fastestLapIndex];
             }
 
             foreach (Lap lap in this.MainSessionData)

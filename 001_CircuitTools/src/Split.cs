@@ -108,15 +108,6 @@ namespace CircuitTools
         /// </summary>
         public bool Finalised
         {
-            get { return Finalised1; }
-            set { Finalised1 = value; }
-        }
-
-        /// <summary>
-        /// Backing accessor for the finalised state of this split.
-        /// </summary>
-        public bool Finalised1
-        {
             get { return finalised; }
             set { finalised = value; }
         }
@@ -135,7 +126,7 @@ namespace CircuitTools
         /// <returns>Returns the clone of this split.</returns>
         public object Clone()
         {
-            Split split = new Split
+            return new Split
             {
                 Name = this.Name,
                 SplitToSplitTime = this.SplitToSplitTime,
@@ -144,7 +135,6 @@ namespace CircuitTools
                 EndTime = this.EndTime,
                 Finalised = this.Finalised
             };
-            return split;
         }
 
         #region IDisposable Support

@@ -672,23 +672,23 @@ namespace CircuitTools
             sessionData.EndTime = samplesCount - 1;
         }
 
-        private double CalculateRatio(MelmevoDataFile.ParsedData Data)
+        private double CalculateRatio(MelmevoDataFile.ParsedData data)
         {
-            if (Data.Data.Satellites != null && Data.Data.Satellites.Count == Data.Details.LineCount)
+            if (data.Data.Satellites != null && data.Data.Satellites.Count == data.Details.LineCount)
             {
 
-                for (int i = 0; i < Data.Details.LineCount; i++)
+                for (int i = 0; i < data.Details.LineCount; i++)
                 {
-                    if ((int)Data.Data.Satellites[i] >= 4)
+                    if ((int)data.Data.Satellites[i] >= 4)
                     {
-                        BasePoint.Calculate((double)Data.Data.LatitudeMinutes[i], (double)Data.Data.LongitudeMinutes[i]);
+                        BasePoint.Calculate((double)data.Data.LatitudeMinutes[i], (double)data.Data.LongitudeMinutes[i]);
                         break;
                     }
                 }
             }
-            else if (Data.Details.LineCount > 0)
+            else if (data.Details.LineCount > 0)
             {
-                BasePoint.Calculate((double)Data.Data.LatitudeMinutes[0], (double)Data.Data.LongitudeMinutes[0]);
+                BasePoint.Calculate((double)data.Data.LatitudeMinutes[0], (double)data.Data.LongitudeMinutes[0]);
             }
 
             Global.Instance.Splits = ((ApplicationFileData)Application.Current.Resources["ApplicationFileData"]).Splits;
@@ -743,9 +743,9 @@ namespace CircuitTools
             return count;
         }
 
-        public void UpdateColumnVisibility(bool ShowLaps)
+        public void UpdateColumnVisibility(bool showLaps)
         {
-            if (ShowLaps)
+            if (showLaps)
             {
                 this.ShowSplitIndexRange = Range<int>.Empty;
             }
@@ -1107,15 +1107,15 @@ namespace CircuitTools
                 List<LapOnGraph> selectedLaps = new List<LapOnGraph>();
                 int i = 0;
 
-                List<SessionDataInformation> temp = this.CalculateAlignmentChannels(ref selectedLaps, ref i);
+                List<SessionDataInformation> selectedLapsAsNSDI = this.CalculateAlignmentChannels(ref selectedLaps, ref i);
                 this.oldSelectedLapsAsNSDI.Clear();
 
-                foreach (SessionDataInformation nsdi in temp)
+                foreach (SessionDataInformation nsdi in selectedLapsAsNSDI)
                 {
                     this.oldSelectedLapsAsNSDI.Add(nsdi);
                 }
 
-                this.SessionDataChanged?.Invoke(this, new SessionDataChangedEventArgs(temp, false, this.ShowSplitIndexRange));
+                this.SessionDataChanged?.Invoke(this, new SessionDataChangedEventArgs(selectedLapsAsNSDI, false, this.ShowSplitIndexRange));
             }
             else
             {
@@ -1280,9 +1280,9 @@ namespace CircuitTools
                     sessionDataInformation.Add(new SessionDataInformation(null, oldsi.SessionNumber, 0, 0, Colors.Black));
                 }
 
-                foreach (SessionDataInformation i1 in sessionDataInformation)
+                foreach (SessionDataInformation removedRun in sessionDataInformation)
                 {
-                    selectedLapsAsNsdi.Insert(0, i1);
+                    selectedLapsAsNsdi.Insert(0, removedRun);
                 }
             }
 
@@ -1351,7 +1351,7 @@ namespace CircuitTools
                     LapOnGraph item = new LapOnGraph((Lap)l.Clone());
                     if (this.ShowSplitIndexRange.Min > 0)
                     {
-                        bool sortUnfinalisedSplits = false;
+                        bool splitRangeFound = false;
                         if (item.Splits != null && item.Splits.Count > 0)
                         {
                             Split start = item.Splits[this.ShowSplitIndexRange.Min - 1];
@@ -1361,11 +1361,11 @@ namespace CircuitTools
                             {
                                 item.StartTime = start.StartTime;
                                 item.EndTime = end.EndTime;
-                                sortUnfinalisedSplits = true;
+                                splitRangeFound = true;
                             }
                         }
 
-                        if (!sortUnfinalisedSplits)
+                        if (!splitRangeFound)
                         {
                             item.Dispose();
                             item = null;
