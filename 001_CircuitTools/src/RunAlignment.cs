@@ -218,7 +218,7 @@ namespace CircuitTools
                     {
                         distanceForward.Clear();
                         distanceBackward.Clear();
-                        bool ItemFound = false;
+                        bool itemFound = false;
                         Point? comparePoint = compareData.Satellites != null
                                 && compareData.Satellites[index] > default(Satellites)
                             ? Helper.GetLatLongPoint(
@@ -337,18 +337,18 @@ namespace CircuitTools
                                             }
                                         }
 
-                                        ItemFound = true;
+                                        itemFound = true;
                                     }
                                 }
 
-                                if (ItemFound)
+                                if (itemFound)
                                 {
                                     break;
                                 }
                             }
                         }
 
-                        if (ItemFound)
+                        if (itemFound)
                         {
                             negativeIndex += compareStart;
                             double correction = (double)compareFileData.Calculated.ElapsedTimeSeconds[index]

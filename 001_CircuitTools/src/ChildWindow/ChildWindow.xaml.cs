@@ -136,7 +136,7 @@ namespace CircuitTools
             if (constants == null)
                 return null;
 
-            System.Windows.Controls.Image Image = new System.Windows.Controls.Image
+            System.Windows.Controls.Image image = new System.Windows.Controls.Image
             {
                 Width = 16,
                 Height = 16,
@@ -145,13 +145,13 @@ namespace CircuitTools
 
             if (imageMargin != default(System.Windows.Thickness))
             {
-                Image.Margin = imageMargin;
+                image.Margin = imageMargin;
             }
 
             System.Windows.Controls.Primitives.RepeatButton button = new System.Windows.Controls.Primitives.RepeatButton
             {
                 ToolTip = (string)Application.Current.Resources[resourceName],
-                Content = Image,
+                Content = image,
                 Interval = constants.RepeatButtonInterval,
                 Delay = constants.RepeatButtonDelay,
                 IsEnabled = isEnabled,
@@ -213,14 +213,14 @@ namespace CircuitTools
     {
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            System.Windows.Visibility Visibility = System.Windows.Visibility.Visible;
+            System.Windows.Visibility visibility = System.Windows.Visibility.Visible;
             if (values[0] == null || values[1] == null)
-                Visibility = System.Windows.Visibility.Hidden;
+                visibility = System.Windows.Visibility.Hidden;
             else
                 if
                 ((double)values[0] < 100 || (double)values[1] < 100)
-                Visibility = System.Windows.Visibility.Hidden;
-            return Visibility;
+                visibility = System.Windows.Visibility.Hidden;
+            return visibility;
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)

@@ -2412,14 +2412,14 @@ namespace CircuitTools
         /// <param name="Modifiers">Which modifier key is pressed - useful when zooming in</param>
         public void ChartZoom(ChartZoomDirections ZoomDirection, ModifierKeys Modifiers)
         {
-            double zoomfactor = 0;
+            double zoomFactor = 0;
             switch (ZoomDirection)
             {
                 case ChartZoomDirections.In:
-                    zoomfactor = Modifiers == ModifierKeys.Shift ? 110 : 104;
+                    zoomFactor = Modifiers == ModifierKeys.Shift ? 110 : 104;
                     break;
                 case ChartZoomDirections.Out:
-                    zoomfactor = Modifiers == ModifierKeys.Shift ? ((100.0 / 110.0) * 100.0) : ((100.0 / 104.0) * 100.0);
+                    zoomFactor = Modifiers == ModifierKeys.Shift ? ((100.0 / 110.0) * 100.0) : ((100.0 / 104.0) * 100.0);
                     break;
                 default:
                     this.chart.Zoom.Undo();
@@ -2438,7 +2438,7 @@ namespace CircuitTools
 
             if (ZoomDirection != ChartZoomDirections.Full)
             {
-                this.chart.Zoom.ZoomPercent(zoomfactor);
+                this.chart.Zoom.ZoomPercent(zoomFactor);
             }
 
             if (this.chartType == ChartTypes.Graph)
