@@ -1654,8 +1654,8 @@ namespace CircuitTools
         /// <param name="newSessionInformationList">List of new session information</param>
         private void TrackWindowSessionDataChanged(List<SessionDataInformation> newSessionInformationList)
         {
-            Melmevo.Maths.Point? tmpPoint;
-            Melmevo.Maths.Point tmpPoint2;
+            Melmevo.Maths.Point? latLongPoint;
+            Melmevo.Maths.Point firstPoint;
             bool isClearing = false;
             DistanceUnit unit = ((ApplicationSettings)Application.Current.Resources["ApplicationSettings"]).DistanceUnits;
 
@@ -1732,35 +1732,35 @@ namespace CircuitTools
 
                         // produce array of points
                         int i = nsdi.StartIndex;
-                        tmpPoint = this.GetLatLongPoint(nsdi, ref i, unit);
-                        if (tmpPoint != null)
+                        latLongPoint = this.GetLatLongPoint(nsdi, ref i, unit);
+                        if (latLongPoint != null)
                         {
                             int entries = nsdi.EndIndex - i + 1;
-                            double[] xxx = null;
-                            double[] yyy = null;
+                            double[] xValues = null;
+                            double[] yValues = null;
                             const int bufferSpace = 64;
                             if (entries * Marshal.SizeOf(typeof(double)) + bufferSpace >= 85000)
                             {
-                                xxx = new double[entries];
-                                yyy = new double[entries];
+                                xValues = new double[entries];
+                                yValues = new double[entries];
                                 Thread.MemoryBarrier();
                             }
 
                             var xList = new List<double>(entries);
                             var yList = new List<double>(entries);
-                            tmpPoint2 = new Melmevo.Maths.Point(tmpPoint.Value.X, tmpPoint.Value.Y);
-                            xList.Add(tmpPoint2.X);
-                            yList.Add(tmpPoint2.Y);
+                            firstPoint = new Melmevo.Maths.Point(latLongPoint.Value.X, latLongPoint.Value.Y);
+                            xList.Add(firstPoint.X);
+                            yList.Add(firstPoint.Y);
                             i++;
 
                             while (i <= nsdi.EndIndex)
                             {
-                                tmpPoint = this.GetLatLongPoint(nsdi, ref i, unit);
-                                if (tmpPoint != null)
+                                latLongPoint = this.GetLatLongPoint(nsdi, ref i, unit);
+                                if (latLongPoint != null)
                                 {
                                     // It's valid
-                                    xList.Add(tmpPoint.Value.X);
-                                    yList.Add(tmpPoint.Value.Y);
+                                    xList.Add(latLongPoint.Value.X);
+                                    yList.Add(latLongPoint.Value.Y);
                                 }
 
                                 i++;
@@ -1774,13 +1774,13 @@ namespace CircuitTools
                             }
                             else
                             {
-                                xxx = null;
-                                yyy = null;
+                                xValues = null;
+                                yValues = null;
                             }
 
                             entries = xList.Count;
-                            xxx = new double[entries];
-                            yyy = new double[entries];
+                            xValues = new double[entries];
+                            yValues = new double[entries];
 
                             for (int j = 0; j < entries; j++)
                             {
@@ -1795,14 +1795,14 @@ namespace CircuitTools
                                     itemMaximum = tempX;
                                 }
 
-                                xxx[j] = tempX;
-                                yyy[j] = yList[j];
+                                xValues[j] = tempX;
+                                yValues[j] = yList[j];
                             }
 
                             // Free the lists
                             xList = null;
                             yList = null;
-                            currentSeries.Add(xxx, yyy);
+                            currentSeries.Add(xValues, yValues);
                             if (session != -2)
                             {
                                 this.trackPosition[session].Active = true;
@@ -2563,25 +2563,25 @@ namespace CircuitTools
                 ClearSplits();
                 if (this.applicationFileData.Splits.Count > 0)
                 {
-                    Melmevo.Maths.Point? tmpPoint;
+                    Melmevo.Maths.Point? splitPoint;
                     DistanceUnit unit = ((ApplicationSettings)Application.Current.Resources["ApplicationSettings"]).DistanceUnits;
                     for (int j = 0; j < this.applicationFileData.Splits.Count; j++)
                     {
-                        tmpPoint = Helper.GetLatLongPoint(this.applicationFileData.Splits[j].LatitudeMinutes, this.applicationFileData.Splits[j].LongitudeMinutes, unit);
-                        if (tmpPoint != null)
+                        splitPoint = Helper.GetLatLongPoint(this.applicationFileData.Splits[j].LatitudeMinutes, this.applicationFileData.Splits[j].LongitudeMinutes, unit);
+                        if (splitPoint != null)
                         {
                             switch (this.applicationFileData.Splits[j].Type)
                             {
                                 case SplitType.Fastest:
                                 case SplitType.FastestManual:
-                                    this.splitSeries.Add(tmpPoint.Value.X, tmpPoint.Value.Y, System.Drawing.Color.Lime);
+                                    this.splitSeries.Add(splitPoint.Value.X, splitPoint.Value.Y, System.Drawing.Color.Lime);
                                     break;
                                 case SplitType.Slowest:
                                 case SplitType.SlowestManual:
-                                    this.splitSeries.Add(tmpPoint.Value.X, tmpPoint.Value.Y, System.Drawing.Color.Red);
+                                    this.splitSeries.Add(splitPoint.Value.X, splitPoint.Value.Y, System.Drawing.Color.Red);
                                     break;
                                 default:
-                                    this.splitSeries.Add(tmpPoint.Value.X, tmpPoint.Value.Y, System.Drawing.Color.Blue);
+                                    this.splitSeries.Add(splitPoint.Value.X, splitPoint.Value.Y, System.Drawing.Color.Blue);
                                     break;
                             }
                         }
