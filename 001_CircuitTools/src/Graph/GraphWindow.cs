@@ -308,12 +308,12 @@ namespace CircuitTools
         /// Pans the chart left/right.
         /// </summary>
         /// <param name="direction">Direction to pan the chart.</param>
-        /// <param name="Modifiers">Modifier Keys</param>
-        public void ChartScroll(ChartScrollDirections direction, ModifierKeys Modifiers)
+        /// <param name="modifiers">Modifier Keys</param>
+        public void ChartScroll(ChartScrollDirections direction, ModifierKeys modifiers)
         {
             cursorPositionSender = this;
             forceScrubbing = false;
-            chartControl.ChartScroll(direction, Modifiers);
+            chartControl.ChartScroll(direction, modifiers);
         }
         #endregion
 

@@ -116,9 +116,9 @@ namespace CircuitTools
             chartControl.ChartZoom(direction, System.Windows.Input.ModifierKeys.None);
         }
 
-        public void ChartScroll(ChartScrollDirections direction, System.Windows.Input.ModifierKeys Modifiers)
+        public void ChartScroll(ChartScrollDirections direction, System.Windows.Input.ModifierKeys modifiers)
         {
-            chartControl.ChartScroll(direction, Modifiers);
+            chartControl.ChartScroll(direction, modifiers);
         }
 
         public override void GraphCursorChanged(DataInUse data, bool scrubbing)

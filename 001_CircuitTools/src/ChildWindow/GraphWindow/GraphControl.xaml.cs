@@ -451,12 +451,12 @@ namespace CircuitTools
         /// <summary>
         /// Constructor that can go in to multiple modes
         /// </summary>
-        /// <param name="ChartType">When in any mode (other than graph), only one channel can be passed to the object</param>
-        public GraphControl(ChartTypes ChartType)
+        /// <param name="chartType">When in any mode (other than graph), only one channel can be passed to the object</param>
+        public GraphControl(ChartTypes chartType)
         {
             this.InitializeComponent();
             this.chart.SuspendLayout();
-            this.chartType = ChartType;
+            this.chartType = chartType;
             this.InitializeChart();
             this.chart.Panel.MarginBottom = 6;
             this.chart.Panel.MarginLeft = 6;
@@ -686,15 +686,15 @@ namespace CircuitTools
         /// <summary>
         /// Gets the latitude and longitude values at a specified index
         /// </summary>
-        /// <param name="NewSessionInformation"><see cref="SessionDataInformation"/></param>
+        /// <param name="newSessionInformation"><see cref="SessionDataInformation"/></param>
         /// <param name="index">Index at which to get the latitude and longitude point</param>
         /// <returns>A point in the form of latitude and longitude</returns>
-        private Melmevo.Maths.Point? GetLatLongPoint(SessionDataInformation NewSessionInformation, ref int index, DistanceUnit distanceUnit)
+        private Melmevo.Maths.Point? GetLatLongPoint(SessionDataInformation newSessionInformation, ref int index, DistanceUnit distanceUnit)
         {
             Melmevo.Maths.Point? latLongPoint = null;
-            ParsedData parse = NewSessionInformation.FileInfo.Data;
+            ParsedData parse = newSessionInformation.FileInfo.Data;
             Melmevo.FileRoutines.MelmevoDataFile.File.Data data = parse.Data;
-            while (index <= NewSessionInformation.EndIndex)
+            while (index <= newSessionInformation.EndIndex)
             {
                 if ((data.LongitudeMinutes[index] == 0 && data.LatitudeMinutes[index] == 0) ||
                     (data.Satellites != null && (int)data.Satellites[index] < 4))
@@ -707,7 +707,7 @@ namespace CircuitTools
                 }
             }
 
-            if (index <= NewSessionInformation.EndIndex)
+            if (index <= newSessionInformation.EndIndex)
             {
                 latLongPoint = Helper.GetLatLongPoint(data.LatitudeMinutes[index], data.LongitudeMinutes[index], distanceUnit);
             }
@@ -874,12 +874,12 @@ namespace CircuitTools
         /// Redraw TeeChart selectively on basis on array of which channels have changed since the last redraw or if the session being 
         /// displayed has changed (called from outside).
         /// </summary>
-        /// <param name="NewSessionInformationList">List of new session information</param>
-        /// <param name="UpdateAll">Whether all channels should be updated</param>
-        public void SessionDataChanged(List<SessionDataInformation> NewSessionInformationList, bool UpdateAll, Range<int> showSplitIndexRange)
+        /// <param name="newSessionInformationList">List of new session information</param>
+        /// <param name="updateAll">Whether all channels should be updated</param>
+        public void SessionDataChanged(List<SessionDataInformation> newSessionInformationList, bool updateAll, Range<int> showSplitIndexRange)
         {
             bool areClearing = true;
-            foreach (var sessionInfo in NewSessionInformationList)
+            foreach (var sessionInfo in newSessionInformationList)
             {
                 if (sessionInfo.StartIndex != -1 && sessionInfo.EndIndex != -1)
                 {
@@ -896,13 +896,13 @@ namespace CircuitTools
             switch (this.chartType)
             {
                 case ChartTypes.Graph:
-                    this.GraphWindowSessionDataChanged(NewSessionInformationList, UpdateAll, showSplitIndexRange);
+                    this.GraphWindowSessionDataChanged(newSessionInformationList, updateAll, showSplitIndexRange);
                     break;
                 case ChartTypes.Track:
-                    this.TrackWindowSessionDataChanged(NewSessionInformationList);
+                    this.TrackWindowSessionDataChanged(newSessionInformationList);
                     break;
                 case ChartTypes.GPlot:
-                    this.GPlotSessionDataChanged(NewSessionInformationList);
+                    this.GPlotSessionDataChanged(newSessionInformationList);
                     break;
             }
 
@@ -2408,18 +2408,18 @@ namespace CircuitTools
         /// <summary>
         /// Zoom chart either in, out or full instance at a specified modifier key combination
         /// </summary>
-        /// <param name="ZoomDirection">Specified zoom direction</param>
-        /// <param name="Modifiers">Which modifier key is pressed - useful when zooming in</param>
-        public void ChartZoom(ChartZoomDirections ZoomDirection, ModifierKeys Modifiers)
+        /// <param name="zoomDirection">Specified zoom direction</param>
+        /// <param name="modifiers">Which modifier key is pressed - useful when zooming in</param>
+        public void ChartZoom(ChartZoomDirections zoomDirection, ModifierKeys modifiers)
         {
             double zoomFactor = 0;
-            switch (ZoomDirection)
+            switch (zoomDirection)
             {
                 case ChartZoomDirections.In:
-                    zoomFactor = Modifiers == ModifierKeys.Shift ? 110 : 104;
+                    zoomFactor = modifiers == ModifierKeys.Shift ? 110 : 104;
                     break;
                 case ChartZoomDirections.Out:
-                    zoomFactor = Modifiers == ModifierKeys.Shift ? ((100.0 / 110.0) * 100.0) : ((100.0 / 104.0) * 100.0);
+                    zoomFactor = modifiers == ModifierKeys.Shift ? ((100.0 / 110.0) * 100.0) : ((100.0 / 104.0) * 100.0);
                     break;
                 default:
                     this.chart.Zoom.Undo();
@@ -2429,14 +2429,14 @@ namespace CircuitTools
             if (this.chartType != ChartTypes.Graph)
             {
                 double width = this.chart.Axes.Bottom.Maximum - this.chart.Axes.Bottom.Minimum;
-                if ((ZoomDirection == ChartZoomDirections.In && width < this.zoomInLimit)
-                     || (ZoomDirection == ChartZoomDirections.Out && width > this.zoomOutLimit))
+                if ((zoomDirection == ChartZoomDirections.In && width < this.zoomInLimit)
+                     || (zoomDirection == ChartZoomDirections.Out && width > this.zoomOutLimit))
                 {
                     return;
                 }
             }
 
-            if (ZoomDirection != ChartZoomDirections.Full)
+            if (zoomDirection != ChartZoomDirections.Full)
             {
                 this.chart.Zoom.ZoomPercent(zoomFactor);
             }
@@ -2452,7 +2452,7 @@ namespace CircuitTools
             // This means that the user can hold the zoom keys down and be responsive.
             if (new TimeSpan(DateTime.Now.Ticks - oldTimeStamp) > new TimeSpan(TimeSpan.TicksPerSecond/5))
             {
-                if (ZoomDirection != ChartZoomDirections.Full)
+                if (zoomDirection != ChartZoomDirections.Full)
                 {
                     this.LimitsChanged(true);
                 }
@@ -2756,17 +2756,17 @@ namespace CircuitTools
         /// <summary>
         /// Scroll the chart in various ways, via keystroke
         /// </summary>
-        /// <param name="ScrollDirection">Scroll direction</param>
-        /// <param name="Modifiers">Which modifier key is pressed</param>
-        public void ChartScroll(ChartScrollDirections ScrollDirection, ModifierKeys Modifiers)
+        /// <param name="scrollDirection">Scroll direction</param>
+        /// <param name="modifiers">Which modifier key is pressed</param>
+        public void ChartScroll(ChartScrollDirections scrollDirection, ModifierKeys modifiers)
         {
             double moveBy = 0.01 * (this.XAxisMaximum - this.XAxisMinimum);
-            if ((Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift)
+            if ((modifiers & ModifierKeys.Shift) == ModifierKeys.Shift)
             {
                 moveBy = moveBy * 10;
             }
 
-            switch (ScrollDirection)
+            switch (scrollDirection)
             {
                 case ChartScrollDirections.Left:
                 case ChartScrollDirections.Down:
@@ -2775,28 +2775,28 @@ namespace CircuitTools
                     break;
             }
 
-            if (ScrollDirection == ChartScrollDirections.PageUp || ScrollDirection == ChartScrollDirections.PageDown)
+            if (scrollDirection == ChartScrollDirections.PageUp || scrollDirection == ChartScrollDirections.PageDown)
             {
                 // Page moves are 5 times larger
                 moveBy = moveBy * 5;
             }
 
-            if ((Modifiers & ModifierKeys.Control) == ModifierKeys.Control) // Control drags the graph first
+            if ((modifiers & ModifierKeys.Control) == ModifierKeys.Control) // Control drags the graph first
             {
                 if (this.XAxisMinimum + moveBy < 0 && this.Parent is GraphWindow)
                 {
                     // Clip at the left edge of graph window - only applies to graph, otherwise we're re-scaling and we want the track to update
                     this.SetXAxisMinMax(0, this.XAxisMaximum - this.XAxisMinimum);
                 }
-                else if (ScrollDirection == ChartScrollDirections.Left
-                          || ScrollDirection == ChartScrollDirections.Right
-                          || ScrollDirection == ChartScrollDirections.PageUp
-                          || ScrollDirection == ChartScrollDirections.PageDown)
+                else if (scrollDirection == ChartScrollDirections.Left
+                          || scrollDirection == ChartScrollDirections.Right
+                          || scrollDirection == ChartScrollDirections.PageUp
+                          || scrollDirection == ChartScrollDirections.PageDown)
                 {
                     this.SetXAxisMinMax(this.XAxisMinimum + moveBy, this.XAxisMaximum + moveBy);
                     this.SyncXAxisLimitsWithChart();
                 }
-                else if (ScrollDirection == ChartScrollDirections.Up || ScrollDirection == ChartScrollDirections.Down)
+                else if (scrollDirection == ChartScrollDirections.Up || scrollDirection == ChartScrollDirections.Down)
                 {
                     if (this.chartType != ChartTypes.Graph)
                     {
@@ -2838,15 +2838,15 @@ namespace CircuitTools
                 // Zoom in and out in track and graph visualisations
                 if (this.chartType == ChartTypes.Graph || this.chartType == ChartTypes.Track)
                 {
-                    if (ScrollDirection == ChartScrollDirections.Up || ScrollDirection == ChartScrollDirections.Down)
+                    if (scrollDirection == ChartScrollDirections.Up || scrollDirection == ChartScrollDirections.Down)
                     {
-                        if (ScrollDirection == ChartScrollDirections.Up)
+                        if (scrollDirection == ChartScrollDirections.Up)
                         {
-                            this.ChartZoom(ChartZoomDirections.In, Modifiers);
+                            this.ChartZoom(ChartZoomDirections.In, modifiers);
                         }
                         else
                         {
-                            this.ChartZoom(ChartZoomDirections.Out, Modifiers);
+                            this.ChartZoom(ChartZoomDirections.Out, modifiers);
                         }
                     }
                 }
@@ -2854,24 +2854,24 @@ namespace CircuitTools
                 if (this.chartType == ChartTypes.Graph)
                 {
                     // Move to the edge of the graph
-                    if (ScrollDirection == ChartScrollDirections.Home)
+                    if (scrollDirection == ChartScrollDirections.Home)
                     {
                         newValue = this.XAxisMinimum;
                     }
-                    else if (ScrollDirection == ChartScrollDirections.End)
+                    else if (scrollDirection == ChartScrollDirections.End)
                     {
                         newValue = this.XAxisMaximum;
                     }
                     else
                     {
                         // Hop cursor to next point
-                        if ((Modifiers & ModifierKeys.Alt) == ModifierKeys.Alt)
+                        if ((modifiers & ModifierKeys.Alt) == ModifierKeys.Alt)
                         {
-                            if (ScrollDirection == ChartScrollDirections.Left || ScrollDirection == ChartScrollDirections.Right ||
-                                                ScrollDirection == ChartScrollDirections.PageUp || ScrollDirection == ChartScrollDirections.PageDown)
+                            if (scrollDirection == ChartScrollDirections.Left || scrollDirection == ChartScrollDirections.Right ||
+                                                scrollDirection == ChartScrollDirections.PageUp || scrollDirection == ChartScrollDirections.PageDown)
                             {
                                 bool forward = !(moveBy < 0);
-                                moveBy = ((Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift) ? 10 : 1;
+                                moveBy = ((modifiers & ModifierKeys.Shift) == ModifierKeys.Shift) ? 10 : 1;
                                 if (!forward)
                                 {
                                     moveBy = -moveBy;
@@ -2916,11 +2916,11 @@ namespace CircuitTools
                 }
                 else
                 {
-                    if (ScrollDirection == ChartScrollDirections.Left || ScrollDirection == ChartScrollDirections.Right)
+                    if (scrollDirection == ChartScrollDirections.Left || scrollDirection == ChartScrollDirections.Right)
                     {
                         if (this.MoveGraphCursor != null)
                         {
-                            this.MoveGraphCursor(this, new MoveGraphCursorEventArgs(ScrollDirection, Modifiers));
+                            this.MoveGraphCursor(this, new MoveGraphCursorEventArgs(scrollDirection, modifiers));
                         }
                     }
                 }

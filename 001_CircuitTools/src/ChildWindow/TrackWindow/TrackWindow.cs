@@ -199,9 +199,9 @@ namespace CircuitTools
             chartControl.ChartZoom(direction, ModifierKeys.None);
         }
 
-        public void ChartScroll(ChartScrollDirections direction, ModifierKeys Modifiers)
+        public void ChartScroll(ChartScrollDirections direction, ModifierKeys modifiers)
         {
-            chartControl.ChartScroll(direction, Modifiers);
+            chartControl.ChartScroll(direction, modifiers);
         }
 
         #endregion
