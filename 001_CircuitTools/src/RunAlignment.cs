@@ -425,11 +425,11 @@ namespace CircuitTools
                                 && comparePoint != null)
                             {
                                 double distanceBetweenPAndPAfterP = Math.Sqrt(
-                                        Math.Pow((double)(positionAfterP.Value.X - positionP.Value.X), (double)2)
-                                        + Math.Pow((double)(positionAfterP.Value.Y - positionP.Value.Y), (double)2));
+                                        Math.Pow(positionAfterP.Value.X - positionP.Value.X, 2)
+                                        + Math.Pow(positionAfterP.Value.Y - positionP.Value.Y, 2));
                                 double distanceBetweenPAndIndex = Math.Sqrt(
-                                        Math.Pow((double)(comparePoint.Value.X - positionP.Value.X), (double)2)
-                                        + Math.Pow((double)(comparePoint.Value.Y - positionP.Value.Y), (double)2));
+                                        Math.Pow(comparePoint.Value.X - positionP.Value.X, 2)
+                                        + Math.Pow(comparePoint.Value.Y - positionP.Value.Y, 2));
                                 double? angleBetweenBestInIndexSampleHeading = Helper.GetAngleBetweenHeadings(
                                         Helper.GetHeading(positionP, positionAfterP),
                                         Helper.GetHeading(positionP, comparePoint));
@@ -438,7 +438,7 @@ namespace CircuitTools
                                     && angleBetweenBestInIndexSampleHeading >= -90)
                                 {
                                     double triTimeCorrection =
-                                        ((double)distanceBetweenPAndIndex * Math.Cos(Math.Abs((double)angleBetweenBestInIndexSampleHeading.Value) * (Math.PI / 180))
+                                        (distanceBetweenPAndIndex * Math.Cos(Math.Abs(angleBetweenBestInIndexSampleHeading.Value) * (Math.PI / 180))
                                         / distanceBetweenPAndPAfterP)
                                         * ((double)datumLap.FileData.Calculated.ElapsedTimeSeconds[indexAfter.Value]
                                         - (double)datumLap.FileData.Calculated.ElapsedTimeSeconds[indexKeyFound.Value]);

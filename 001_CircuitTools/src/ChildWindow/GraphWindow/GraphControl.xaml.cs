@@ -883,7 +883,7 @@ namespace CircuitTools
             {
                 if (sessionInfo.StartIndex != -1 && sessionInfo.EndIndex != -1)
                 {
-                    this.startIndices[sessionInfo.SessionNumber] = (int)sessionInfo.StartIndex;
+                    this.startIndices[sessionInfo.SessionNumber] = sessionInfo.StartIndex;
                     areClearing = false;
                 }
             }
@@ -1398,7 +1398,7 @@ namespace CircuitTools
                 }
                 else if (channel == heading && fileData.Heading != null)
                 {
-                    yValues[counter] = (double)fileData.Heading[i];
+                    yValues[counter] = fileData.Heading[i];
                 }
                 else if (channel == height && fileData.HeightMetres != null)
                 {
@@ -1526,10 +1526,10 @@ namespace CircuitTools
                     switch (appSettings.GraphXAxis)
                     {
                         case XAxis.Time:
-                            pointMax = nsdi.Where(ns => ns.FileInfo != null).Select(s => (double)s.FileInfo.Data.CalculatedData.ElapsedTimeSeconds[(int)s.EndIndex] - (double)s.FileInfo.Data.CalculatedData.ElapsedTimeSeconds[(int)s.StartIndex]).Max();
+                            pointMax = nsdi.Where(ns => ns.FileInfo != null).Select(s => (double)s.FileInfo.Data.CalculatedData.ElapsedTimeSeconds[s.EndIndex] - (double)s.FileInfo.Data.CalculatedData.ElapsedTimeSeconds[s.StartIndex]).Max();
                             break;
                         case XAxis.Distance:
-                            pointMax = nsdi.Where(ns => ns.FileInfo != null).Select(s => (double)s.FileInfo.Data.CalculatedData.DistanceMetres[(int)s.EndIndex] - (double)s.FileInfo.Data.CalculatedData.DistanceMetres[(int)s.StartIndex]).Max();
+                            pointMax = nsdi.Where(ns => ns.FileInfo != null).Select(s => (double)s.FileInfo.Data.CalculatedData.DistanceMetres[s.EndIndex] - (double)s.FileInfo.Data.CalculatedData.DistanceMetres[s.StartIndex]).Max();
                             break;
                         default:
                             var datumLap = Globals.Singleton.GlobalDatumLap;
@@ -2206,7 +2206,7 @@ namespace CircuitTools
                     {
                         if (deltaTSeries.XValues[k] > chart.Axes.Bottom.Minimum)
                         {
-                            offset = (double)deltaTSeries.YValues[k];
+                            offset = deltaTSeries.YValues[k];
                             break;
                         }
                     }
