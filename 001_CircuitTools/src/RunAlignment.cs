@@ -464,7 +464,7 @@ namespace CircuitTools
                             }
                         }
 
-                        if ((double)(index - compareLap.StartTime.Value) / (compareLap.EndTime.Value - compareLap.StartTime.Value) > (double)progress / 10.0)
+                        if ((double)(index - compareLap.StartTime.Value) / (compareLap.EndTime.Value - compareLap.StartTime.Value) > (double)progress / SegmentsPerRun)
                         {
                             progress++;
                             Progress.Tick();
