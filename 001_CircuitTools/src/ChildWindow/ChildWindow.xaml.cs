@@ -148,7 +148,7 @@ namespace CircuitTools
                 image.Margin = imageMargin;
             }
 
-            System.Windows.Controls.Primitives.RepeatButton button = new System.Windows.Controls.Primitives.RepeatButton
+            return new System.Windows.Controls.Primitives.RepeatButton
             {
                 ToolTip = (string)Application.Current.Resources[resourceName],
                 Content = image,
@@ -157,8 +157,6 @@ namespace CircuitTools
                 IsEnabled = isEnabled,
                 Name = resourceName,
             };
-
-            return button;
         }
 
         protected System.Windows.Controls.Button CreateButton(string imageName, string resourceName, string className)
@@ -171,13 +169,11 @@ namespace CircuitTools
                 Stretch = System.Windows.Media.Stretch.Uniform
             };
 
-            System.Windows.Controls.Button button = new System.Windows.Controls.Button
+            return new System.Windows.Controls.Button
             {
                 ToolTip = (string)Application.Current.Resources[resourceName],
                 Content = image,
             };
-
-            return button;
         }
         /// <summary>
         /// Raise the PropertyChanged event.

@@ -692,8 +692,7 @@ namespace CircuitTools
         private Melmevo.Maths.Point? GetLatLongPoint(SessionDataInformation newSessionInformation, ref int index, DistanceUnit distanceUnit)
         {
             Melmevo.Maths.Point? latLongPoint = null;
-            ParsedData parse = newSessionInformation.FileInfo.Data;
-            Melmevo.FileRoutines.MelmevoDataFile.File.Data data = parse.Data;
+            Melmevo.FileRoutines.MelmevoDataFile.File.Data data = newSessionInformation.FileInfo.Data.Data;
             while (index <= newSessionInformation.EndIndex)
             {
                 if ((data.LongitudeMinutes[index] == 0 && data.LatitudeMinutes[index] == 0) ||
@@ -1596,8 +1595,7 @@ namespace CircuitTools
             {
                 if (nsdi[i].Lap != null)
                 {
-                    var lap = new LapOnGraph(nsdi[i].Lap) { Index = i };
-                    lapList.Add(lap);
+                    lapList.Add(new LapOnGraph(nsdi[i].Lap) { Index = i });
                 }
             }
 
