@@ -362,10 +362,8 @@ namespace CircuitTools
                             double? headingAfter = null;
                             int? indexKeyFound = null;
                             int? indexAfter = null;
-                            Point? positionP;
-                            positionP = null;
-                            Point? positionAfterP;
-                            positionAfterP = null;
+                            Point? positionP = null;
+                            Point? positionAfterP = null;
                             bool angleNextSampleBigger = false;
 
                             double? headingTargetedIndex = Helper.GetHeadingBetweenSamples(compareData, index, datumData, negativeIndex + offset, distanceUnit);
