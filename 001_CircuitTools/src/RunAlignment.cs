@@ -218,7 +218,7 @@ namespace CircuitTools
                     {
                         distanceForward.Clear();
                         distanceBackward.Clear();
-                        bool ItemFound = false;
+                        bool itemFound = false;
                         Point? comparePoint = compareData.Satellites != null
                                 && compareData.Satellites[index] > default(Satellites)
                             ? Helper.GetLatLongPoint(
@@ -337,18 +337,18 @@ namespace CircuitTools
                                             }
                                         }
 
-                                        ItemFound = true;
+                                        itemFound = true;
                                     }
                                 }
 
-                                if (ItemFound)
+                                if (itemFound)
                                 {
                                     break;
                                 }
                             }
                         }
 
-                        if (ItemFound)
+                        if (itemFound)
                         {
                             negativeIndex += compareStart;
                             double correction = (double)compareFileData.Calculated.ElapsedTimeSeconds[index]
@@ -362,10 +362,8 @@ namespace CircuitTools
                             double? headingAfter = null;
                             int? indexKeyFound = null;
                             int? indexAfter = null;
-                            Point? positionP;
-                            positionP = null;
-                            Point? positionAfterP;
-                            positionAfterP = null;
+                            Point? positionP = null;
+                            Point? positionAfterP = null;
                             bool angleNextSampleBigger = false;
 
                             double? headingTargetedIndex = Helper.GetHeadingBetweenSamples(compareData, index, datumData, negativeIndex + offset, distanceUnit);
@@ -425,11 +423,11 @@ namespace CircuitTools
                                 && comparePoint != null)
                             {
                                 double distanceBetweenPAndPAfterP = Math.Sqrt(
-                                        Math.Pow((double)(positionAfterP.Value.X - positionP.Value.X), (double)2)
-                                        + Math.Pow((double)(positionAfterP.Value.Y - positionP.Value.Y), (double)2));
+                                        Math.Pow(positionAfterP.Value.X - positionP.Value.X, 2)
+                                        + Math.Pow(positionAfterP.Value.Y - positionP.Value.Y, 2));
                                 double distanceBetweenPAndIndex = Math.Sqrt(
-                                        Math.Pow((double)(comparePoint.Value.X - positionP.Value.X), (double)2)
-                                        + Math.Pow((double)(comparePoint.Value.Y - positionP.Value.Y), (double)2));
+                                        Math.Pow(comparePoint.Value.X - positionP.Value.X, 2)
+                                        + Math.Pow(comparePoint.Value.Y - positionP.Value.Y, 2));
                                 double? angleBetweenBestInIndexSampleHeading = Helper.GetAngleBetweenHeadings(
                                         Helper.GetHeading(positionP, positionAfterP),
                                         Helper.GetHeading(positionP, comparePoint));
@@ -438,7 +436,7 @@ namespace CircuitTools
                                     && angleBetweenBestInIndexSampleHeading >= -90)
                                 {
                                     double triTimeCorrection =
-                                        ((double)distanceBetweenPAndIndex * Math.Cos(Math.Abs((double)angleBetweenBestInIndexSampleHeading.Value) * (Math.PI / 180))
+                                        (distanceBetweenPAndIndex * Math.Cos(Math.Abs(angleBetweenBestInIndexSampleHeading.Value) * (Math.PI / 180))
                                         / distanceBetweenPAndPAfterP)
                                         * ((double)datumLap.FileData.Calculated.ElapsedTimeSeconds[indexAfter.Value]
                                         - (double)datumLap.FileData.Calculated.ElapsedTimeSeconds[indexKeyFound.Value]);
@@ -464,7 +462,7 @@ namespace CircuitTools
                             }
                         }
 
-                        if ((double)(index - compareLap.StartTime.Value) / (compareLap.EndTime.Value - compareLap.StartTime.Value) > (double)progress / 10.0)
+                        if ((double)(index - compareLap.StartTime.Value) / (compareLap.EndTime.Value - compareLap.StartTime.Value) > (double)progress / SegmentsPerRun)
                         {
                             progress++;
                             Progress.Tick();

@@ -451,12 +451,12 @@ namespace CircuitTools
         /// <summary>
         /// Constructor that can go in to multiple modes
         /// </summary>
-        /// <param name="ChartType">When in any mode (other than graph), only one channel can be passed to the object</param>
-        public GraphControl(ChartTypes ChartType)
+        /// <param name="chartType">When in any mode (other than graph), only one channel can be passed to the object</param>
+        public GraphControl(ChartTypes chartType)
         {
             this.InitializeComponent();
             this.chart.SuspendLayout();
-            this.chartType = ChartType;
+            this.chartType = chartType;
             this.InitializeChart();
             this.chart.Panel.MarginBottom = 6;
             this.chart.Panel.MarginLeft = 6;
@@ -686,15 +686,14 @@ namespace CircuitTools
         /// <summary>
         /// Gets the latitude and longitude values at a specified index
         /// </summary>
-        /// <param name="NewSessionInformation"><see cref="SessionDataInformation"/></param>
+        /// <param name="newSessionInformation"><see cref="SessionDataInformation"/></param>
         /// <param name="index">Index at which to get the latitude and longitude point</param>
         /// <returns>A point in the form of latitude and longitude</returns>
-        private Melmevo.Maths.Point? GetLatLongPoint(SessionDataInformation NewSessionInformation, ref int index, DistanceUnit distanceUnit)
+        private Melmevo.Maths.Point? GetLatLongPoint(SessionDataInformation newSessionInformation, ref int index, DistanceUnit distanceUnit)
         {
             Melmevo.Maths.Point? latLongPoint = null;
-            ParsedData parse = NewSessionInformation.FileInfo.Data;
-            Melmevo.FileRoutines.MelmevoDataFile.File.Data data = parse.Data;
-            while (index <= NewSessionInformation.EndIndex)
+            Melmevo.FileRoutines.MelmevoDataFile.File.Data data = newSessionInformation.FileInfo.Data.Data;
+            while (index <= newSessionInformation.EndIndex)
             {
                 if ((data.LongitudeMinutes[index] == 0 && data.LatitudeMinutes[index] == 0) ||
                     (data.Satellites != null && (int)data.Satellites[index] < 4))
@@ -707,7 +706,7 @@ namespace CircuitTools
                 }
             }
 
-            if (index <= NewSessionInformation.EndIndex)
+            if (index <= newSessionInformation.EndIndex)
             {
                 latLongPoint = Helper.GetLatLongPoint(data.LatitudeMinutes[index], data.LongitudeMinutes[index], distanceUnit);
             }
@@ -874,16 +873,16 @@ namespace CircuitTools
         /// Redraw TeeChart selectively on basis on array of which channels have changed since the last redraw or if the session being 
         /// displayed has changed (called from outside).
         /// </summary>
-        /// <param name="NewSessionInformationList">List of new session information</param>
-        /// <param name="UpdateAll">Whether all channels should be updated</param>
-        public void SessionDataChanged(List<SessionDataInformation> NewSessionInformationList, bool UpdateAll, Range<int> showSplitIndexRange)
+        /// <param name="newSessionInformationList">List of new session information</param>
+        /// <param name="updateAll">Whether all channels should be updated</param>
+        public void SessionDataChanged(List<SessionDataInformation> newSessionInformationList, bool updateAll, Range<int> showSplitIndexRange)
         {
             bool areClearing = true;
-            foreach (var sessionInfo in NewSessionInformationList)
+            foreach (var sessionInfo in newSessionInformationList)
             {
                 if (sessionInfo.StartIndex != -1 && sessionInfo.EndIndex != -1)
                 {
-                    this.startIndices[sessionInfo.SessionNumber] = (int)sessionInfo.StartIndex;
+                    this.startIndices[sessionInfo.SessionNumber] = sessionInfo.StartIndex;
                     areClearing = false;
                 }
             }
@@ -896,13 +895,13 @@ namespace CircuitTools
             switch (this.chartType)
             {
                 case ChartTypes.Graph:
-                    this.GraphWindowSessionDataChanged(NewSessionInformationList, UpdateAll, showSplitIndexRange);
+                    this.GraphWindowSessionDataChanged(newSessionInformationList, updateAll, showSplitIndexRange);
                     break;
                 case ChartTypes.Track:
-                    this.TrackWindowSessionDataChanged(NewSessionInformationList);
+                    this.TrackWindowSessionDataChanged(newSessionInformationList);
                     break;
                 case ChartTypes.GPlot:
-                    this.GPlotSessionDataChanged(NewSessionInformationList);
+                    this.GPlotSessionDataChanged(newSessionInformationList);
                     break;
             }
 
@@ -1398,7 +1397,7 @@ namespace CircuitTools
                 }
                 else if (channel == heading && fileData.Heading != null)
                 {
-                    yValues[counter] = (double)fileData.Heading[i];
+                    yValues[counter] = fileData.Heading[i];
                 }
                 else if (channel == height && fileData.HeightMetres != null)
                 {
@@ -1526,10 +1525,10 @@ namespace CircuitTools
                     switch (appSettings.GraphXAxis)
                     {
                         case XAxis.Time:
-                            pointMax = nsdi.Where(ns => ns.FileInfo != null).Select(s => (double)s.FileInfo.Data.CalculatedData.ElapsedTimeSeconds[(int)s.EndIndex] - (double)s.FileInfo.Data.CalculatedData.ElapsedTimeSeconds[(int)s.StartIndex]).Max();
+                            pointMax = nsdi.Where(ns => ns.FileInfo != null).Select(s => (double)s.FileInfo.Data.CalculatedData.ElapsedTimeSeconds[s.EndIndex] - (double)s.FileInfo.Data.CalculatedData.ElapsedTimeSeconds[s.StartIndex]).Max();
                             break;
                         case XAxis.Distance:
-                            pointMax = nsdi.Where(ns => ns.FileInfo != null).Select(s => (double)s.FileInfo.Data.CalculatedData.DistanceMetres[(int)s.EndIndex] - (double)s.FileInfo.Data.CalculatedData.DistanceMetres[(int)s.StartIndex]).Max();
+                            pointMax = nsdi.Where(ns => ns.FileInfo != null).Select(s => (double)s.FileInfo.Data.CalculatedData.DistanceMetres[s.EndIndex] - (double)s.FileInfo.Data.CalculatedData.DistanceMetres[s.StartIndex]).Max();
                             break;
                         default:
                             var datumLap = Globals.Singleton.GlobalDatumLap;
@@ -1596,8 +1595,7 @@ namespace CircuitTools
             {
                 if (nsdi[i].Lap != null)
                 {
-                    var lap = new LapOnGraph(nsdi[i].Lap) { Index = i };
-                    lapList.Add(lap);
+                    lapList.Add(new LapOnGraph(nsdi[i].Lap) { Index = i });
                 }
             }
 
@@ -1654,8 +1652,8 @@ namespace CircuitTools
         /// <param name="newSessionInformationList">List of new session information</param>
         private void TrackWindowSessionDataChanged(List<SessionDataInformation> newSessionInformationList)
         {
-            Melmevo.Maths.Point? tmpPoint;
-            Melmevo.Maths.Point tmpPoint2;
+            Melmevo.Maths.Point? latLongPoint;
+            Melmevo.Maths.Point firstPoint;
             bool isClearing = false;
             DistanceUnit unit = ((ApplicationSettings)Application.Current.Resources["ApplicationSettings"]).DistanceUnits;
 
@@ -1732,35 +1730,35 @@ namespace CircuitTools
 
                         // produce array of points
                         int i = nsdi.StartIndex;
-                        tmpPoint = this.GetLatLongPoint(nsdi, ref i, unit);
-                        if (tmpPoint != null)
+                        latLongPoint = this.GetLatLongPoint(nsdi, ref i, unit);
+                        if (latLongPoint != null)
                         {
                             int entries = nsdi.EndIndex - i + 1;
-                            double[] xxx = null;
-                            double[] yyy = null;
+                            double[] xValues = null;
+                            double[] yValues = null;
                             const int bufferSpace = 64;
                             if (entries * Marshal.SizeOf(typeof(double)) + bufferSpace >= 85000)
                             {
-                                xxx = new double[entries];
-                                yyy = new double[entries];
+                                xValues = new double[entries];
+                                yValues = new double[entries];
                                 Thread.MemoryBarrier();
                             }
 
                             var xList = new List<double>(entries);
                             var yList = new List<double>(entries);
-                            tmpPoint2 = new Melmevo.Maths.Point(tmpPoint.Value.X, tmpPoint.Value.Y);
-                            xList.Add(tmpPoint2.X);
-                            yList.Add(tmpPoint2.Y);
+                            firstPoint = new Melmevo.Maths.Point(latLongPoint.Value.X, latLongPoint.Value.Y);
+                            xList.Add(firstPoint.X);
+                            yList.Add(firstPoint.Y);
                             i++;
 
                             while (i <= nsdi.EndIndex)
                             {
-                                tmpPoint = this.GetLatLongPoint(nsdi, ref i, unit);
-                                if (tmpPoint != null)
+                                latLongPoint = this.GetLatLongPoint(nsdi, ref i, unit);
+                                if (latLongPoint != null)
                                 {
                                     // It's valid
-                                    xList.Add(tmpPoint.Value.X);
-                                    yList.Add(tmpPoint.Value.Y);
+                                    xList.Add(latLongPoint.Value.X);
+                                    yList.Add(latLongPoint.Value.Y);
                                 }
 
                                 i++;
@@ -1774,13 +1772,13 @@ namespace CircuitTools
                             }
                             else
                             {
-                                xxx = null;
-                                yyy = null;
+                                xValues = null;
+                                yValues = null;
                             }
 
                             entries = xList.Count;
-                            xxx = new double[entries];
-                            yyy = new double[entries];
+                            xValues = new double[entries];
+                            yValues = new double[entries];
 
                             for (int j = 0; j < entries; j++)
                             {
@@ -1795,14 +1793,14 @@ namespace CircuitTools
                                     itemMaximum = tempX;
                                 }
 
-                                xxx[j] = tempX;
-                                yyy[j] = yList[j];
+                                xValues[j] = tempX;
+                                yValues[j] = yList[j];
                             }
 
                             // Free the lists
                             xList = null;
                             yList = null;
-                            currentSeries.Add(xxx, yyy);
+                            currentSeries.Add(xValues, yValues);
                             if (session != -2)
                             {
                                 this.trackPosition[session].Active = true;
@@ -2206,7 +2204,7 @@ namespace CircuitTools
                     {
                         if (deltaTSeries.XValues[k] > chart.Axes.Bottom.Minimum)
                         {
-                            offset = (double)deltaTSeries.YValues[k];
+                            offset = deltaTSeries.YValues[k];
                             break;
                         }
                     }
@@ -2408,18 +2406,18 @@ namespace CircuitTools
         /// <summary>
         /// Zoom chart either in, out or full instance at a specified modifier key combination
         /// </summary>
-        /// <param name="ZoomDirection">Specified zoom direction</param>
-        /// <param name="Modifiers">Which modifier key is pressed - useful when zooming in</param>
-        public void ChartZoom(ChartZoomDirections ZoomDirection, ModifierKeys Modifiers)
+        /// <param name="zoomDirection">Specified zoom direction</param>
+        /// <param name="modifiers">Which modifier key is pressed - useful when zooming in</param>
+        public void ChartZoom(ChartZoomDirections zoomDirection, ModifierKeys modifiers)
         {
-            double zoomfactor = 0;
-            switch (ZoomDirection)
+            double zoomFactor = 0;
+            switch (zoomDirection)
             {
                 case ChartZoomDirections.In:
-                    zoomfactor = Modifiers == ModifierKeys.Shift ? 110 : 104;
+                    zoomFactor = modifiers == ModifierKeys.Shift ? 110 : 104;
                     break;
                 case ChartZoomDirections.Out:
-                    zoomfactor = Modifiers == ModifierKeys.Shift ? ((100.0 / 110.0) * 100.0) : ((100.0 / 104.0) * 100.0);
+                    zoomFactor = modifiers == ModifierKeys.Shift ? ((100.0 / 110.0) * 100.0) : ((100.0 / 104.0) * 100.0);
                     break;
                 default:
                     this.chart.Zoom.Undo();
@@ -2429,16 +2427,16 @@ namespace CircuitTools
             if (this.chartType != ChartTypes.Graph)
             {
                 double width = this.chart.Axes.Bottom.Maximum - this.chart.Axes.Bottom.Minimum;
-                if ((ZoomDirection == ChartZoomDirections.In && width < this.zoomInLimit)
-                     || (ZoomDirection == ChartZoomDirections.Out && width > this.zoomOutLimit))
+                if ((zoomDirection == ChartZoomDirections.In && width < this.zoomInLimit)
+                     || (zoomDirection == ChartZoomDirections.Out && width > this.zoomOutLimit))
                 {
                     return;
                 }
             }
 
-            if (ZoomDirection != ChartZoomDirections.Full)
+            if (zoomDirection != ChartZoomDirections.Full)
             {
-                this.chart.Zoom.ZoomPercent(zoomfactor);
+                this.chart.Zoom.ZoomPercent(zoomFactor);
             }
 
             if (this.chartType == ChartTypes.Graph)
@@ -2452,7 +2450,7 @@ namespace CircuitTools
             // This means that the user can hold the zoom keys down and be responsive.
             if (new TimeSpan(DateTime.Now.Ticks - oldTimeStamp) > new TimeSpan(TimeSpan.TicksPerSecond/5))
             {
-                if (ZoomDirection != ChartZoomDirections.Full)
+                if (zoomDirection != ChartZoomDirections.Full)
                 {
                     this.LimitsChanged(true);
                 }
@@ -2563,25 +2561,25 @@ namespace CircuitTools
                 ClearSplits();
                 if (this.applicationFileData.Splits.Count > 0)
                 {
-                    Melmevo.Maths.Point? tmpPoint;
+                    Melmevo.Maths.Point? splitPoint;
                     DistanceUnit unit = ((ApplicationSettings)Application.Current.Resources["ApplicationSettings"]).DistanceUnits;
                     for (int j = 0; j < this.applicationFileData.Splits.Count; j++)
                     {
-                        tmpPoint = Helper.GetLatLongPoint(this.applicationFileData.Splits[j].LatitudeMinutes, this.applicationFileData.Splits[j].LongitudeMinutes, unit);
-                        if (tmpPoint != null)
+                        splitPoint = Helper.GetLatLongPoint(this.applicationFileData.Splits[j].LatitudeMinutes, this.applicationFileData.Splits[j].LongitudeMinutes, unit);
+                        if (splitPoint != null)
                         {
                             switch (this.applicationFileData.Splits[j].Type)
                             {
                                 case SplitType.Fastest:
                                 case SplitType.FastestManual:
-                                    this.splitSeries.Add(tmpPoint.Value.X, tmpPoint.Value.Y, System.Drawing.Color.Lime);
+                                    this.splitSeries.Add(splitPoint.Value.X, splitPoint.Value.Y, System.Drawing.Color.Lime);
                                     break;
                                 case SplitType.Slowest:
                                 case SplitType.SlowestManual:
-                                    this.splitSeries.Add(tmpPoint.Value.X, tmpPoint.Value.Y, System.Drawing.Color.Red);
+                                    this.splitSeries.Add(splitPoint.Value.X, splitPoint.Value.Y, System.Drawing.Color.Red);
                                     break;
                                 default:
-                                    this.splitSeries.Add(tmpPoint.Value.X, tmpPoint.Value.Y, System.Drawing.Color.Blue);
+                                    this.splitSeries.Add(splitPoint.Value.X, splitPoint.Value.Y, System.Drawing.Color.Blue);
                                     break;
                             }
                         }
@@ -2756,17 +2754,17 @@ namespace CircuitTools
         /// <summary>
         /// Scroll the chart in various ways, via keystroke
         /// </summary>
-        /// <param name="ScrollDirection">Scroll direction</param>
-        /// <param name="Modifiers">Which modifier key is pressed</param>
-        public void ChartScroll(ChartScrollDirections ScrollDirection, ModifierKeys Modifiers)
+        /// <param name="scrollDirection">Scroll direction</param>
+        /// <param name="modifiers">Which modifier key is pressed</param>
+        public void ChartScroll(ChartScrollDirections scrollDirection, ModifierKeys modifiers)
         {
             double moveBy = 0.01 * (this.XAxisMaximum - this.XAxisMinimum);
-            if ((Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift)
+            if ((modifiers & ModifierKeys.Shift) == ModifierKeys.Shift)
             {
                 moveBy = moveBy * 10;
             }
 
-            switch (ScrollDirection)
+            switch (scrollDirection)
             {
                 case ChartScrollDirections.Left:
                 case ChartScrollDirections.Down:
@@ -2775,28 +2773,28 @@ namespace CircuitTools
                     break;
             }
 
-            if (ScrollDirection == ChartScrollDirections.PageUp || ScrollDirection == ChartScrollDirections.PageDown)
+            if (scrollDirection == ChartScrollDirections.PageUp || scrollDirection == ChartScrollDirections.PageDown)
             {
                 // Page moves are 5 times larger
                 moveBy = moveBy * 5;
             }
 
-            if ((Modifiers & ModifierKeys.Control) == ModifierKeys.Control) // Control drags the graph first
+            if ((modifiers & ModifierKeys.Control) == ModifierKeys.Control) // Control drags the graph first
             {
                 if (this.XAxisMinimum + moveBy < 0 && this.Parent is GraphWindow)
                 {
                     // Clip at the left edge of graph window - only applies to graph, otherwise we're re-scaling and we want the track to update
                     this.SetXAxisMinMax(0, this.XAxisMaximum - this.XAxisMinimum);
                 }
-                else if (ScrollDirection == ChartScrollDirections.Left
-                          || ScrollDirection == ChartScrollDirections.Right
-                          || ScrollDirection == ChartScrollDirections.PageUp
-                          || ScrollDirection == ChartScrollDirections.PageDown)
+                else if (scrollDirection == ChartScrollDirections.Left
+                          || scrollDirection == ChartScrollDirections.Right
+                          || scrollDirection == ChartScrollDirections.PageUp
+                          || scrollDirection == ChartScrollDirections.PageDown)
                 {
                     this.SetXAxisMinMax(this.XAxisMinimum + moveBy, this.XAxisMaximum + moveBy);
                     this.SyncXAxisLimitsWithChart();
                 }
-                else if (ScrollDirection == ChartScrollDirections.Up || ScrollDirection == ChartScrollDirections.Down)
+                else if (scrollDirection == ChartScrollDirections.Up || scrollDirection == ChartScrollDirections.Down)
                 {
                     if (this.chartType != ChartTypes.Graph)
                     {
@@ -2838,15 +2836,15 @@ namespace CircuitTools
                 // Zoom in and out in track and graph visualisations
                 if (this.chartType == ChartTypes.Graph || this.chartType == ChartTypes.Track)
                 {
-                    if (ScrollDirection == ChartScrollDirections.Up || ScrollDirection == ChartScrollDirections.Down)
+                    if (scrollDirection == ChartScrollDirections.Up || scrollDirection == ChartScrollDirections.Down)
                     {
-                        if (ScrollDirection == ChartScrollDirections.Up)
+                        if (scrollDirection == ChartScrollDirections.Up)
                         {
-                            this.ChartZoom(ChartZoomDirections.In, Modifiers);
+                            this.ChartZoom(ChartZoomDirections.In, modifiers);
                         }
                         else
                         {
-                            this.ChartZoom(ChartZoomDirections.Out, Modifiers);
+                            this.ChartZoom(ChartZoomDirections.Out, modifiers);
                         }
                     }
                 }
@@ -2854,24 +2852,24 @@ namespace CircuitTools
                 if (this.chartType == ChartTypes.Graph)
                 {
                     // Move to the edge of the graph
-                    if (ScrollDirection == ChartScrollDirections.Home)
+                    if (scrollDirection == ChartScrollDirections.Home)
                     {
                         newValue = this.XAxisMinimum;
                     }
-                    else if (ScrollDirection == ChartScrollDirections.End)
+                    else if (scrollDirection == ChartScrollDirections.End)
                     {
                         newValue = this.XAxisMaximum;
                     }
                     else
                     {
                         // Hop cursor to next point
-                        if ((Modifiers & ModifierKeys.Alt) == ModifierKeys.Alt)
+                        if ((modifiers & ModifierKeys.Alt) == ModifierKeys.Alt)
                         {
-                            if (ScrollDirection == ChartScrollDirections.Left || ScrollDirection == ChartScrollDirections.Right ||
-                                                ScrollDirection == ChartScrollDirections.PageUp || ScrollDirection == ChartScrollDirections.PageDown)
+                            if (scrollDirection == ChartScrollDirections.Left || scrollDirection == ChartScrollDirections.Right ||
+                                                scrollDirection == ChartScrollDirections.PageUp || scrollDirection == ChartScrollDirections.PageDown)
                             {
                                 bool forward = !(moveBy < 0);
-                                moveBy = ((Modifiers & ModifierKeys.Shift) == ModifierKeys.Shift) ? 10 : 1;
+                                moveBy = ((modifiers & ModifierKeys.Shift) == ModifierKeys.Shift) ? 10 : 1;
                                 if (!forward)
                                 {
                                     moveBy = -moveBy;
@@ -2916,11 +2914,11 @@ namespace CircuitTools
                 }
                 else
                 {
-                    if (ScrollDirection == ChartScrollDirections.Left || ScrollDirection == ChartScrollDirections.Right)
+                    if (scrollDirection == ChartScrollDirections.Left || scrollDirection == ChartScrollDirections.Right)
                     {
                         if (this.MoveGraphCursor != null)
                         {
-                            this.MoveGraphCursor(this, new MoveGraphCursorEventArgs(ScrollDirection, Modifiers));
+                            this.MoveGraphCursor(this, new MoveGraphCursorEventArgs(scrollDirection, modifiers));
                         }
                     }
                 }
