@@ -75,12 +75,12 @@ namespace CircuitTools
 
         protected ApplicationSettings AppSettings = (ApplicationSettings)Application.Current.Resources["ApplicationSettings"];
 
-        public ChildWindow(RibbonTabItem Ribbon)
+        public ChildWindow(RibbonTabItem ribbon)
         {
-            Debug.Assert(Ribbon != null, "Ribbon cannot be null");
+            Debug.Assert(ribbon != null, "Ribbon cannot be null");
 
             InitializeComponent();
-            this.Ribbon = Ribbon;
+            this.Ribbon = ribbon;
 
             System.Windows.Controls.Button resizePane = CreateButton("resizePane", "ResizePane", "TrackWindow");
             resizePane.Click += (a, b) => ((MainWindow)Application.Current.MainWindow).ResizePaneButtonOnClick(a, b);

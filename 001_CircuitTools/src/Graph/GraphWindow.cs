@@ -49,8 +49,8 @@ namespace CircuitTools
         /// <summary>
         /// Constructor.
         /// </summary>
-        public GraphWindow(Fluent.RibbonTabItem Ribbon)
-            : base(Ribbon)
+        public GraphWindow(Fluent.RibbonTabItem ribbon)
+            : base(ribbon)
         {
             Title = (string)Application.Current.Resources["Graph"];
             chartControl.DataContext = this;

@@ -10,8 +10,8 @@ namespace CircuitTools
 		public RawDataControl rawDataControl;
 		private readonly ApplicationFileData applicationFileData = (ApplicationFileData)Application.Current.Resources["ApplicationFileData"];
 		private readonly ApplicationSettings applicationSettings = (ApplicationSettings)Application.Current.Resources["ApplicationSettings"];
-		public RawDataWindow(Fluent.RibbonTabItem Ribbon)
-			: base(Ribbon)
+		public RawDataWindow(Fluent.RibbonTabItem ribbon)
+			: base(ribbon)
 		{
 			Title = (string)Application.Current.Resources["Data"];
 			rawDataControl = new RawDataControl();

@@ -25,7 +25,7 @@ namespace CircuitTools
         public event EventHandler MouseLeaveChart;
         public event EventHandler MouseLeftButtonUpChart;
 
-        public GPlotWindow(RibbonTabItem Ribbon) : base(Ribbon)
+        public GPlotWindow(RibbonTabItem ribbon) : base(ribbon)
         {
             Title = (string)Application.Current.Resources["G-G Plot"];
             chartControl.DataContext = this;

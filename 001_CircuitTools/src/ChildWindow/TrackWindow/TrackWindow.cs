@@ -35,8 +35,8 @@ namespace CircuitTools
         /// <summary>
         /// Constructor.
         /// </summary>
-        public TrackWindow(Fluent.RibbonTabItem Ribbon)
-            : base(Ribbon)
+        public TrackWindow(Fluent.RibbonTabItem ribbon)
+            : base(ribbon)
         {
             Title = (string)Application.Current.Resources["Track"];
             chartControl.DataContext = this;
