@@ -55,12 +55,6 @@ namespace CircuitTools
 			set { if (start != value)start = value; }
 		}
 
-		public double? Start1
-		{
-			get { return start; }
-			set { start = value; }
-		}
-
 		public void CalculateValues(IList dataList, int startIndex, int endIndex, double startValue)
 		{
 			double? min = null;
