@@ -216,29 +216,29 @@ namespace CircuitTools
             }
         }
 
-        public void AddNewRecentFile(string Filename)
+        public void AddNewRecentFile(string fileName)
         {
             for (int i = 0; i < this.RecentFilesList.Count; i++)
             {
-                if (this.RecentFilesList[i].FullName == Filename)
+                if (this.RecentFilesList[i].FullName == fileName)
                 {
                     this.RecentFilesList.RemoveAt(i);
                     break;
                 }
             }
-            this.RecentFilesList.Insert(0, new MostRecentFile(Filename));
+            this.RecentFilesList.Insert(0, new MostRecentFile(fileName));
             while (this.RecentFilesList.Count > 5)
             {
                 this.RecentFilesList.RemoveAt(5);
             }
         }
 
-        public bool RemoveRecentFile(string Filename)
+        public bool RemoveRecentFile(string fileName)
         {
             bool outcome = false;
             for (int i = 0; i < this.RecentFilesList.Count; i++)
             {
-                if (this.RecentFilesList[i].FullName == Filename)
+                if (this.RecentFilesList[i].FullName == fileName)
                 {
                     if (MessageBox.Show((string)Application.Current.Resources["FileDoesNotExist"] + Environment.NewLine + (string)Application.Current.Resources["RemoveLinkQuery"], (string)Application.Current.Resources["Information"], MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
                     {
@@ -288,12 +288,12 @@ namespace CircuitTools
                 LocalDirectory = GetFolderPath(SpecialFolder.Personal);
             if (CustomOpenDialogDirectory == "null" || !Directory.Exists(CustomOpenDialogDirectory))
                 CustomOpenDialogDirectory = string.Empty;
-            string FileDate = GetFileDateStamp();
-            if (TheDate != FileDate)
+            string fileDate = GetFileDateStamp();
+            if (TheDate != fileDate)
             {
-                TodaysDirectory = FileDate;
+                TodaysDirectory = fileDate;
             }
-            TheDate = FileDate;
+            TheDate = fileDate;
             AutoIncrementSessionDirectory();
         }
 

@@ -37,8 +37,8 @@ namespace CircuitTools
         private static readonly string timeStringSeconds = @"ss.ff";
         private static readonly string speedString = "0.0";
 
-        static long TotalBytes = 0;
-        static long BytesDone = 0;
+        static long totalBytes = 0;
+        static long bytesDone = 0;
 
         public static FileFormat GetFileFormat(string fileName)
         {
@@ -53,21 +53,21 @@ namespace CircuitTools
         }
 
         public enum TransferFileOptions {Move, Copy};
-        static string NewVideoFile = string.Empty;
+        static string newVideoFile = string.Empty;
 
         public static event EventHandler<RenameProgressEventArgs> RenameProgress;
-        public static void RenameFile(FileInfo file, string newName, string newNameExtraText, TransferFileOptions TransferType)
+        public static void RenameFile(FileInfo file, string newName, string newNameExtraText, TransferFileOptions transferType)
         {
-            RenameFile(file, file.DirectoryName, newName, newNameExtraText, TransferType);
+            RenameFile(file, file.DirectoryName, newName, newNameExtraText, transferType);
         }
 
-        public static void RenameFile(FileInfo file, string newDirectory, string newName, string newNameExtraText, TransferFileOptions TransferType)
+        public static void RenameFile(FileInfo file, string newDirectory, string newName, string newNameExtraText, TransferFileOptions transferType)
         {
-            bool RenamingFile = true;
+            bool renamingFile = true;
             string oldAviName = string.Empty;
             int channelCount = 0;
             int aviDataIndex = 0;
-            string OriginalDirectory = file.DirectoryName;
+            string originalDirectory = file.DirectoryName;
             List<int> aviFileIndex = new List<int>();
 
             StringBuilder newFile = new StringBuilder();
@@ -99,7 +99,7 @@ namespace CircuitTools
                 newName = newName.Remove(newName.Length - file.Extension.Length);
             }
 
-            NewVideoFile = string.Empty;
+            newVideoFile = string.Empty;
             MelmevoDataFile.ReadFileSection(file.FullName, "[avi]", (fsargs) =>
             {
                 if (fsargs.FileSections != null
@@ -178,13 +178,13 @@ namespace CircuitTools
                             {
                                 File.Delete(sv);
                             }
-                            RenamingFile = false;
+                            renamingFile = false;
                             return;
                         }
                         RenameProgress?.Invoke(null, new RenameProgressEventArgs(0));
                     }
 
-                    if (TransferType == TransferFileOptions.Move)
+                    if (transferType == TransferFileOptions.Move)
                     {
                         File.Delete(file.FullName);
                     }
@@ -199,15 +199,15 @@ namespace CircuitTools
                             && fsargs1.FileSections[0].Lines.Count > 0)
                         {
                             // find position of aviindex and number of channels!
-                            int Indexer = 0;
+                            int indexer = 0;
                             foreach (string fileSections in fsargs1.FileSections[0].Lines)
                             {
                                 if (fileSections == "avifileindex")
                                 {
-                                    aviDataIndex = Indexer;
+                                    aviDataIndex = indexer;
                                 }
                                 else
-                                    Indexer++;
+                                    indexer++;
                                 if (fileSections == string.Empty)
                                 {
                                     // empty line is the beginning of the [data] section - therefore exit!
@@ -244,41 +244,41 @@ namespace CircuitTools
                                             aviFileIndex.Add(currentAviFileIndex);
                                             string newAviName = file.DirectoryName + "\\" + newName;
 
-                                            TotalBytes = 0;
-                                            BytesDone = 0;
+                                            totalBytes = 0;
+                                            bytesDone = 0;
                                             // get size of video files to report progress as % of total video file size (in bytes)
                                             for (int currentAvi = aviFileIndex[0]; currentAvi <= aviFileIndex[aviFileIndex.Count - 1]; currentAvi++)
                                             {
-                                                if (File.Exists(OriginalDirectory + "\\" + oldAviName + currentAvi.ToString("0000") + "." + aviFileExtension))
+                                                if (File.Exists(originalDirectory + "\\" + oldAviName + currentAvi.ToString("0000") + "." + aviFileExtension))
                                                 {
-                                                    FileInfo tempFile = new FileInfo(OriginalDirectory + "\\" + oldAviName + currentAvi.ToString("0000") + "." + aviFileExtension);
-                                                    TotalBytes += tempFile.Length;
+                                                    FileInfo tempFile = new FileInfo(originalDirectory + "\\" + oldAviName + currentAvi.ToString("0000") + "." + aviFileExtension);
+                                                    totalBytes += tempFile.Length;
                                                 }
                                             }
 
                                             // PART 2.3. Rename Avi Files!
                                             for (int currentAvi = aviFileIndex[0]; currentAvi <= aviFileIndex[aviFileIndex.Count - 1]; currentAvi++)
                                             {
-                                                if (File.Exists(OriginalDirectory + "\\" + oldAviName + currentAvi.ToString("0000") + "." + aviFileExtension))
+                                                if (File.Exists(originalDirectory + "\\" + oldAviName + currentAvi.ToString("0000") + "." + aviFileExtension))
                                                 {
                                                     if (File.Exists(newAviName + currentAvi.ToString("0000") + "." + aviFileExtension))
                                                     {
                                                         File.Delete(newAviName + currentAvi.ToString("0000") + "." + aviFileExtension);
                                                     }
-                                                    NewVideoFile = newAviName + currentAvi.ToString("0000") + "." + aviFileExtension;
-                                                    if (TransferType == TransferFileOptions.Move)
+                                                    newVideoFile = newAviName + currentAvi.ToString("0000") + "." + aviFileExtension;
+                                                    if (transferType == TransferFileOptions.Move)
                                                     {
-                                                        File.Move(OriginalDirectory + "\\" + oldAviName + currentAvi.ToString("0000") + "." + aviFileExtension, newAviName + currentAvi.ToString("0000") + "." + aviFileExtension);
+                                                        File.Move(originalDirectory + "\\" + oldAviName + currentAvi.ToString("0000") + "." + aviFileExtension, newAviName + currentAvi.ToString("0000") + "." + aviFileExtension);
                                                     }
                                                     else
                                                     {
-                                                        CopyAviFile(OriginalDirectory + "\\" + oldAviName + currentAvi.ToString("0000") + "." + aviFileExtension, newAviName + currentAvi.ToString("0000") + "." + aviFileExtension, false);
+                                                        CopyAviFile(originalDirectory + "\\" + oldAviName + currentAvi.ToString("0000") + "." + aviFileExtension, newAviName + currentAvi.ToString("0000") + "." + aviFileExtension, false);
                                                     }
                                                 }
-                                                if (File.Exists(NewVideoFile))
+                                                if (File.Exists(newVideoFile))
                                                 {
-                                                    FileInfo vf = new FileInfo(NewVideoFile);
-                                                    BytesDone += vf.Length;
+                                                    FileInfo vf = new FileInfo(newVideoFile);
+                                                    bytesDone += vf.Length;
                                                 }
                                             }
                                             // end Part 2.3
@@ -286,15 +286,15 @@ namespace CircuitTools
                                         }
                                     }
                                 }
-                                RenamingFile = false;
+                                renamingFile = false;
                             });
                         }
                     });  // end Part 2.1
-                    RenamingFile = false;
+                    renamingFile = false;
                 }
                 else
                 {
-                    if (TransferType == TransferFileOptions.Move)
+                    if (transferType == TransferFileOptions.Move)
                     {
                         File.Move(file.FullName, newFile.ToString());
                     }
@@ -302,27 +302,27 @@ namespace CircuitTools
                     {
                         File.Copy(file.FullName, newFile.ToString());
                     }
-                    RenamingFile = false;
+                    renamingFile = false;
                 }
             });
 
-            while (RenamingFile)
+            while (renamingFile)
             {
                 WaitForPriority(DispatcherPriority.Background);
             }
-            NewVideoFile = string.Empty;
+            newVideoFile = string.Empty;
         }
 
-        private static void CopyAviFile(string Source, string Destination, bool DeleteSource)
+        private static void CopyAviFile(string sourcePath, string destinationPath, bool deleteSource)
         {
             double percentComplete = 0;
             int lastIntPercent = 0;            
 
             // Open the source file
-            using (Stream source = File.OpenRead(Source))
+            using (Stream source = File.OpenRead(sourcePath))
             {
                 // Open the destination file
-                using (Stream destination = File.OpenWrite(Destination))
+                using (Stream destination = File.OpenWrite(destinationPath))
                 {
                     using (BufferedStream bSource = new BufferedStream(source))
                     {
@@ -338,7 +338,7 @@ namespace CircuitTools
                                 bDestination.Write(buffer, 0, read);
 
                                 // Update Progress
-                                percentComplete = ((double)(BytesDone +  SameFileSize) / TotalBytes) * 100;
+                                percentComplete = ((double)(bytesDone +  SameFileSize) / totalBytes) * 100;
                                 if ((int)percentComplete > lastIntPercent)
                                 {
                                     RenameProgress?.Invoke(null, new RenameProgressEventArgs(percentComplete));
@@ -350,9 +350,9 @@ namespace CircuitTools
                     }
                 }
             }
-            if (DeleteSource)
+            if (deleteSource)
             {
-                File.Delete(Source);
+                File.Delete(sourcePath);
             }
         }
 
@@ -1557,8 +1557,8 @@ namespace CircuitTools
             {
                 // We have an overshot.  Now go back until our value is equal
                 // i.e. we skipped that frame because fps was too low or time of capture had low resolution 
-                double AviActualTime = 0.001 * (currentTimeMilliseconds - localAviTimeMilliseconds);
-                double vboTime = time[sampleIndex] - AviActualTime;
+                double aviActualTime = 0.001 * (currentTimeMilliseconds - localAviTimeMilliseconds);
+                double vboTime = time[sampleIndex] - aviActualTime;
 
                 sampleIndex--;
 

@@ -338,17 +338,17 @@ namespace CircuitTools
             window.progressBar.Value = newBarValue;
             window.progressStatus.Text = statusText;
 
-            UIElement mainLayoutcontrol = (UIElement)window.Content;
+            UIElement mainLayoutControl = (UIElement)window.Content;
 
             // If all the currently running operations allow the UI to be enabled
             if (progressStack.Aggregate(true, (enabled, next) => enabled &= next.UIEnabled))
             {
-                if (!mainLayoutcontrol.IsEnabled) { mainLayoutcontrol.IsEnabled = true; }
+                if (!mainLayoutControl.IsEnabled) { mainLayoutControl.IsEnabled = true; }
                 window.Cursor = Cursors.Arrow;
             }
             else
             {
-                if (mainLayoutcontrol.IsEnabled) { mainLayoutcontrol.IsEnabled = false; }
+                if (mainLayoutControl.IsEnabled) { mainLayoutControl.IsEnabled = false; }
                 window.Cursor = Cursors.Wait;
             }
 

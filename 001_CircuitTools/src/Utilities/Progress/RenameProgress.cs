@@ -8,9 +8,9 @@ namespace CircuitTools
         /// <summary>
         /// Initializes a new instance of the <see cref="RenameProgressEventArgs"/> class.
         /// </summary>
-        public RenameProgressEventArgs(double PercentComplete)
+        public RenameProgressEventArgs(double percentComplete)
         {
-            this.PercentComplete = PercentComplete;
+            this.PercentComplete = percentComplete;
         }
     }
 }
