@@ -17,7 +17,7 @@ namespace CircuitTools
         /// <param name="tabs"></param>
         public static void Print(ItemCollection tabs)
         {
-            copyAllDataToClipboard(tabs);
+            CopyAllDataToClipboard(tabs);
         }
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace CircuitTools
         /// <param name="grid"></param>
         public static void Print(DataGrid grid)
         {
-            copyDataToClipboard(grid);
+            CopyDataToClipboard(grid);
         }
 
 
@@ -36,7 +36,7 @@ namespace CircuitTools
         /// <param name="tabs"></param>
         public static void Export(ItemCollection tabs)
         {
-            copyAllDataToClipboard(tabs);
+            CopyAllDataToClipboard(tabs);
         }
 
         /// <summary>
@@ -45,11 +45,11 @@ namespace CircuitTools
         /// <param name="grid"></param>
         public static void Export(DataGrid grid)
         {
-            copyDataToClipboard(grid);
+            CopyDataToClipboard(grid);
         }
         #endregion
         #region Private Methods
-        private static string copyDataToClipboard(DataGrid grid)
+        private static string CopyDataToClipboard(DataGrid grid)
         {
             DataGridSelectionMode selMode = grid.SelectionMode;
             grid.SelectionMode = DataGridSelectionMode.Extended;
@@ -62,17 +62,17 @@ namespace CircuitTools
             return Clipboard.GetText();
         }
 
-        private static void copyAllDataToClipboard(ItemCollection tabs)
+        private static void CopyAllDataToClipboard(ItemCollection tabs)
         {
             string text = string.Empty;
             foreach (SessionTab tab in tabs)
             {
                 if (((ApplicationSettings)Application.Current.Resources["ApplicationSettings"]).ShowWholeSessions)
-                    text += copyDataToClipboard(((Session)tab.Content).summaryDataGrid);
+                    text += CopyDataToClipboard(((Session)tab.Content).summaryDataGrid);
                 else
                 {
-                    text += copyDataToClipboard(((Session)tab.Content).mainDataGrid);
-                    text += copyDataToClipboard(((Session)tab.Content).summaryDataGrid);
+                    text += CopyDataToClipboard(((Session)tab.Content).mainDataGrid);
+                    text += CopyDataToClipboard(((Session)tab.Content).summaryDataGrid);
                 }
 
             }
