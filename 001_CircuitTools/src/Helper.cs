@@ -130,10 +130,10 @@ namespace CircuitTools
                         double byteCounter = 0;
                         double percentComplete = 0;
                         int lastIntPercent = 0;
-                        string sv = newFile.ToString();
+                        string newFilePath = newFile.ToString();
                         try
                         {
-                            using (StreamWriter writer = new StreamWriter(sv, false))
+                            using (StreamWriter writer = new StreamWriter(newFilePath, false))
                             {
                                 string line;
                                 while ((line = reader.ReadLine()) != null)
@@ -174,9 +174,9 @@ namespace CircuitTools
                             string format = (string)Application.Current.Resources["FileRenameErrorFormat"];
                             string caption = (string)Application.Current.Resources["Error"];
                             MessageBox.Show(string.Format(format, Path.GetFileName(file.FullName), ex.Message), caption, MessageBoxButton.OK, MessageBoxImage.Hand);
-                            if (File.Exists(sv))
+                            if (File.Exists(newFilePath))
                             {
-                                File.Delete(sv);
+                                File.Delete(newFilePath);
                             }
                             renamingFile = false;
                             return;
@@ -199,16 +199,16 @@ namespace CircuitTools
                             && fsargs1.FileSections[0].Lines.Count > 0)
                         {
                             // find position of aviindex and number of channels!
-                            int indexer = 0;
-                            foreach (string fileSections in fsargs1.FileSections[0].Lines)
+                            int columnIndex = 0;
+                            foreach (string channelName in fsargs1.FileSections[0].Lines)
                             {
-                                if (fileSections == "avifileindex")
+                                if (channelName == "avifileindex")
                                 {
-                                    aviDataIndex = indexer;
+                                    aviDataIndex = columnIndex;
                                 }
                                 else
-                                    indexer++;
-                                if (fileSections == string.Empty)
+                                    columnIndex++;
+                                if (channelName == string.Empty)
                                 {
                                     // empty line is the beginning of the [data] section - therefore exit!
                                     break;
@@ -331,14 +331,14 @@ namespace CircuitTools
                             //copy 16k at a time and allow control operations midway through
                             byte[] buffer = new byte[16384];
                             int read;
-                            long SameFileSize = 0;
+                            long bytesCopied = 0;
                             while ((read = bSource.Read(buffer, 0, 16384)) > 0)
                             {
-                                SameFileSize += read;
+                                bytesCopied += read;
                                 bDestination.Write(buffer, 0, read);
 
                                 // Update Progress
-                                percentComplete = ((double)(bytesDone +  SameFileSize) / totalBytes) * 100;
+                                percentComplete = ((double)(bytesDone +  bytesCopied) / totalBytes) * 100;
                                 if ((int)percentComplete > lastIntPercent)
                                 {
                                     RenameProgress?.Invoke(null, new RenameProgressEventArgs(percentComplete));
@@ -424,10 +424,10 @@ namespace CircuitTools
             {
                 if (lines[i].StartsWith("country ") && string.IsNullOrWhiteSpace(data.CountryName))
                 {
-                    var param = lines[i].Substring(8);
-                    if (string.IsNullOrWhiteSpace(param))
+                    var countryName = lines[i].Substring(8);
+                    if (string.IsNullOrWhiteSpace(countryName))
                         break;
-                    data.CountryName = param;
+                    data.CountryName = countryName;
                     break;
                 }
             }
@@ -441,40 +441,40 @@ namespace CircuitTools
                 using (TextReader reader = new StreamReader(vboFileName))
                 {
                     string l;
-                    bool skip = false;
+                    bool skipCircuitDetails = false;
                     bool writtenCircuit = false;
-                    bool skip2 = false;
+                    bool skipSessionData = false;
                     bool writtenSession = false;
 
                     while ((l = reader.ReadLine()) != null)
                     {
-                        if (skip)
+                        if (skipCircuitDetails)
                         {
                             string line = l.Trim();
                             if (!line.StartsWith("[") || !line.EndsWith("]"))
                                 continue;
                             else
-                                skip = false;
+                                skipCircuitDetails = false;
                         }
 
-                        if (skip2)
+                        if (skipSessionData)
                         {
                             string line = l.Trim();
                             if (!line.StartsWith("[") || !line.EndsWith("]"))
                                 continue;
                             else
-                                skip2 = false;
+                                skipSessionData = false;
                         }
 
                         if (l.ToLower().StartsWith("[circuit details]"))
                         {
-                            skip = true;
+                            skipCircuitDetails = true;
                             WriteCircuitDetails(writer, data.CountryName, data.CircuitName);
                             writtenCircuit = true;
                         }
                         else if (l.ToLower().StartsWith("[session data]"))
                         {
-                            skip2 = true;
+                            skipSessionData = true;
                             WriteSessionDataSection(writer, data);
                             writtenSession = true;
                         }
@@ -854,9 +854,9 @@ namespace CircuitTools
             }
         }
 
-        private static object ExitFrameOperation(object obj)
+        private static object ExitFrameOperation(object frame)
         {
-            ((DispatcherFrame)obj).Continue = false;
+            ((DispatcherFrame)frame).Continue = false;
             return null;
         }
 
@@ -867,8 +867,8 @@ namespace CircuitTools
         /// <returns>Double representation of the input</returns>
         public static double GetValueAsDouble(System.Collections.IList input, int index)
         {
-            dynamic o = input[index];
-            return o is bool ? Convert.ToDouble(o) : (double)o;
+            dynamic value = input[index];
+            return value is bool ? Convert.ToDouble(value) : (double)value;
         }
 
         /// <summary>
@@ -889,16 +889,16 @@ namespace CircuitTools
                     }
                 }
                 int col;
-                int str;
+                int usedCol;
                 string[] headings = new string[numberOfColumns];
                 col = 0;
-                str = 0;
+                usedCol = 0;
                 foreach (DataGridColumn column in dataGrid.Columns)
                 {
                     if (UseColumn(column))
                     {
-                        headings[str] = column.Header.ToString().Replace(Environment.NewLine, " ");
-                        str++;
+                        headings[usedCol] = column.Header.ToString().Replace(Environment.NewLine, " ");
+                        usedCol++;
                     }
                     col++;
                 }
@@ -906,14 +906,14 @@ namespace CircuitTools
                 for (int row = 0; row < dataGrid.Items.Count; row++)
                 {
                     col = 0;
-                    str = 0;
+                    usedCol = 0;
                     string[] rowItems = new string[numberOfColumns];
                     foreach (DataGridColumn column in dataGrid.Columns)
                     {
                         if (UseColumn(column))
                         {
-                            rowItems[str] = GetCellValueAsString(dataGrid, col, row).Replace(Environment.NewLine, " ");
-                            str++;
+                            rowItems[usedCol] = GetCellValueAsString(dataGrid, col, row).Replace(Environment.NewLine, " ");
+                            usedCol++;
                         }
                         col++;
                     }
