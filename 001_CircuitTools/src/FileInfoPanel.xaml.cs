@@ -1008,12 +1008,12 @@ namespace CircuitTools
 
 			string origFileName = SelectedFile;
 			string fileNameNoExt = Path.GetFileNameWithoutExtension(SelectedFile);
-			InputQuery w = new InputQuery((string)Application.Current.Resources["RenameVboFile"], (string)Application.Current.Resources["EnterNewFilename"], fileNameNoExt);
-			bool? result = w.ShowDialog();
+			InputQuery inputQuery = new InputQuery((string)Application.Current.Resources["RenameVboFile"], (string)Application.Current.Resources["EnterNewFilename"], fileNameNoExt);
+			bool? result = inputQuery.ShowDialog();
 
-			if ((result ?? false) && fileNameNoExt.ToUpper() != w.UserText.ToUpper())
+			if ((result ?? false) && fileNameNoExt.ToUpper() != inputQuery.UserText.ToUpper())
 			{
-				string newPath = Path.Combine(Path.GetDirectoryName(SelectedFile), w.UserText);
+				string newPath = Path.Combine(Path.GetDirectoryName(SelectedFile), inputQuery.UserText);
 				string originalExtension = Path.GetExtension(SelectedFile);
 
 				if (Path.GetExtension(newPath).ToUpper() != originalExtension.ToUpper())
@@ -1025,21 +1025,21 @@ namespace CircuitTools
 				{
 					SelectedFile = null;
 
-					bool rlLoadErrored = false;
+					bool isWritable = false;
 
-					Stopwatch rlLoadingStopWatch = Stopwatch.StartNew();
-					while (!rlLoadErrored && rlLoadingStopWatch.ElapsedMilliseconds < 3000)
+					Stopwatch writableStopWatch = Stopwatch.StartNew();
+					while (!isWritable && writableStopWatch.ElapsedMilliseconds < 3000)
 					{
-						rlLoadErrored = Helper.CheckIfWritable(origFileName, false);
+						isWritable = Helper.CheckIfWritable(origFileName, false);
 						Thread.Sleep(500);
 					}
 
-					rlLoadingStopWatch.Stop();
+					writableStopWatch.Stop();
 
-					if (rlLoadErrored || Helper.CheckIfWritable(origFileName, true))
+					if (isWritable || Helper.CheckIfWritable(origFileName, true))
 					{
-						Helper.RenameFile(new FileInfo(origFileName), w.UserText, string.Empty, Helper.TransferFileOptions.Move);
-						SelectedFile = Path.ChangeExtension(Path.Combine(Path.GetDirectoryName(origFileName), w.UserText), Path.GetExtension(origFileName));
+						Helper.RenameFile(new FileInfo(origFileName), inputQuery.UserText, string.Empty, Helper.TransferFileOptions.Move);
+						SelectedFile = Path.ChangeExtension(Path.Combine(Path.GetDirectoryName(origFileName), inputQuery.UserText), Path.GetExtension(origFileName));
 						return;
 					}
 					else
