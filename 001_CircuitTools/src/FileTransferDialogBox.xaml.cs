@@ -20,7 +20,7 @@ namespace CircuitTools
 		#region Fields
 
 		private readonly DispatcherTimer driveDetectionTimer = new DispatcherTimer();
-		private DefaultFileValues dfv;
+		private DefaultFileValues defaultFileValues;
 		private bool sourceDriveSelectedManually;
 		private bool todaysFolderSelectedManually;
 		private string transferString;
@@ -47,12 +47,12 @@ namespace CircuitTools
 
 		public FileTransferDialogBox()
 		{
-			dfv = (DefaultFileValues)Application.Current.Resources[nameof(DefaultFileValues)];
+			defaultFileValues = (DefaultFileValues)Application.Current.Resources[nameof(DefaultFileValues)];
 			
-			if (dfv.CallUpgrade)
+			if (defaultFileValues.CallUpgrade)
 			{
-				dfv.Upgrade();
-				dfv.CallUpgrade = false;
+				defaultFileValues.Upgrade();
+				defaultFileValues.CallUpgrade = false;
 			}
 
 			InitializeComponent();
@@ -63,10 +63,10 @@ namespace CircuitTools
 				this.Height = 290;
 			}
 
-			dfv.AllowSessionDirAutoIncrement = true;
-			dfv.SessionDirectory = null;
-			dfv.SetDefaultFoldersIfNull();
-			dfv.TodaysDirectory = dfv.GetFileDateStamp();
+			defaultFileValues.AllowSessionDirAutoIncrement = true;
+			defaultFileValues.SessionDirectory = null;
+			defaultFileValues.SetDefaultFoldersIfNull();
+			defaultFileValues.TodaysDirectory = defaultFileValues.GetFileDateStamp();
 			AppendFirstFileCircuitNameToTodaysDirectory();
 
 			var worker = new BackgroundWorker();
@@ -93,15 +93,15 @@ namespace CircuitTools
 		{
 			get
 			{
-				return dfv.SDDrive;
+				return defaultFileValues.SDDrive;
 			}
 			set
 			{
-				dfv.SDDrive = value;
+				defaultFileValues.SDDrive = value;
 				ReadSDDriveContentInfo();
 				if (!todaysFolderSelectedManually)
 				{
-					dfv.TodaysDirectory = dfv.GetFileDateStamp();
+					defaultFileValues.TodaysDirectory = defaultFileValues.GetFileDateStamp();
 					AppendFirstFileCircuitNameToTodaysDirectory();
 				}
 				OnPropertyChanged(nameof(SDDrive));
@@ -201,7 +201,7 @@ namespace CircuitTools
 				else
 				{
 					EditBoxAccepted(TodaysDirectoryEdit, true);
-					dfv.AutoIncrementSessionDirectory();
+					defaultFileValues.AutoIncrementSessionDirectory();
 				}
 			}
 		}
@@ -228,7 +228,7 @@ namespace CircuitTools
 				else
 				{
 					EditBoxAccepted(SessionDirectoryEdit, true);
-					dfv.AutoIncrementSessionDirectory();
+					defaultFileValues.AutoIncrementSessionDirectory();
 				}
 			}
 		}
@@ -400,7 +400,7 @@ namespace CircuitTools
 
 		private void AppendFirstFileCircuitNameToTodaysDirectory(int fileIndex = 0)
 		{
-			dfv.TodaysDirectory = dfv.GetFileDateStamp();
+			defaultFileValues.TodaysDirectory = defaultFileValues.GetFileDateStamp();
 
 			if (Directory.Exists(SDDrive))
 			{
@@ -424,7 +424,7 @@ namespace CircuitTools
 									}
 									if (!string.IsNullOrWhiteSpace(circuitName))
 									{
-										dfv.TodaysDirectory = dfv.GetFileDateStamp() + " " + circuitName;
+										defaultFileValues.TodaysDirectory = defaultFileValues.GetFileDateStamp() + " " + circuitName;
 										return;
 									}
 								}
@@ -455,7 +455,7 @@ namespace CircuitTools
 										}
 										if (!string.IsNullOrWhiteSpace(circuitName))
 										{
-											dfv.TodaysDirectory = dfv.GetFileDateStamp() + " " + circuitName;
+											defaultFileValues.TodaysDirectory = defaultFileValues.GetFileDateStamp() + " " + circuitName;
 											return;
 										}
 									}
@@ -466,12 +466,12 @@ namespace CircuitTools
 				}
 				else
 				{
-					dfv.TodaysDirectory = dfv.GetFileDateStamp();
+					defaultFileValues.TodaysDirectory = defaultFileValues.GetFileDateStamp();
 				}
 			}
 			else
 			{
-				dfv.TodaysDirectory = dfv.GetFileDateStamp();
+				defaultFileValues.TodaysDirectory = defaultFileValues.GetFileDateStamp();
 			}
 		}
 
@@ -561,7 +561,7 @@ namespace CircuitTools
 					if (SessionDirEdit && tb.Text != SessionDirectoryTextBlock.Text)
 					{
 						tb.GetBindingExpression(TextBox.TextProperty).UpdateSource();
-						dfv.AllowSessionDirAutoIncrement = false;
+						defaultFileValues.AllowSessionDirAutoIncrement = false;
 						SessionDirEdit = false;
 					}
 					else
@@ -663,15 +663,15 @@ namespace CircuitTools
 
 		private void Copy()
 		{
-			string path = Path.Combine(dfv.LocalDirectory, dfv.TodaysDirectory);
-			path = Path.Combine(path, dfv.SessionDirectory);
+			string path = Path.Combine(defaultFileValues.LocalDirectory, defaultFileValues.TodaysDirectory);
+			path = Path.Combine(path, defaultFileValues.SessionDirectory);
 
 			if (!Directory.Exists(path))
 			{
 				Directory.CreateDirectory(path);
 			}
 
-			dfv.CustomOpenDialogDirectory = path;
+			defaultFileValues.CustomOpenDialogDirectory = path;
 
 			skippedFiles.Clear();
 			fileCopy = new FileCopy();
@@ -761,13 +761,13 @@ namespace CircuitTools
 
 		private void IncreaseSessionNumber()
 		{
-			for (string s = dfv.SessionDirectory; s.Length > 0; s = s.Substring(1))
+			for (string s = defaultFileValues.SessionDirectory; s.Length > 0; s = s.Substring(1))
 			{
 				int n;
 				if (int.TryParse(s, out n))
 				{
 					n++;
-					dfv.SessionDirectory = dfv.SessionDirectory.Remove(dfv.SessionDirectory.Length - s.Length) + n.ToString("00");
+					defaultFileValues.SessionDirectory = defaultFileValues.SessionDirectory.Remove(defaultFileValues.SessionDirectory.Length - s.Length) + n.ToString("00");
 					break;
 				}
 			}

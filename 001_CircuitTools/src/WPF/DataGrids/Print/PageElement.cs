@@ -196,9 +196,9 @@ namespace CircuitTools
             }
 
             // Finally, draw the page number at the bottom
-            FormattedText pn = MakeText((pageNumber + 1).ToString() + " / " + pageCount.ToString());
+            FormattedText pageNumberText = MakeText((pageNumber + 1).ToString() + " / " + pageCount.ToString());
 
-            drawingContext.DrawText(pn, new Point((this.Width - pn.Width) / 2.0 - pageMargin, this.Height - pn.Height - (2 * pageMargin)));
+            drawingContext.DrawText(pageNumberText, new Point((this.Width - pageNumberText.Width) / 2.0 - pageMargin, this.Height - pageNumberText.Height - (2 * pageMargin)));
         }
         #endregion
         #endregion
