@@ -988,8 +988,7 @@ namespace CircuitTools
         /// <returns>The row at the index</returns>
         private static DataGridRow GetRow(DataGrid dataGrid, int index)
         {
-            DataGridRow row =  dataGrid.ItemContainerGenerator.ContainerFromIndex(index) as DataGridRow;
-            return row;
+            return dataGrid.ItemContainerGenerator.ContainerFromIndex(index) as DataGridRow;
         }
 
         /// <summary>
