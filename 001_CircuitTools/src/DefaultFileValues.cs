@@ -264,12 +264,12 @@ namespace CircuitTools
                     {
                         using (TextReader tr = new StreamReader(recentFilesLocation))
                         {
-                            string x;
-                            while ((x = tr.ReadLine()) != null)
+                            string line;
+                            while ((line = tr.ReadLine()) != null)
                             {
                                 try
                                 {
-                                    this.RecentFilesList.Add(new MostRecentFile(x));
+                                    this.RecentFilesList.Add(new MostRecentFile(line));
                                 }
                                 catch (Exception)
                                 {
