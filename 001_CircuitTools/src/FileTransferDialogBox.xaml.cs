@@ -514,7 +514,7 @@ namespace CircuitTools
 
 		private void OnTextBoxKeyUp(object sender, KeyEventArgs e)
 		{
-			if (e.Key == Key.Return || e.Key == Key.Return)
+			if (e.Key == Key.Enter || e.Key == Key.Return)
 			{
 				e.Handled = true;
 				EditBoxAccepted(sender, true);
