@@ -51,7 +51,7 @@ namespace CircuitTools
             this.pageCount = pageCount;
             Width = pageSize.Width;
             Height = pageSize.Height;
-            this.Margin = new Thickness(maxColumnSpacing);
+            this.Margin = new Thickness(pageMargin);
             this.rowsPerPage = rowsPerPage;
             this.currentRow = currentRow;
             this.data = data;
@@ -73,7 +73,7 @@ namespace CircuitTools
         /// <returns>The number of rows per page in the default font and font size.</returns>
         public static int RowsPerPage(double height)
         {
-            return (int)Math.Floor((height - (2 * pageMargin) - maxColumnSpacing) / (((ApplicationSettings)Application.Current.Resources["ApplicationSettings"]).FontSize + 6));
+            return (int)Math.Floor((height - (2 * pageMargin) - footerHeight) / (((ApplicationSettings)Application.Current.Resources["ApplicationSettings"]).FontSize + 6));
         }
         #endregion
 
