@@ -37,8 +37,8 @@ namespace CircuitTools
         private static readonly string timeStringSeconds = @"ss.ff";
         private static readonly string speedString = "0.0";
 
-        static long TotalBytes = 0;
-        static long BytesDone = 0;
+        static long totalBytes = 0;
+        static long bytesDone = 0;
 
         public static FileFormat GetFileFormat(string fileName)
         {
@@ -53,21 +53,21 @@ namespace CircuitTools
         }
 
         public enum TransferFileOptions {Move, Copy};
-        static string NewVideoFile = string.Empty;
+        static string newVideoFile = string.Empty;
 
         public static event EventHandler<RenameProgressEventArgs> RenameProgress;
-        public static void RenameFile(FileInfo file, string newName, string newNameExtraText, TransferFileOptions TransferType)
+        public static void RenameFile(FileInfo file, string newName, string newNameExtraText, TransferFileOptions transferType)
         {
-            RenameFile(file, file.DirectoryName, newName, newNameExtraText, TransferType);
+            RenameFile(file, file.DirectoryName, newName, newNameExtraText, transferType);
         }
 
-        public static void RenameFile(FileInfo file, string newDirectory, string newName, string newNameExtraText, TransferFileOptions TransferType)
+        public static void RenameFile(FileInfo file, string newDirectory, string newName, string newNameExtraText, TransferFileOptions transferType)
         {
-            bool RenamingFile = true;
+            bool renamingFile = true;
             string oldAviName = string.Empty;
             int channelCount = 0;
             int aviDataIndex = 0;
-            string OriginalDirectory = file.DirectoryName;
+            string originalDirectory = file.DirectoryName;
             List<int> aviFileIndex = new List<int>();
 
             StringBuilder newFile = new StringBuilder();
@@ -99,7 +99,7 @@ namespace CircuitTools
                 newName = newName.Remove(newName.Length - file.Extension.Length);
             }
 
-            NewVideoFile = string.Empty;
+            newVideoFile = string.Empty;
             MelmevoDataFile.ReadFileSection(file.FullName, "[avi]", (fsargs) =>
             {
                 if (fsargs.FileSections != null
@@ -130,10 +130,10 @@ namespace CircuitTools
                         double byteCounter = 0;
                         double percentComplete = 0;
                         int lastIntPercent = 0;
-                        string sv = newFile.ToString();
+                        string newFilePath = newFile.ToString();
                         try
                         {
-                            using (StreamWriter writer = new StreamWriter(sv, false))
+                            using (StreamWriter writer = new StreamWriter(newFilePath, false))
                             {
                                 string line;
                                 while ((line = reader.ReadLine()) != null)
@@ -174,17 +174,17 @@ namespace CircuitTools
                             string format = (string)Application.Current.Resources["FileRenameErrorFormat"];
                             string caption = (string)Application.Current.Resources["Error"];
                             MessageBox.Show(string.Format(format, Path.GetFileName(file.FullName), ex.Message), caption, MessageBoxButton.OK, MessageBoxImage.Hand);
-                            if (File.Exists(sv))
+                            if (File.Exists(newFilePath))
                             {
-                                File.Delete(sv);
+                                File.Delete(newFilePath);
                             }
-                            RenamingFile = false;
+                            renamingFile = false;
                             return;
                         }
                         RenameProgress?.Invoke(null, new RenameProgressEventArgs(0));
                     }
 
-                    if (TransferType == TransferFileOptions.Move)
+                    if (transferType == TransferFileOptions.Move)
                     {
                         File.Delete(file.FullName);
                     }
@@ -199,16 +199,16 @@ namespace CircuitTools
                             && fsargs1.FileSections[0].Lines.Count > 0)
                         {
                             // find position of aviindex and number of channels!
-                            int Indexer = 0;
-                            foreach (string fileSections in fsargs1.FileSections[0].Lines)
+                            int columnIndex = 0;
+                            foreach (string channelName in fsargs1.FileSections[0].Lines)
                             {
-                                if (fileSections == "avifileindex")
+                                if (channelName == "avifileindex")
                                 {
-                                    aviDataIndex = Indexer;
+                                    aviDataIndex = columnIndex;
                                 }
                                 else
-                                    Indexer++;
-                                if (fileSections == string.Empty)
+                                    columnIndex++;
+                                if (channelName == string.Empty)
                                 {
                                     // empty line is the beginning of the [data] section - therefore exit!
                                     break;
@@ -244,41 +244,41 @@ namespace CircuitTools
                                             aviFileIndex.Add(currentAviFileIndex);
                                             string newAviName = file.DirectoryName + "\\" + newName;
 
-                                            TotalBytes = 0;
-                                            BytesDone = 0;
+                                            totalBytes = 0;
+                                            bytesDone = 0;
                                             // get size of video files to report progress as % of total video file size (in bytes)
                                             for (int currentAvi = aviFileIndex[0]; currentAvi <= aviFileIndex[aviFileIndex.Count - 1]; currentAvi++)
                                             {
-                                                if (File.Exists(OriginalDirectory + "\\" + oldAviName + currentAvi.ToString("0000") + "." + aviFileExtension))
+                                                if (File.Exists(originalDirectory + "\\" + oldAviName + currentAvi.ToString("0000") + "." + aviFileExtension))
                                                 {
-                                                    FileInfo tempFile = new FileInfo(OriginalDirectory + "\\" + oldAviName + currentAvi.ToString("0000") + "." + aviFileExtension);
-                                                    TotalBytes += tempFile.Length;
+                                                    FileInfo tempFile = new FileInfo(originalDirectory + "\\" + oldAviName + currentAvi.ToString("0000") + "." + aviFileExtension);
+                                                    totalBytes += tempFile.Length;
                                                 }
                                             }
 
                                             // PART 2.3. Rename Avi Files!
                                             for (int currentAvi = aviFileIndex[0]; currentAvi <= aviFileIndex[aviFileIndex.Count - 1]; currentAvi++)
                                             {
-                                                if (File.Exists(OriginalDirectory + "\\" + oldAviName + currentAvi.ToString("0000") + "." + aviFileExtension))
+                                                if (File.Exists(originalDirectory + "\\" + oldAviName + currentAvi.ToString("0000") + "." + aviFileExtension))
                                                 {
                                                     if (File.Exists(newAviName + currentAvi.ToString("0000") + "." + aviFileExtension))
                                                     {
                                                         File.Delete(newAviName + currentAvi.ToString("0000") + "." + aviFileExtension);
                                                     }
-                                                    NewVideoFile = newAviName + currentAvi.ToString("0000") + "." + aviFileExtension;
-                                                    if (TransferType == TransferFileOptions.Move)
+                                                    newVideoFile = newAviName + currentAvi.ToString("0000") + "." + aviFileExtension;
+                                                    if (transferType == TransferFileOptions.Move)
                                                     {
-                                                        File.Move(OriginalDirectory + "\\" + oldAviName + currentAvi.ToString("0000") + "." + aviFileExtension, newAviName + currentAvi.ToString("0000") + "." + aviFileExtension);
+                                                        File.Move(originalDirectory + "\\" + oldAviName + currentAvi.ToString("0000") + "." + aviFileExtension, newAviName + currentAvi.ToString("0000") + "." + aviFileExtension);
                                                     }
                                                     else
                                                     {
-                                                        CopyAviFile(OriginalDirectory + "\\" + oldAviName + currentAvi.ToString("0000") + "." + aviFileExtension, newAviName + currentAvi.ToString("0000") + "." + aviFileExtension, false);
+                                                        CopyAviFile(originalDirectory + "\\" + oldAviName + currentAvi.ToString("0000") + "." + aviFileExtension, newAviName + currentAvi.ToString("0000") + "." + aviFileExtension, false);
                                                     }
                                                 }
-                                                if (File.Exists(NewVideoFile))
+                                                if (File.Exists(newVideoFile))
                                                 {
-                                                    FileInfo vf = new FileInfo(NewVideoFile);
-                                                    BytesDone += vf.Length;
+                                                    FileInfo vf = new FileInfo(newVideoFile);
+                                                    bytesDone += vf.Length;
                                                 }
                                             }
                                             // end Part 2.3
@@ -286,15 +286,15 @@ namespace CircuitTools
                                         }
                                     }
                                 }
-                                RenamingFile = false;
+                                renamingFile = false;
                             });
                         }
                     });  // end Part 2.1
-                    RenamingFile = false;
+                    renamingFile = false;
                 }
                 else
                 {
-                    if (TransferType == TransferFileOptions.Move)
+                    if (transferType == TransferFileOptions.Move)
                     {
                         File.Move(file.FullName, newFile.ToString());
                     }
@@ -302,27 +302,27 @@ namespace CircuitTools
                     {
                         File.Copy(file.FullName, newFile.ToString());
                     }
-                    RenamingFile = false;
+                    renamingFile = false;
                 }
             });
 
-            while (RenamingFile)
+            while (renamingFile)
             {
                 WaitForPriority(DispatcherPriority.Background);
             }
-            NewVideoFile = string.Empty;
+            newVideoFile = string.Empty;
         }
 
-        private static void CopyAviFile(string Source, string Destination, bool DeleteSource)
+        private static void CopyAviFile(string sourcePath, string destinationPath, bool deleteSource)
         {
             double percentComplete = 0;
             int lastIntPercent = 0;            
 
             // Open the source file
-            using (Stream source = File.OpenRead(Source))
+            using (Stream source = File.OpenRead(sourcePath))
             {
                 // Open the destination file
-                using (Stream destination = File.OpenWrite(Destination))
+                using (Stream destination = File.OpenWrite(destinationPath))
                 {
                     using (BufferedStream bSource = new BufferedStream(source))
                     {
@@ -331,14 +331,14 @@ namespace CircuitTools
                             //copy 16k at a time and allow control operations midway through
                             byte[] buffer = new byte[16384];
                             int read;
-                            long SameFileSize = 0;
+                            long bytesCopied = 0;
                             while ((read = bSource.Read(buffer, 0, 16384)) > 0)
                             {
-                                SameFileSize += read;
+                                bytesCopied += read;
                                 bDestination.Write(buffer, 0, read);
 
                                 // Update Progress
-                                percentComplete = ((double)(BytesDone +  SameFileSize) / TotalBytes) * 100;
+                                percentComplete = ((double)(bytesDone +  bytesCopied) / totalBytes) * 100;
                                 if ((int)percentComplete > lastIntPercent)
                                 {
                                     RenameProgress?.Invoke(null, new RenameProgressEventArgs(percentComplete));
@@ -350,9 +350,9 @@ namespace CircuitTools
                     }
                 }
             }
-            if (DeleteSource)
+            if (deleteSource)
             {
-                File.Delete(Source);
+                File.Delete(sourcePath);
             }
         }
 
@@ -424,10 +424,10 @@ namespace CircuitTools
             {
                 if (lines[i].StartsWith("country ") && string.IsNullOrWhiteSpace(data.CountryName))
                 {
-                    var param = lines[i].Substring(8);
-                    if (string.IsNullOrWhiteSpace(param))
+                    var countryName = lines[i].Substring(8);
+                    if (string.IsNullOrWhiteSpace(countryName))
                         break;
-                    data.CountryName = param;
+                    data.CountryName = countryName;
                     break;
                 }
             }
@@ -441,40 +441,40 @@ namespace CircuitTools
                 using (TextReader reader = new StreamReader(vboFileName))
                 {
                     string l;
-                    bool skip = false;
+                    bool skipCircuitDetails = false;
                     bool writtenCircuit = false;
-                    bool skip2 = false;
+                    bool skipSessionData = false;
                     bool writtenSession = false;
 
                     while ((l = reader.ReadLine()) != null)
                     {
-                        if (skip)
+                        if (skipCircuitDetails)
                         {
                             string line = l.Trim();
                             if (!line.StartsWith("[") || !line.EndsWith("]"))
                                 continue;
                             else
-                                skip = false;
+                                skipCircuitDetails = false;
                         }
 
-                        if (skip2)
+                        if (skipSessionData)
                         {
                             string line = l.Trim();
                             if (!line.StartsWith("[") || !line.EndsWith("]"))
                                 continue;
                             else
-                                skip2 = false;
+                                skipSessionData = false;
                         }
 
                         if (l.ToLower().StartsWith("[circuit details]"))
                         {
-                            skip = true;
+                            skipCircuitDetails = true;
                             WriteCircuitDetails(writer, data.CountryName, data.CircuitName);
                             writtenCircuit = true;
                         }
                         else if (l.ToLower().StartsWith("[session data]"))
                         {
-                            skip2 = true;
+                            skipSessionData = true;
                             WriteSessionDataSection(writer, data);
                             writtenSession = true;
                         }
@@ -854,9 +854,9 @@ namespace CircuitTools
             }
         }
 
-        private static object ExitFrameOperation(object obj)
+        private static object ExitFrameOperation(object frame)
         {
-            ((DispatcherFrame)obj).Continue = false;
+            ((DispatcherFrame)frame).Continue = false;
             return null;
         }
 
@@ -867,8 +867,8 @@ namespace CircuitTools
         /// <returns>Double representation of the input</returns>
         public static double GetValueAsDouble(System.Collections.IList input, int index)
         {
-            dynamic o = input[index];
-            return o is bool ? Convert.ToDouble(o) : (double)o;
+            dynamic value = input[index];
+            return value is bool ? Convert.ToDouble(value) : (double)value;
         }
 
         /// <summary>
@@ -889,16 +889,16 @@ namespace CircuitTools
                     }
                 }
                 int col;
-                int str;
+                int usedCol;
                 string[] headings = new string[numberOfColumns];
                 col = 0;
-                str = 0;
+                usedCol = 0;
                 foreach (DataGridColumn column in dataGrid.Columns)
                 {
                     if (UseColumn(column))
                     {
-                        headings[str] = column.Header.ToString().Replace(Environment.NewLine, " ");
-                        str++;
+                        headings[usedCol] = column.Header.ToString().Replace(Environment.NewLine, " ");
+                        usedCol++;
                     }
                     col++;
                 }
@@ -906,14 +906,14 @@ namespace CircuitTools
                 for (int row = 0; row < dataGrid.Items.Count; row++)
                 {
                     col = 0;
-                    str = 0;
+                    usedCol = 0;
                     string[] rowItems = new string[numberOfColumns];
                     foreach (DataGridColumn column in dataGrid.Columns)
                     {
                         if (UseColumn(column))
                         {
-                            rowItems[str] = GetCellValueAsString(dataGrid, col, row).Replace(Environment.NewLine, " ");
-                            str++;
+                            rowItems[usedCol] = GetCellValueAsString(dataGrid, col, row).Replace(Environment.NewLine, " ");
+                            usedCol++;
                         }
                         col++;
                     }
@@ -988,8 +988,7 @@ namespace CircuitTools
         /// <returns>The row at the index</returns>
         private static DataGridRow GetRow(DataGrid dataGrid, int index)
         {
-            DataGridRow row =  dataGrid.ItemContainerGenerator.ContainerFromIndex(index) as DataGridRow;
-            return row;
+            return dataGrid.ItemContainerGenerator.ContainerFromIndex(index) as DataGridRow;
         }
 
         /// <summary>
@@ -1557,8 +1556,8 @@ namespace CircuitTools
             {
                 // We have an overshot.  Now go back until our value is equal
                 // i.e. we skipped that frame because fps was too low or time of capture had low resolution 
-                double AviActualTime = 0.001 * (currentTimeMilliseconds - localAviTimeMilliseconds);
-                double vboTime = time[sampleIndex] - AviActualTime;
+                double aviActualTime = 0.001 * (currentTimeMilliseconds - localAviTimeMilliseconds);
+                double vboTime = time[sampleIndex] - aviActualTime;
 
                 sampleIndex--;
 
