@@ -792,7 +792,7 @@ namespace CircuitTools
 					double historicBestTime;
 					IList<CountryInfo> countryInfos = new List<CountryInfo>();
 
-					StartFinishWizard.GetCircuit(false, fileData, ref countryInfos, out centre, out historicLapCount, out historicBestTime, out double existingCircuitLapDistance, out int existingCircuitSplitCountryID, out int existingCircuitSplitFileID);
+					StartFinishWizard.GetCircuit(false, fileData, ref countryInfos, out centre, out historicLapCount, out historicBestTime, out double existingCircuitLapDistance, out int fastestLapStartIndex, out int fastestLapEndIndex);
 
 					if (lapCount <= 0)
 					{
@@ -893,7 +893,7 @@ namespace CircuitTools
 						double historicBestTime;
 						IList<CountryInfo> countryInfos = new List<CountryInfo>();
 
-						StartFinishWizard.GetCircuit(false, fileData, ref countryInfos, out centre, out historicLapCount, out historicBestTime, out double existingCircuitLapDistance, out int existingCircuitSplitCountryID, out int existingCircuitSplitFileID);
+						StartFinishWizard.GetCircuit(false, fileData, ref countryInfos, out centre, out historicLapCount, out historicBestTime, out double existingCircuitLapDistance, out int fastestLapStartIndex, out int fastestLapEndIndex);
 
 						if (lapCount <= 0)
 						{

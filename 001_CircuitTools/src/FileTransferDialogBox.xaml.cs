@@ -436,16 +436,16 @@ namespace CircuitTools
 								{
 									FileData fileData = new FileData();
 									fileData.Data = largs2.ParsedData;
-									int selectedCircuitIndex;
-									double distance;
-									double startLapDistance;
-									int startIndex;
-									int endIndex;
+									int lapCount;
+									double fastestLapTime;
+									double fastestLapDistance;
+									int fastestLapStartIndex;
+									int fastestLapEndIndex;
 									IList<CountryInfo> countries = new List<CountryInfo>();
 									Point? point;
-									StartFinishWizard.GetCircuit(false, fileData, ref countries, out point, out selectedCircuitIndex, out distance, out startLapDistance, out startIndex, out endIndex);
+									StartFinishWizard.GetCircuit(false, fileData, ref countries, out point, out lapCount, out fastestLapTime, out fastestLapDistance, out fastestLapStartIndex, out fastestLapEndIndex);
 										
-									if (selectedCircuitIndex > 0 && countries.Any() && countries.First().SplitFiles.Any())
+									if (lapCount > 0 && countries.Any() && countries.First().SplitFiles.Any())
 									{
 										string circuitName = countries.First().SplitFiles.First().Name;
 										string[] tokens = circuitName.Split(new char[0], StringSplitOptions.RemoveEmptyEntries);
