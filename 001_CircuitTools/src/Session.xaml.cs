@@ -901,7 +901,7 @@ namespace CircuitTools
             this.RunsUpdated?.Invoke(this, new UpdateShowRunsEventArgs(showSplitIndexChanged));
         }
 
-        #region For window API see SessionDataWindow.ViewModel.cs
+        #region Session summary for other windows
 
         /// <summary>
         ///  Returns the number of laps in a session
